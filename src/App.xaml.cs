@@ -1,4 +1,3 @@
-using FacebookLivePrinter.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -11,14 +11,12 @@ using Plugin.Firebase.CloudMessaging;
 using Application = Microsoft.Maui.Controls.Application;
 using Microsoft.Maui.Storage;
 using Microsoft.Maui.Media;
-using SQLitePCL;
 using Microsoft.Maui.Networking;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.ApplicationModel;
 
 
 #if ANDROID
-using Android.Gms.Tasks;
 #endif
 
 

@@ -2,7 +2,6 @@ using System.Globalization;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Mvvm.Messaging;
 using FacebookLivePrinter.Models;
-using FacebookLivePrinter.Models.Message;
 using FacebookLivePrinter.Pages.NghiepVu.CaiDat;
 using FacebookLivePrinter.Services;
 using Newtonsoft.Json;

@@ -2,21 +2,14 @@ using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
 using FacebookLivePrinter.Models;
 using FacebookLivePrinter.Pages.NghiepVu;
-using FacebookLivePrinter.Pages.QuanLy;
 #if ANDROID
-using Android.Content;
-using Android.Provider;
 #endif
 
-using FacebookLivePrinter.Pages.HeThong;
-using FacebookLivePrinter.Pages.NghiepVu.Loa;
 using ClosedXML.Excel;
 using Newtonsoft.Json;
 using System.IO;
 using FFImageLoading.Maui;
-using FFImageLoading.Args;
 using FacebookLivePrinter.Pages.NghiepVu.BanHang;
-using FacebookLivePrinter.Pages.HeThong.CaiDatPhanMem;
 
 namespace FacebookLivePrinter.Pages;
 

@@ -7,9 +7,7 @@ using FacebookLivePrinter.Models;
 using FacebookLivePrinter.Pages.NghiepVu;
 using ClosedXML.Excel;
 using Newtonsoft.Json.Linq;
-using ZXing.Net.Maui;
 using static FacebookLivePrinter.Models.mdlGlobals;
-using static FacebookLivePrinter.Models.mdlHelper;
 
 namespace FacebookLivePrinter.Pages
 {

@@ -61,7 +61,8 @@ namespace FacebookLivePrinter.Services
            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
            "Database"
        );
-        public static readonly string dbPath = Path.Combine(dbFolder, "DBMain.db");
+        public const string dbName = "DBMain.db";
+        public static readonly string dbPath = Path.Combine(dbFolder, dbName);
         /// <summary>
         /// Opens or creates the database and makes sure every table exists. CreateTable creates a
         /// missing table and adds missing columns to an existing one, so running this on every

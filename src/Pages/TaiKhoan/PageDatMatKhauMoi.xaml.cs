@@ -1,5 +1,4 @@
 using FacebookLivePrinter.Models;
-using FacebookLivePrinter.Resources;
 using Newtonsoft.Json;
 
 namespace FacebookLivePrinter.Pages.TaiKhoan;

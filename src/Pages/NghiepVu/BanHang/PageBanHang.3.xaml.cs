@@ -1,21 +1,9 @@
 using Camera.MAUI.ZXing;
-using FacebookLivePrinter.APIs;
-using FacebookLivePrinter.JsInProject;
-using FacebookLivePrinter.Java;
 using FacebookLivePrinter.Models;
-using FacebookLivePrinter.Pages.DialogActions;
-using FacebookLivePrinter.Pages.NghiepVu.HangDoi;
-using FacebookLivePrinter.Pages.NghiepVu.HangHoa;
-using FacebookLivePrinter.Pages.NghiepVu.ChuongTrinhKhuyenMai;
-using FacebookLivePrinter.Pages.QuanLyCuaHangOnline;
-using FacebookLivePrinter.Pages.NghiepVu.TrangThai;
-using FacebookLivePrinter.PopUPs;
 using FacebookLivePrinter.Resources.Languages;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Newtonsoft.Json;
 using FacebookLivePrinter.Services;
-using LiveChartsCore;
-using FacebookLivePrinter.Pages.NghiepVu.VanDon;
 using CommunityToolkit.Maui.Extensions;
 
 namespace FacebookLivePrinter.Pages.NghiepVu.BanHang;

@@ -1,11 +1,7 @@
 using CommunityToolkit.Maui.Views;
 using FacebookLivePrinter.Models;
-using FacebookLivePrinter.Models.Entities;
-using FacebookLivePrinter.Popups;
 using FacebookLivePrinter.Resources.Languages;
 using FacebookLivePrinter.Services;
-using FacebookLivePrinter.Services.SQLite;
-using FacebookLivePrinter.Services.BellaTec;
 using System.Text.Json;
 
 namespace FacebookLivePrinter.Pages.NghiepVu.BanHang;

@@ -1,7 +1,4 @@
 using FacebookLivePrinter.Models;
-using FacebookLivePrinter.Pages.NghiepVu.KhachHang;
-using FacebookLivePrinter.Resources.Controls;
-using FacebookLivePrinter.Resources.DatabaseServices;
 using FacebookLivePrinter.Resources.Languages;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -16,7 +13,7 @@ namespace FacebookLivePrinter.Pages.NghiepVu.BanHang
 		/// Builds one order-line view. Every binding here resolves against the row's
 		/// BindingContext, and a misspelled property name leaves the label blank without any error.
 		/// </summary>
-		private Grid LoadDataTemplate()
+		private Grid TaoMauChiTietDonHang()
 			{
 			var panel = new Grid
 				{

@@ -1,4 +1,3 @@
-using FacebookLivePrinter.Database;
 using FacebookLivePrinter.Models;
 using FacebookLivePrinter.Pages.ThemSuaXoa.MatHang;
 using FacebookLivePrinter.Resources.Languages;

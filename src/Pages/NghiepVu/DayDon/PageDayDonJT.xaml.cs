@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using FacebookLivePrinter.Models;
 using FacebookLivePrinter.Pages.ThemSuaXoa;
 using FacebookLivePrinter.Pages.ThemSuaXoa.TaiKhoanDayDon;
-using FacebookLivePrinter.Pages.Servers.Utility;
 using Microsoft.Maui.Storage;
 
 namespace FacebookLivePrinter.Pages.NghiepVu.DayDon

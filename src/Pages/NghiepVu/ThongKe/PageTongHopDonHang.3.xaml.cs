@@ -1,8 +1,5 @@
 using CommunityToolkit.Maui.Behaviors;
 using FacebookLivePrinter.Models;
-using FacebookLivePrinter.Modules;
-using FacebookLivePrinter.Pages.NghiepVu.QuanLyDatHangLive.KiemTraDonHang;
-using FacebookLivePrinter.Resources.Helpers;
 using FacebookLivePrinter.Resources.Languages;
 using System;
 
@@ -33,10 +30,6 @@ public partial class PageTongHopDonHang : ContentPage
 	/// The constructor must run this first, because the handlers and summary labels are only
 	/// assigned inside it.
 	/// </summary>
-	public PageTongHopDonHang()
-	{
-		InitializeComponent();
-	}
 
 	/// <summary>
 	/// Builds the whole view tree in code rather than XAML. The time pickers default to 00:00 and

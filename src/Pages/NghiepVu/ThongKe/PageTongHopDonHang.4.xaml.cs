@@ -6,9 +6,6 @@ using CommunityToolkit.Mvvm.Input;
 using FacebookLivePrinter.Models;
 using FacebookLivePrinter.Resources.Languages;
 using FacebookLivePrinter.Services;
-using FacebookLivePrinter.Services.Api;
-using FacebookLivePrinter.Services.Messages;
-using FacebookLivePrinter.Services.Services_Theme;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
@@ -16,10 +13,6 @@ using Newtonsoft.Json;
 
 public partial class PageTongHopDonHang : ContentPage
 {
-	public PageTongHopDonHang()
-	{
-		InitializeComponent();
-	}
 
 	private DataTemplate TaoTemplateTrangThai()
 	{

@@ -1,13 +1,3 @@
-using FacebookLivePrinter.Cls;
-using FacebookLivePrinter.Cls.Database.Tables;
-using FacebookLivePrinter.Cls.Database;
-using FacebookLivePrinter.Cls.Database;
-using FacebookLivePrinter.Cls.Database.Tables;
-using FacebookLivePrinter.Cls.MHang;
-using FacebookLivePrinter.Cls.Printer;
-using FacebookLivePrinter.Cls.Printer.Commands;
-using FacebookLivePrinter.Cls.Printer.Vungs;
-using FacebookLivePrinter.Cls.Printer.Vungs.ThanhPhans;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;

@@ -11,7 +11,6 @@ using System.Data;
 using ClosedXML.Excel;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core.Extensions;
-using FacebookLivePrinter.Models.DataTables;
 
 namespace FacebookLivePrinter.Pages.ThemSuaXoa.MatHang;
 

@@ -16,5 +16,8 @@ namespace FacebookLivePrinter.Models
         public string TenFont { get; set; }
         public int ThuTu { get; set; }
         public int TheLoai { get; set; }
+        public string TieuDe => TenMenu;
+        /// <summary>The action key of the menu entry: its kind as text.</summary>
+        public string CaiNut => TheLoai.ToString();
     }
 }

@@ -18,14 +18,14 @@ namespace FacebookLivePrinter.Models
         /// Sends one call to the account service and folds every outcome into a clsKetQua; it never
         /// throws, since transport errors come back as ThanhCong false with the exception message.
         /// </summary>
-        public static async Task<clsKetQua> ThucHienRequest(string token, string strRequets, string strData, string Method = "POST", bool isTest = false)
+        public static async Task<clsKetQua> ThucHienRequest(string token, string strRequets, string strData = null, string Method = "POST", bool isTest = false)
         {
 
             string strUrl;
             if (isTest == true)
                 strUrl = "https://localhost:44359/api/";
             else
-                strUrl = "https://api.liveprinter.example/api/";
+                strUrl = Preferences.Get("strApiUrl", "https://api.liveprinter.example/api/");
 
             // A new HttpClient is built per call, so the token header set below applies to this
             // request only.
@@ -45,7 +45,7 @@ namespace FacebookLivePrinter.Models
                 // ignored.
                 if (Method == "POST")
                 {
-                    StringContent contentPost = new StringContent(strData, Encoding.UTF8, "application/json");
+                    StringContent contentPost = new StringContent(strData ?? "", Encoding.UTF8, "application/json");
                     response = await client.PostAsync(strUrl + strRequets, contentPost);
                 }
                 else
@@ -89,7 +89,7 @@ namespace FacebookLivePrinter.Models
         /// Builds one column per public instance property not marked IgnoreDataTable, in reflection
         /// order, and one row per item.
         /// </summary>
-        public static DataTable ToDataTable<T>(List<T> items)
+        public static DataTable ToDataTable<T>(this List<T> items)
         {
             var dataTable = new DataTable(typeof(T).Name);
             var props = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance);
@@ -177,7 +177,7 @@ namespace FacebookLivePrinter.Models
             }
         }
 
-        public static async Task ThongBao(this Page page, string ThongBao, string NutBam)
+        public static async Task ThongBao(this Page page, string ThongBao, string NutBam = "OK")
         {
             await page.DisplayAlert(DaNgonNgu["ThongBao"].ToString(), ThongBao, NutBam);
 

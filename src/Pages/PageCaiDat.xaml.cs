@@ -3,6 +3,7 @@ using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Mvvm.Messaging;
 using FacebookLivePrinter.Models;
 using FacebookLivePrinter.Pages.NghiepVu.CaiDat;
+using CommunityToolkit.Maui.Storage;
 using FacebookLivePrinter.Services;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;

@@ -26,7 +26,7 @@ namespace FacebookLivePrinter.Pages
         /// text when no default customer type exists; in that case numbering and customer creation
         /// have already happened, but printing and merging are skipped.
         /// </summary>
-        async Task<string> ChotMenMoi(clsViewBinhLuan BinhLuan)
+        async Task<string> ChotDon(clsViewBinhLuan BinhLuan)
         {
             if (BinhLuan != null)
             {

@@ -35,7 +35,7 @@ public partial class PageDatMatKhauMoi : ContentPage
             return;
         }
 
-        object _Parameter = JsonConvert.SerializeObject(new clsDatMatKhauMoi
+        string _Parameter = JsonConvert.SerializeObject(new clsDatMatKhauMoi
         {
             MatKhauMoi = txtMatKhau.Text.Trim(),
             NgonNgu = App.NgonNgu,

@@ -7,6 +7,7 @@ namespace FacebookLivePrinter.Pages.NghiepVu.BanHang;
 // whose other members are written against an order model that exists nowhere.
 public partial class PageBanHang : ContentPage
 {
+    ToolbarItem btnSuaDonHang = null!;
     ToolbarItem btnChonKieu = null!;
     ToolbarItem btnCaiDatBanHang = null!;
     ToolbarItem btnLuuDonHang = null!;

@@ -268,7 +268,7 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
         {
             try
             {
-                clsDungChung.InPhieuBEST(donHang);
+                clsDungChung.InPhieuJT(donHang);
                 ThemLogMessage("Đã in phiếu giao hàng cho đơn " + donHang.MaDonHang, LogLevel.Success);
             }
             catch (Exception ex)

@@ -222,16 +222,18 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
             };
         }
 
-        public async Task<(bool maKetQua, string maVanDon, string message)> DayDonBestAsync(object donBest, string ghiChu)
+        /// <summary>(success, tracking code, the carrier's message, the error when it failed).</summary>
+        public async Task<(bool maKetQua, string maVanDon, string message, string loi)> DayDonBestAsync(object donBest, string ghiChu)
         {
             try
             {
                 var kq = await GuiAsync(DiaChiApi + "/order/create", donBest, Header);
-                return ((bool?)kq["success"] == true, (string)kq["billCode"], (string)kq["message"]);
+                bool thanhCong = (bool?)kq["success"] == true;
+                return (thanhCong, (string)kq["billCode"], (string)kq["message"], thanhCong ? null : (string)kq["message"] ?? kq.ToString());
             }
             catch (Exception ex)
             {
-                return (false, null, ex.Message);
+                return (false, null, ex.Message, ex.Message);
             }
         }
 
@@ -249,7 +251,7 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
         }
 
         /// <summary>Downloads the labels of the tracking codes as one PDF into the cache folder.</summary>
-        public async Task<(bool thanhCong, string duongDanFile)> TaiPhieuPDFBest(List<string> maVanDons)
+        public async Task<(bool thanhCong, string duongDanFile, string thongBao)> TaiPhieuPDFBest(List<string> maVanDons)
         {
             try
             {
@@ -259,14 +261,14 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
                 };
                 Header(request.Headers);
                 using var response = await client.SendAsync(request);
-                if (!response.IsSuccessStatusCode) return (false, null);
+                if (!response.IsSuccessStatusCode) return (false, null, response.StatusCode.ToString());
                 string path = Path.Combine(FileSystem.CacheDirectory, $"BEST_{DateTime.Now:yyyyMMddHHmmss}.pdf");
                 await File.WriteAllBytesAsync(path, await response.Content.ReadAsByteArrayAsync());
-                return (true, path);
+                return (true, path, null);
             }
-            catch
+            catch (Exception ex)
             {
-                return (false, null);
+                return (false, null, ex.Message);
             }
         }
     }

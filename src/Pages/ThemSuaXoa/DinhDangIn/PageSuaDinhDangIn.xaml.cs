@@ -28,7 +28,7 @@ public partial class PageSuaDinhDangIn : ContentPage
         pnlCanhChu.IsVisible = !App.InTheoAnh;
         // lblSizeChu and lblCanhChu ClassId hold the chosen index as text; btnSua_Clicked parses
         // them back, so they must always be set to an integer string.
-        lblSoThuTu.Text = mdlGlobals.DaNgonNgu["DongThuHaiCham"] + DinhDangIn.SoThuTu + "/";
+        lblSoThuTu.Text = mdlGlobals.DaNgonNgu["DongThuHaiCham"] + DinhDangIn.SoThuTu.ToString() + "/";
         lblMoTa.Text = DinhDangIn.MoTa;
         chkCoIn.IsChecked = DinhDangIn.CoIn;
         chkInDam.IsChecked = DinhDangIn.InDam;

@@ -92,7 +92,7 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.DonHang
             {
                 // Mặc định là ngày hôm nay
                 dpTuNgay.Date = DateTime.Today;
-                tpTuNgay.Time = new TimeSpan(0, 0); // 00:00
+                tpTuNgay.Time = new TimeSpan(0, 0, 0); // 00:00
             }
 
             if (tempOptions.DenNgay.HasValue)
@@ -106,7 +106,7 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.DonHang
                 // Mặc định hiển thị ngày hiện tại để dễ thấy được hiệu quả
                 var now = DateTime.Now;
                 dpDenNgay.Date = now.Date;
-                tpDenNgay.Time = new TimeSpan(23, 59); // Mặc định cuối ngày
+                tpDenNgay.Time = new TimeSpan(23, 59, 0); // Mặc định cuối ngày
             }
 
             // Hiển thị khách hàng đã lưu
@@ -281,8 +281,8 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.DonHang
             // Reset về mặc định
             dpTuNgay.Date = DateTime.Today;
             dpDenNgay.Date = DateTime.Today;
-            tpTuNgay.Time = new TimeSpan(0, 0);
-            tpDenNgay.Time = new TimeSpan(23, 59);
+            tpTuNgay.Time = new TimeSpan(0, 0, 0);
+            tpDenNgay.Time = new TimeSpan(23, 59, 0);
         }
 
         private async void btnChonKhachHang_Clicked(object sender, EventArgs e)
@@ -327,8 +327,8 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.DonHang
             // Reset về mặc định
             dpTuNgay.Date = DateTime.Today;
             dpDenNgay.Date = DateTime.Today;
-            tpTuNgay.Time = new TimeSpan(0, 0);
-            tpDenNgay.Time = new TimeSpan(23, 59);
+            tpTuNgay.Time = new TimeSpan(0, 0, 0);
+            tpDenNgay.Time = new TimeSpan(23, 59, 0);
             
             txtKhachHang.Text = string.Empty;
             khachHangDaChon = null;
@@ -352,7 +352,7 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.DonHang
             // no date filter. Any other value is stored, for example today 00:00 to tomorrow
             // 23:59.
             if (dpTuNgay.Date != DateTime.Today || tpTuNgay.Time != TimeSpan.Zero
-                || dpDenNgay.Date != DateTime.Today || tpDenNgay.Time != new TimeSpan(23, 59))
+                || dpDenNgay.Date != DateTime.Today || tpDenNgay.Time != new TimeSpan(23, 59, 0))
             {
                 var TuNgayCombined = (dpTuNgay.Date ?? DateTime.Today).Add(tpTuNgay.Time ?? TimeSpan.Zero);
                 var DenNgayCombined = (dpDenNgay.Date ?? DateTime.Today).Add(tpDenNgay.Time ?? TimeSpan.Zero);

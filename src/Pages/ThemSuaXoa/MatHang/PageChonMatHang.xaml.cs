@@ -13,10 +13,10 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.MatHang
     public class PageChonMatHang : PageQuanLyMatHang
     {
         /// <summary>
-        /// Passing isChonMatHang as true is the only difference from the base screen.
+        /// Passing selectionMode as true is the only difference from the base screen.
         /// </summary>
         public PageChonMatHang()
-            : base(isChonMatHang: true)
+            : base(selectionMode: true)
         {
         }
     }

@@ -19,7 +19,7 @@ public partial class PageThemTenMatHang : ContentPage
         // Blank or whitespace-only input stops here, and nothing is saved.
         if (string.IsNullOrWhiteSpace(txtTenMatHang.Text))
         {
-            await Toast.Make("Vui lòng nhập tên mặt hàng", fontSize: 14).Show();
+            await Toast.Make("Vui lòng nhập tên mặt hàng", textSize: 14).Show();
             return;
         }
 
@@ -28,7 +28,7 @@ public partial class PageThemTenMatHang : ContentPage
         // trimmed text.
         if (App.dt.LayDanhSachTenMatHang().Any(x => x.TenMatHang.Equals(tenMatHang, StringComparison.OrdinalIgnoreCase)))
         {
-            await Toast.Make("Tên mặt hàng đã tồn tại", fontSize: 14).Show();
+            await Toast.Make("Tên mặt hàng đã tồn tại", textSize: 14).Show();
             return;
         }
 
@@ -49,7 +49,7 @@ public partial class PageThemTenMatHang : ContentPage
         // Raised only after the name is saved and added to App.lstTenMatHang, so a subscriber
         // receives the stored object and can find it in the shared list.
         ThemTenMatHang?.Invoke(this,tenMatHangMoi);
-        await Toast.Make("Đã thêm mặt hàng si: " + tenMatHang, fontSize: 14).Show();
+        await Toast.Make("Đã thêm mặt hàng si: " + tenMatHang, textSize: 14).Show();
         // The page closes only after the toast is shown.
         await Navigation.PopAsync();
     }

@@ -13,6 +13,8 @@ namespace FacebookLivePrinter.Models
     public static class mdlGlobals
     {
         public static bool CapNhapLaiTrangThongTin = true;
+        /// <summary>The account service's address (setting "strApiUrl"), ending with "/".</summary>
+        public static string DiaChiApi => Preferences.Get("strApiUrl", "https://api.liveprinter.example/api/");
         public static string ThongBaoPageDangNhap;
         /// <summary>
         /// Sends one call to the account service and folds every outcome into a clsKetQua; it never
@@ -25,7 +27,7 @@ namespace FacebookLivePrinter.Models
             if (isTest == true)
                 strUrl = "https://localhost:44359/api/";
             else
-                strUrl = Preferences.Get("strApiUrl", "https://api.liveprinter.example/api/");
+                strUrl = DiaChiApi;
 
             // A new HttpClient is built per call, so the token header set below applies to this
             // request only.

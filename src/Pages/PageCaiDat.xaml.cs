@@ -274,7 +274,7 @@ public partial class PageCaiDat : ContentPage
             System.IO.File.WriteAllBytes(FullPatch, ArrFile);
 
             HttpClient client = new HttpClient();
-            var Url = "https://api.liveprinter.example/api/UploadFileBackup?FileName=" + FileNameNew + "&MaPhanMem=com.example.fbliveprinter&PhienBan=" + AppInfo.VersionString + "&NgonNgu=" + App.NgonNgu;
+            var Url = mdlGlobals.DiaChiApi + "UploadFileBackup?FileName=" + FileNameNew + "&MaPhanMem=" + App.MaPhanMem + "&PhienBan=" + AppInfo.VersionString + "&NgonNgu=" + App.NgonNgu;
             client.BaseAddress = new Uri(Url);
             if (!string.IsNullOrEmpty(App.Token))
                 client.DefaultRequestHeaders.Add("token", App.Token);
@@ -343,7 +343,7 @@ public partial class PageCaiDat : ContentPage
     private async void btnPhucHoi_Clicked(object sender, EventArgs e)
     {
         var Action = "LayThongTinFileBackupCuoi?" +
-                    "&MaPhanMem=" + "com.example.fbliveprinter" +
+                    "&MaPhanMem=" + App.MaPhanMem +
                     "&PhienBan=" + AppInfo.VersionString +
                     "&NgonNgu=" + App.NgonNgu;
 

@@ -103,7 +103,7 @@ public partial class PageXuLySuCo : ContentPage
 
             var client = new HttpClient();
 
-            string pathServer = "https://api.nornetro.com/api/UploadFileBackup?FileName=" + fileName + "&MaPhanMem=com.nornetro.fbliveprinter&PhienBan=" + AppInfo.VersionString+ "&NgonNgu=" +App.NgonNgu;
+            string pathServer = mdlGlobals.DiaChiApi + "UploadFileBackup?FileName=" + fileName + "&MaPhanMem=com.nornetro.fbliveprinter&PhienBan=" + AppInfo.VersionString+ "&NgonNgu=" +App.NgonNgu;
 
             client.BaseAddress = new Uri(pathServer);
             // The header is only added when a token is stored.

@@ -39,7 +39,7 @@ public partial class PageBanHang
     private async void btnLuuDonHang_Clicked(object? sender, EventArgs e)
     {
         await LuuDonHang();
-        await Toast.Make(mdlGlobals.DaNgonNgu["DaLuu"].ToString()).Show();
+        await Toast.Make(mdlGlobals.DaNgonNgu["CapNhatDonHangThanhCong"].ToString()).Show();
     }
 
     clsChiTietDonHang? ChiTietCuaNut(object? sender)

@@ -3,7 +3,7 @@ using FacebookLivePrinter.Platform;
 
 // The data of the app (its preferences and files) live beside its database, under the user's
 // local application data.
-var dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FacebookLivePrinter");
+var dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "FacebookLivePrinter");
 Directory.CreateDirectory(dataFolder);
 
 var ui = new UiLoop { OnError = ex => Console.WriteLine("[error] " + ex) };

@@ -30,6 +30,9 @@ namespace FacebookLivePrinter.Models
         public string _Cookie;
         [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
         public string _GhiChu;
+        /// <summary>The account's name as the comment queries read it (tbTaiKhoan.TaiKhoan).</summary>
+        [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+        public string _TaiKhoan;
     }
     [SQLite.Table("tbTaiKhoanDayDon")]
     public partial class clsTaiKhoanDayDon : CommunityToolkit.Mvvm.ComponentModel.ObservableObject

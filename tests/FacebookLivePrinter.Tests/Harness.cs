@@ -26,6 +26,7 @@ public sealed class AppFixture : IAsyncLifetime
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local", "share"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
         Directory.CreateDirectory(DataFolder);
+        Directory.CreateDirectory(Path.Combine(Home, ".local", "share"));   // GetFolderPath answers "" for a folder that is not there
         Servers = await StandIns.StartAsync(0, 0, Path.Combine(Home, "servers"));
         var prefs = new JsonPreferences(Path.Combine(DataFolder, "prefs.json"));
         foreach (var (key, value) in Servers.Settings) prefs.Set(key, value);

@@ -218,6 +218,7 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.TaiKhoan
         {
             if (string.IsNullOrWhiteSpace(txtToken.Text)) { await BaoLoi("DuLieuSai"); return; }
             taiKhoan.TenFacebook = string.IsNullOrWhiteSpace(txtTen.Text) ? txtUserID.Text : txtTen.Text.Trim();
+            taiKhoan.TaiKhoan = taiKhoan.TenFacebook;
             taiKhoan.UserID = txtUserID.Text?.Trim();
             taiKhoan.Token = txtToken.Text.Trim();
             taiKhoan.Cookie = txtCookie.Text?.Trim();

@@ -7,7 +7,7 @@ namespace FacebookLivePrinter.Platform;
 public sealed class UiLoop : SynchronizationContext
 {
     readonly BlockingCollection<(SendOrPostCallback cb, object? st)> _q = new();
-    public Thread Thread { get; } = Thread.CurrentThread;
+    public Thread Thread { get; private set; } = Thread.CurrentThread;   // the thread that runs the loop
     public bool IsUiThread => Thread.CurrentThread == Thread;
     public Action<Exception>? OnError;
 
@@ -23,6 +23,7 @@ public sealed class UiLoop : SynchronizationContext
 
     public void Run(Func<Task> main)
     {
+        Thread = Thread.CurrentThread;
         SetSynchronizationContext(this);
         var t = main();
         t.ContinueWith(_ => _q.CompleteAdding(), TaskScheduler.Default);

@@ -447,6 +447,11 @@ public partial class PageLivestream : ContentPage
                         }
                     }
                     break;
+                default:
+                    // The per-comment menu (btnMenuItem_Clicked): the key is the entry's kind.
+                    if (lwBinhLuan.SelectedItem is clsViewBinhLuan binhLuan)
+                        await TacVuBinhLuan(int.Parse(selected.Action), binhLuan);
+                    break;
             }
         }
 

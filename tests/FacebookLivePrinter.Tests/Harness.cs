@@ -93,8 +93,19 @@ public sealed class AppCollection : ICollectionFixture<AppFixture> { }
 public static class PageExtensions
 {
     public static T Find<T>(this Element page, string name) where T : Element
-        => page.FindByName<T>(name) ?? page.GetVisualTreeDescendants().OfType<T>().FirstOrDefault(e => e.StyleId == name)
-           ?? throw new InvalidOperationException($"{name} not found on {page.GetType().Name}");
+    {
+        try { if (page.FindByName<T>(name) is T found) return found; } catch (InvalidOperationException) { }   // not in a namescope
+        return page.GetVisualTreeDescendants().OfType<T>().FirstOrDefault(e => e.StyleId == name)
+            ?? throw new InvalidOperationException($"{name} not found on {page.GetType().Name}");
+    }
+
+    /// <summary>Taps the view as a finger does: its tap gesture recognizer fires.</summary>
+    public static void Tap(this View view)
+    {
+        var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().First();
+        var send = typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!;
+        send.Invoke(tap, send.GetParameters().Length == 1 ? [view] : [view, null]);
+    }
 
     /// <summary>The private field of a page built in code.</summary>
     public static T Field<T>(this object page, string name)

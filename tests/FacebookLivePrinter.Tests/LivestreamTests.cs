@@ -31,8 +31,11 @@ public class LivestreamTests(AppFixture app)
         });
     }
 
+    Task UnfollowAll() => app.OnUi(() => { foreach (var l in App.lstLanLivestream) { l.DangChon = false; l.ctsTheoDoi?.Cancel(); App.dt.ThemHoacSuaLanLivestream(l); } });
+
     async Task<PageLivestream> OpenLivestream()
     {
+        await app.OnUi(() => Shell.Current.GoToAsync("///PageQuanLy"));
         await app.OnUi(() => Shell.Current.GoToAsync("///PageLivestream"));
         await app.Until(() => Shell.Current.CurrentPage is PageLivestream);
         return await app.OnUi(() => Task.FromResult((PageLivestream)Shell.Current.CurrentPage));
@@ -41,6 +44,7 @@ public class LivestreamTests(AppFixture app)
     [Fact]
     public async Task Comments_of_followed_broadcasts_are_saved_once_with_code_and_phone_taken_out()
     {
+        await UnfollowAll();
         Preferences.Set("DelayLayComment", 200);
         App.DelayLayComment = 200;
         Preferences.Set("strRegexBatMa", @"\bA\d+\b");
@@ -64,6 +68,93 @@ public class LivestreamTests(AppFixture app)
         Assert.Equal("A12", a12.MaHangBatDuoc);
         Assert.Equal("Lan Anh", a12.TenNguoiBinhLuan);
         Assert.NotNull(list.Single(x => x.NoiDungBinhLuan == "sdt 0912345678").SoDienThoaiBatDuoc);
-        await app.OnUi(() => { foreach (var l in App.lstLanLivestream) { l.DangChon = false; l.ctsTheoDoi?.Cancel(); App.dt.ThemHoacSuaLanLivestream(l); } });
+        await UnfollowAll();
+    }
+
+    /// <summary>Follows a new broadcast with the given comments and waits until the list shows them.</summary>
+    async Task<(PageLivestream page, RangeObservableCollection<clsViewBinhLuan> list)> Broadcast(string postId, params (string uid, string name, string text)[] comments)
+    {
+        await UnfollowAll();
+        foreach (var c in comments) await Comment(postId, c.uid, c.name, c.text);
+        await Follow(postId);
+        var page = await OpenLivestream();
+        var list = page.Field<RangeObservableCollection<clsViewBinhLuan>>("lstBinhLuan");
+        await app.Until(() => list.Count == comments.Length && list.All(x => x.IdLanLivestream == App.lstLanLivestream[0].id));
+        return (page, list);
+    }
+
+    /// <summary>The card the list shows for a comment, built by the page's own template.</summary>
+    async Task<View> Card(PageLivestream page, clsViewBinhLuan comment) => await app.OnUi(() =>
+    {
+        var card = (View)page.Field<CollectionView>("lwBinhLuan").ItemTemplate.CreateContent();
+        card.BindingContext = comment;
+        return Task.FromResult(card);
+    });
+
+    [Fact]
+    public async Task Search_prefixes_and_avatar_filter_the_list()
+    {
+        var (page, list) = await Broadcast("9100001", ("s1", "Hoa Trần", "lấy áo đỏ"), ("s2", "Bình", "0987654321 A55"), ("s1", "Hoa Trần", "thêm quần"));
+        async Task<int> Search(string text)
+        {
+            await app.OnUi(() => page.Field<Entry>("txtTimKiem").Text = text);
+            await Task.Delay(App.DelayTimKiemBinhLuan + 300);
+            return await app.OnUi(() => Task.FromResult(list.Count));
+        }
+        Assert.Equal(2, await Search("!hoa tran"));
+        Assert.Equal(1, await Search("@s2"));
+        Assert.Equal(1, await Search("$s2"));
+        Assert.Equal(1, await Search("ao do"));
+        Assert.Equal(0, await Search("*0000"));
+        await Search("");
+        var card = await Card(page, list.First(x => x.IdNick == list.First(y => y.TenNguoiBinhLuan == "Hoa Trần").IdNick));
+        await app.OnUi(() => card.Find<Border>("btnAnhDaiDien").Tap());
+        await app.Until(() => list.Count == 2 && list.All(x => x.TenNguoiBinhLuan == "Hoa Trần"));
+        await Search("");
+    }
+
+    [Fact]
+    public async Task Closing_a_comment_numbers_it_creates_the_customer_and_the_order_with_the_preset_item()
+    {
+        var item = await app.OnUi(() => Task.FromResult(App.dt.LayMatHangDauTien()));
+        Preferences.Set("isInKhiChot", false);
+        Preferences.Set("NhapGhiChuKhiChot", false);
+        App.LoadThongSoMayIn();
+        Preferences.Set("KieuChotDon", 2);
+        Preferences.Set("MatHangChotDonId", item.id);
+        Preferences.Set("DonGiaBanChotDon", 50000f);
+        var (page, list) = await Broadcast("9100002", ("c1", "Thu Hà", "chốt A1"));
+        var comment = list.Single();
+        var card = await Card(page, comment);
+        await app.OnUi(() => card.Find<Button>("btnChot").SendClicked());
+        await app.Until(() => comment.SoChot == 1 && comment.IdDonHang != null);
+        var khach = App.dt.LayKhachHang(comment.IdKhachHang.Value);
+        Assert.Equal("Thu Hà", khach.TenKhachHang);
+        Assert.Equal(App.lstLoaiKhachHang.Single(x => x.MacDinh).id, khach.IdLoaiKhachHang);
+        var line = Assert.Single(App.dt.LayDanhSachChiTietDonHang(comment.IdDonHang.Value));
+        Assert.Equal((item.id, 1f, 50000f), (line.IdMatHang, line.SoLuong, line.DonGia));
+        Assert.Equal(1, App.dt.LayBinhLuan(comment.id).SoChot);
+        Preferences.Set("KieuChotDon", 0);
+    }
+
+    [Fact]
+    public async Task The_comment_menu_adds_a_note_and_tags_the_customer()
+    {
+        var (page, list) = await Broadcast("9100003", ("m1", "Tú", "A9"));
+        var comment = list.Single();
+        await app.OnUi(() => page.Field<CollectionView>("lwBinhLuan").SelectedItem = comment);
+        var log = app.LogFromNow();
+        app.User.Answers.Enqueue($"📝  {AppFixture.Text("NhapGhiChu")}");
+        await app.OnUi(() => page.Field<ImageButton>("btnMenuItem").SendClicked());
+        await app.Until(() => log().Contains("popup: PopupNhapGhiChuBinhLuan"));
+        var popup = await app.OnUi(() => Task.FromResult(app.CurrentPage.GetVisualTreeDescendants().OfType<Pages.NghiepVu.PopupNhapGhiChuBinhLuan>().Single()));
+        await app.OnUi(() =>
+        {
+            popup.GetVisualTreeDescendants().OfType<Entry>().First().Text = "size L";
+            popup.GetVisualTreeDescendants().OfType<Button>().Last().SendClicked();
+        });
+        await app.Until(() => comment.GhiChu == "size L");
+        Assert.Equal("size L", App.dt.LayBinhLuan(comment.id).GhiChu);
+        Assert.Contains("size L", App.LayDanhSachGhiChuGanDay(5));
     }
 }

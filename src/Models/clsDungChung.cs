@@ -28,7 +28,7 @@ namespace FacebookLivePrinter.Models
             return sb.ToString().Normalize(NormalizationForm.FormC);
         }
 
-        // TCVN3 (ABC), the single-byte Vietnamese encoding of code pages 30 and 31: each letter below
+        // TCVN3 (ABC), the single-byte Vietnamese encoding of code pages 30, 31 and 52: each letter below
         // is written as the character at the same place in the second string. Upper-case accented
         // letters share the lower-case codes.
         const string Unicode = "àáảãạăằắẳẵặâầấẩẫậđèéẻẽẹêềếểễệìíỉĩịòóỏõọôồốổỗộơờớởỡợùúủũụưừứửữựỳýỷỹỵĂÂĐÊÔƠƯ";
@@ -51,7 +51,7 @@ namespace FacebookLivePrinter.Models
         static string ChuanBiChu(string chuoi)
         {
             if (App.BoDauKhiIn) return RemoveVietnameseSigns(chuoi);
-            if (App.CodePage == 30 || App.CodePage == 31) return ConvertUnicodeToTCVN3(chuoi);
+            if (App.ChuyenSangTCVN3 || App.CodePage == 30 || App.CodePage == 31 || App.CodePage == 52) return ConvertUnicodeToTCVN3(chuoi);
             return chuoi;
         }
 

@@ -202,9 +202,10 @@ public partial class PageCaiDat : ContentPage
         }
 
         var e = new EPSON();
-        // WriteAsync is not awaited, so the toast below shows before the bytes reach the printer
-        // and a connection failure is not reported here.
-        networkPrinter.WriteAsync(ByteSplicer.Combine(
+        // A printer that cannot be reached is reported, and nothing more is done.
+        try
+        {
+        await networkPrinter.WriteAsync(ByteSplicer.Combine(
             e.CenterAlign(),
             e.CodePage((CodePage)Enum.ToObject(typeof(CodePage), App.CodePage)),
             e.SetStyles(PrintStyle.DoubleHeight | PrintStyle.DoubleWidth),
@@ -216,6 +217,12 @@ public partial class PageCaiDat : ContentPage
             e.FullCut()
             )
         );
+        }
+        catch (Exception loi)
+        {
+            await mdlGlobals.ThongBaoOK(this, "GapLoiHaiCham", loi.Message);
+            return;
+        }
         await Toast.Make(mdlGlobals.DaNgonNgu["DaInMauInThuToiMayIn"].ToString() + txtIPMayIn.Text).Show();
     }
 

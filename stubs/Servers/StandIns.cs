@@ -228,7 +228,10 @@ public sealed class StandIns : IAsyncDisposable
         });
     }
 
-    /// <summary>Each connection is one job, written to printer/job-N.bin.</summary>
+    /// <summary>
+    /// Each connection is one job, written to printer/job-N.bin. The status request (ESC v) is
+    /// answered with a ready byte; a connection that only asks the status is no job.
+    /// </summary>
     async Task PrinterLoop()
     {
         var folder = Directory.CreateDirectory(Path.Combine(DataFolder, "printer")).FullName;
@@ -238,12 +241,30 @@ public sealed class StandIns : IAsyncDisposable
             TcpClient client;
             try { client = await printer.AcceptTcpClientAsync(stop.Token); }
             catch (Exception) { return; }
-            var path = Path.Combine(folder, $"job-{Interlocked.Increment(ref n):D4}.bin");
             _ = Task.Run(async () =>
             {
                 using (client)
-                await using (var file = System.IO.File.Create(path))
-                    await client.GetStream().CopyToAsync(file);
+                {
+                    var stream = client.GetStream();
+                    var job = new MemoryStream();
+                    var buffer = new byte[4096];
+                    int read;
+                    try
+                    {
+                        while ((read = await stream.ReadAsync(buffer, stop.Token)) > 0)
+                        {
+                            job.Write(buffer, 0, read);
+                            if (job.Length == 2 && buffer[0] == 0x1B && buffer[1] == (byte)'v')
+                            {
+                                job.SetLength(0);
+                                await stream.WriteAsync(new byte[] { 0x00 }, stop.Token);
+                            }
+                        }
+                    }
+                    catch (Exception) { }
+                    if (job.Length > 0)
+                        await System.IO.File.WriteAllBytesAsync(Path.Combine(folder, $"job-{Interlocked.Increment(ref n):D4}.bin"), job.ToArray());
+                }
             });
         }
     }

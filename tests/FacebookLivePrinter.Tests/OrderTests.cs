@@ -1,0 +1,127 @@
+using FacebookLivePrinter.Models;
+using FacebookLivePrinter.Pages;
+using FacebookLivePrinter.Pages.NghiepVu.BanHang;
+using FacebookLivePrinter.Pages.NghiepVu.ThongKe;
+using Xunit;
+
+namespace FacebookLivePrinter.Tests;
+
+[Collection("App")]
+public class OrderTests(AppFixture app)
+{
+    /// <summary>A customer and an order of one line, as closing a comment leaves them.</summary>
+    internal static Task<clsDonHang> Order(AppFixture app, string customer, float price, string phone = "0912000111") => app.OnUi(() =>
+    {
+        var khach = new clsKhachHang { TenKhachHang = customer, SoDienThoai = phone, DiaChi = "12 Lê Lợi", NgayTao = DateTime.Now, IdLoaiKhachHang = App.lstLoaiKhachHang[0].id, So = App.dt.SoKhachHangCuoi() };
+        App.dt.ThemHoacSuaKhachHang(khach);
+        var don = new clsDonHang { IdKhachHang = khach.id, IdTrangThaiDonHang = App.dt.LayTrangThaiDonHangMacDinh().id, NgayTao = DateTime.Now };
+        App.dt.ThemDonHang(don);
+        var item = App.dt.LayMatHangDauTien();
+        App.dt.ThemChiTietDonHang(new clsChiTietDonHang { IdDonHang = don.id, IdMatHang = item.id, TenMatHang = item.TenMatHang, MaMatHang = item.MaMatHang, SoLuong = 1, DonGia = price, NgayTao = DateTime.Now });
+        return Task.FromResult(don);
+    });
+
+    static void Press(ToolbarItem item) => ((IMenuItemController)item).Activate();
+
+    async Task<PageTongHopDonHang> OrdersTab()
+    {
+        await app.OnUi(() => Shell.Current.GoToAsync("///PageQuanLy"));
+        await app.OnUi(() => Shell.Current.GoToAsync("///PageTongHopDonHang"));
+        await app.Until(() => Shell.Current.CurrentPage is PageTongHopDonHang);
+        return await app.OnUi(() => Task.FromResult((PageTongHopDonHang)Shell.Current.CurrentPage));
+    }
+
+    [Fact]
+    public async Task Statistics_count_the_orders_and_refuse_a_reversed_range()
+    {
+        await Order(app, "Thống Kê A", 100000);
+        await Order(app, "Thống Kê B", 50000);
+        var page = await OrdersTab();
+        var all = App.dt.TimKiemDonHang("", null, DateTime.Today.AddDays(-3), DateTime.Today.AddDays(1).AddSeconds(-1));
+        Assert.Equal(all.Count.ToString("N0"), await app.OnUi(() => Task.FromResult(page.Field<Label>("lblTongDonHang").Text)));
+        Assert.Equal($"{all.Sum(x => x.TongTien):N0} đ", await app.OnUi(() => Task.FromResult(page.Field<Label>("lblTongDoanhThu").Text)));
+        Assert.Equal(all.Select(x => x.IdKhachHang).Distinct().Count().ToString("N0"), await app.OnUi(() => Task.FromResult(page.Field<Label>("lblSoKhachHang").Text)));
+
+        var log = app.LogFromNow();
+        await app.OnUi(() =>
+        {
+            page.Field<DatePicker>("dpDenNgay").Date = DateTime.Today.AddDays(-5);
+            page.Field<Button>("btnLocDuLieu").SendClicked();
+        });
+        await app.Until(() => log().Any(l => l.StartsWith("alert")));
+        Assert.Contains("Ngày kết thúc phải lớn hơn ngày bắt đầu", log().First(l => l.StartsWith("alert")));
+    }
+
+    [Fact]
+    public async Task Orders_are_searched_sold_into_saved_and_deleted()
+    {
+        var don = await Order(app, "Khách Bán Hàng", 20000);
+        clsCaiDatBanHang.CoXacNhanSoLuongDonGia = false;
+        var tab = await OrdersTab();
+        await app.OnUi(() => Press(tab.Field<ToolbarItem>("btnQuanLyDonHang")));
+        await app.Until(() => app.CurrentPage is PageQuanLyDonHang);
+        var list = await app.OnUi(() => Task.FromResult((PageQuanLyDonHang)app.CurrentPage));
+        await app.OnUi(() => list.Field<Entry>("txtTimKiem").Text = "Khách Bán");
+        var lw = list.Field<CollectionView>("lwDonHang");
+        await app.Until(() => ((IEnumerable<clsViewDonHang>)lw.ItemsSource).Count() == 1);
+        await app.OnUi(() => { lw.SelectedItems.Add(((IEnumerable<clsViewDonHang>)lw.ItemsSource).Single()); list.Field<Button>("btnBanHang").SendClicked(); });
+        await app.Until(() => app.CurrentPage is PageBanHang);
+
+        var sell = await app.OnUi(() => Task.FromResult((PageBanHang)app.CurrentPage));
+        await app.OnUi(() => sell.Field<Entry>("txtTimKiemMatHang").Text = "mhmd");
+        var items = sell.Field<System.Collections.ObjectModel.ObservableCollection<clsMatHang>>("_danhSachMatHang");
+        await app.Until(() => items.Count == 1);
+        await app.OnUi(() =>
+        {
+            var row = (View)sell.Field<CollectionView>("lvDanhSachMatHang").ItemTemplate.CreateContent();
+            row.BindingContext = items[0];
+            row.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "+").SendClicked();
+        });
+        await app.Until(() => App.dt.LayDanhSachChiTietDonHang(don.id).Single().SoLuong == 2);
+        await app.OnUi(() => Press(sell.Field<ToolbarItem>("btnLuuDonHang")));
+        await app.Until(() => App.dt.LayDonHang(don.id).LanSuaCuoi != null);
+        Assert.Equal(40000, App.dt.LayChiTietDonHang(don.id).TongTien);
+
+        await app.OnUi(() => sell.Navigation.PopAsync());
+        await app.Until(() => app.CurrentPage is PageQuanLyDonHang);
+        await app.OnUi(() => { lw.SelectedItems.Clear(); lw.SelectedItems.Add(((IEnumerable<clsViewDonHang>)lw.ItemsSource).Single()); list.Field<Button>("btnXoa").SendClicked(); });
+        await app.Until(() => App.dt.LayDonHang(don.id) == null);
+        await app.OnUi(() => list.Navigation.PopAsync());
+    }
+
+    [Fact]
+    public async Task A_scanned_order_barcode_changes_the_order_status_and_an_unknown_code_is_reported()
+    {
+        var don = await Order(app, "Khách Quét Mã", 30000);
+        var daGiao = await app.OnUi(() =>
+        {
+            var tt = new clsTrangThaiDonHang { TenTrangThaiDonHang = "ĐÃ GIAO", MauDaiDien = "#00FF00" };
+            App.dt.ThemHoacSuaTrangThaiDonHang(tt);
+            App.lstTrangThaiDonHang.Add(tt);
+            return Task.FromResult(tt);
+        });
+        Preferences.Set("QuetMa_CoChuyenTrangThai", true);
+        Preferences.Set("QuetMa_IdTrangThaiDich", daGiao.id);
+        var tab = await OrdersTab();
+        await app.OnUi(() => Press(tab.Field<ToolbarItem>("btnQuetMaVachDayDon")));
+        await app.Until(() => app.CurrentPage is PageQuetMaVachDonHang);
+        var scan = await app.OnUi(() => Task.FromResult((PageQuetMaVachDonHang)app.CurrentPage));
+        await app.OnUi(() => scan.GetVisualTreeDescendants().OfType<Button>().First().SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.NghiepVu.PageScanBarCode);
+        var camera = await app.OnUi(() => Task.FromResult(app.CurrentPage.Find<Camera.MAUI.CameraView>("cameraView")));
+        await app.Until(() => camera.IsRunning);
+
+        // A frame of the order's CODE_128 barcode, as the camera sees it.
+        var pixels = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.CODE_128, Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 120 } }.Write(don.id.ToString());
+        var rgb = new byte[pixels.Width * pixels.Height * 3];
+        for (int i = 0; i < pixels.Width * pixels.Height; i++) { rgb[3 * i] = pixels.Pixels[4 * i + 2]; rgb[3 * i + 1] = pixels.Pixels[4 * i + 1]; rgb[3 * i + 2] = pixels.Pixels[4 * i]; }
+        await app.OnUi(() => camera.ProcessFrame(rgb, pixels.Width, pixels.Height));
+        await app.Until(() => App.dt.LayDonHang(don.id).IdTrangThaiDonHang == daGiao.id);
+        await app.Until(() => app.CurrentPage is PageQuetMaVachDonHang);
+
+        Assert.Null(await app.OnUi(() => scan.XuLyMaVach("999999")));
+        Assert.Contains(scan.GetVisualTreeDescendants().OfType<Label>(), l => l.Text == "999999: " + AppFixture.Text("DuLieuSai"));
+        Preferences.Set("QuetMa_CoChuyenTrangThai", false);
+        await app.OnUi(() => scan.Navigation.PopAsync());
+    }
+}

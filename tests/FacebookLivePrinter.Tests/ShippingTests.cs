@@ -1,0 +1,71 @@
+using FacebookLivePrinter.Models;
+using FacebookLivePrinter.Pages;
+using FacebookLivePrinter.Pages.NghiepVu.DayDon;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace FacebookLivePrinter.Tests;
+
+[Collection("App")]
+public class ShippingTests(AppFixture app)
+{
+    static void Press(ToolbarItem item) => ((IMenuItemController)item).Activate();
+
+    /// <summary>A ward with GHN's codes, and the default carrier GHN with its main account.</summary>
+    Task<(clsPhuongXa phuong, clsTaiKhoanDayDon taiKhoan)> GhnSetup() => app.OnUi(() =>
+    {
+        var tinh = new clsTinhThanh { Ten = "Tỉnh Thử", TenNganGon = "Thử", TenKhongDau = "tinh thu", Ma = "99", MaGHN = "299", TenJT = "Thử" };
+        App.dt.ThemTinhThanh(tinh);
+        var quan = new clsQuanHuyen { Ten = "Quận Một", TenNganGon = "Một", TenKhongDau = "quan mot", Ma = "991", IdTinhThanh = tinh.id, MaGHN = "1442", TenJT = "Một" };
+        App.dt.ThemQuanHuyen(quan);
+        var phuong = new clsPhuongXa { Ten = "Phường Bến Nghé", TenNganGon = "Bến Nghé", TenKhongDau = "phuong ben nghe", Ma = "9911", IdQuanHuyen = quan.id, MaGHN = "20109", TenJT = "Bến Nghé" };
+        App.dt.ThemPhuongXa(phuong);
+        foreach (var dv in App.lstDonViGiaoHang) { dv.MacDinh = dv.TenRutGon == "GHN"; App.dt.ThemHoacSuaDonViGiaoHang(dv); }
+        var ghn = App.lstDonViGiaoHang.Single(x => x.TenRutGon == "GHN");
+        var tk = new clsTaiKhoanDayDon { IdDonViGiaoHang = ghn.id, Ten = "GHN Shop", TaiKhoanChinh = true,
+            ThongSoJson = JsonConvert.SerializeObject(new clsThongSoGHN { IDShop = 885, TenNguoiGui = "Shop", SDTGui = "0900000000", DiaChiGui = "1 Nguyễn Huệ", MaPhuongGui = "20109", KhoiLuong = 500, ChieuDai = 10, ChieuRong = 10, ChieuCao = 10 }) };
+        App.dt.ThemHoacSuaTaiKhoanDayDon(tk);
+        return Task.FromResult((phuong, tk));
+    });
+
+    [Fact]
+    public async Task An_order_is_pushed_to_the_default_carrier_and_cancelled()
+    {
+        var (phuong, tk) = await GhnSetup();
+        var don = await OrderTests.Order(app, "Khách Giao Hàng", 150000);
+        var noWard = await OrderTests.Order(app, "Khách Giao Hàng Thiếu Phường", 10000);
+        await app.OnUi(() => { var kh = App.dt.LayKhachHang(don.IdKhachHang); kh.IdPhuongXa = phuong.id; App.dt.ThemHoacSuaKhachHang(kh); });
+
+        var list = await app.OnUi(async () => { var p = new PageQuanLyDonHang(); await Shell.Current.Navigation.PushAsync(p); return p; });
+        var lw = list.Field<CollectionView>("lwDonHang");
+        await app.OnUi(() => list.Field<Entry>("txtTimKiem").Text = "Khách Giao Hàng");
+        await app.Until(() => ((IEnumerable<clsViewDonHang>)lw.ItemsSource).Count() == 2);
+        await app.OnUi(() => { foreach (var d in (IEnumerable<clsViewDonHang>)lw.ItemsSource) lw.SelectedItems.Add(d); });
+        app.User.Answers.Enqueue("Đẩy đơn tự động");
+        await app.OnUi(() => list.Field<ImageButton>("btnMenuItem").SendClicked());
+        await app.Until(() => app.CurrentPage is PageDayDonGHN);
+        var day = await app.OnUi(() => Task.FromResult((PageDayDonGHN)app.CurrentPage));
+        Assert.Single(day.Field<List<clsViewDonHang>>("_danhSachDonHangDuDieuKien"));
+        Assert.Equal("Khách hàng chưa có phường/xã", Assert.Single(day.Field<List<(clsViewDonHang, string)>>("_danhSachDonHangKhongDuDieuKien")).Item2);
+
+        int jobs = app.Servers.PrintJobs().Length;
+        await app.OnUi(() => { day.Find<CheckBox>("chkDoiTrangThai").IsChecked = false; day.Find<Button>("btnDayDon").SendClicked(); });
+        await app.Until(() => !string.IsNullOrEmpty(App.dt.LayDonHang(don.id).MaVanDon));
+        var pushed = App.dt.LayDonHang(don.id);
+        var sent = app.Servers.Orders["GHN/" + pushed.MaVanDon];
+        Assert.Equal(("Khách Giao Hàng", "20109", 1442), ((string)sent["to_name"], (string)sent["to_ward_code"], (int)sent["to_district_id"]));
+        Assert.Equal((tk.id, pushed.IdDonViGiaoHang), (pushed.IdTaiKhoanDayDon.Value, App.lstDonViGiaoHang.Single(x => x.TenRutGon == "GHN").id));
+        await app.Until(() => app.Servers.PrintJobs().Length > jobs);   // the label
+        Assert.Null(App.dt.LayDonHang(noWard.id).MaVanDon);
+
+        await app.OnUi(() => day.Navigation.PopAsync());
+        await app.OnUi(() => { list.Field<Entry>("txtTimKiem").Text = ""; list.Field<Entry>("txtTimKiem").Text = "Khách Giao Hàng"; });
+        await app.Until(() => ((IEnumerable<clsViewDonHang>)lw.ItemsSource).Any(x => x.DaDay));
+        await app.OnUi(() => { lw.SelectedItems.Clear(); lw.SelectedItems.Add(((IEnumerable<clsViewDonHang>)lw.ItemsSource).Single(x => x.DaDay)); });
+        app.User.Answers.Enqueue("Hủy đơn đã đẩy");
+        await app.OnUi(() => list.Field<ImageButton>("btnMenuItem").SendClicked());
+        await app.Until(() => App.dt.LayDonHang(don.id).MaVanDon == null);
+        Assert.False(app.Servers.Orders.ContainsKey("GHN/" + pushed.MaVanDon));
+        await app.OnUi(() => list.Navigation.PopAsync());
+    }
+}

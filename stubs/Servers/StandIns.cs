@@ -77,7 +77,17 @@ public sealed class StandIns : IAsyncDisposable
         => Json(new { message, code, data = data is null ? null : JsonSerializer.Serialize(data) }, status);
     static async Task<JsonNode?> Body(HttpRequest r) { try { return await JsonNode.ParseAsync(r.Body); } catch (JsonException) { return null; } }
     string File(string name) => Path.Combine(DataFolder, name);
-    IResult FromFile(string name, string whenMissing) => Results.Text(System.IO.File.Exists(File(name)) ? System.IO.File.ReadAllText(File(name)) : whenMissing, "application/json");
+    /// <summary>A data file: the data folder's own, else the one shipped beside the stand-ins.</summary>
+    IResult FromFile(string name, string whenMissing)
+    {
+        var path = System.IO.File.Exists(File(name)) ? File(name) : Path.Combine(AppContext.BaseDirectory, "data", name);
+        return Results.Text(System.IO.File.Exists(path) ? System.IO.File.ReadAllText(path) : whenMissing, "application/json");
+    }
+
+    /// <summary>Users signed up, by user name: e-mail and password.</summary>
+    public ConcurrentDictionary<string, (string Email, string MatKhau)> Users { get; } = new();
+    /// <summary>Password reset codes issued, by e-mail (sent by mail on the real server).</summary>
+    public ConcurrentDictionary<string, string> ResetCodes { get; } = new();
 
     void Map()
     {
@@ -93,8 +103,33 @@ public sealed class StandIns : IAsyncDisposable
         app.MapPost("/api/DangNhapMobile", () => Refused("Tài khoản cần gia hạn để tiếp tục sử dụng.", -7,
             new { ThongBao = "Tài khoản cần gia hạn để tiếp tục sử dụng.", LinkGiaHan = BaseUrl + "/gia-han", LinkLienHe = BaseUrl + "/lien-he", Token = (string?)null }));
         app.MapMethods("/api/ThongTinThanhVienMobile", ["GET", "POST"], () => Refused("Phiên đăng nhập không hợp lệ.", -1, status: 401));
-        foreach (var path in new[] { "/api/DangKyMobile", "/api/YeuCauMaXacNhanDoiMatKhau", "/api/DatMatKhauMoiMobile" })
-            app.MapPost(path, () => Refused("Máy chủ từ chối yêu cầu.", -1));
+        // Sign-up and password reset are no licence check: kept for real.
+        app.MapPost("/api/DangKyMobile", async (HttpRequest r) =>
+        {
+            var b = await Body(r);
+            string user = (string?)b?["TenDangNhap"] ?? "", email = (string?)b?["Email"] ?? "";
+            if (user == "" || email == "" || string.IsNullOrEmpty((string?)b?["MatKhau"])) return Refused("Thiếu thông tin đăng ký.", -1);
+            if (Users.Values.Any(u => u.Email == email) || !Users.TryAdd(user, (email, (string)b!["MatKhau"]!)))
+                return Refused("Tên đăng nhập hoặc email đã được sử dụng.", -3);
+            return Json("Đăng ký thành công.");
+        });
+        app.MapPost("/api/YeuCauMaXacNhanDoiMatKhau", async (HttpRequest r) =>
+        {
+            var email = (string?)(await Body(r))?["Email"] ?? "";
+            if (!Users.Values.Any(u => u.Email == email)) return Refused("Email chưa được đăng ký.", -4);
+            ResetCodes[email] = Random.Shared.Next(100000, 999999).ToString();
+            return Json("Mã xác nhận đã được gửi tới email.");
+        });
+        app.MapPost("/api/DatMatKhauMoiMobile", async (HttpRequest r) =>
+        {
+            var b = await Body(r);
+            string email = (string?)b?["Email"] ?? "";
+            if (!ResetCodes.TryGetValue(email, out var code) || code != (string?)b?["MaXacNhan"]) return Refused("Mã xác nhận không đúng.", -5);
+            var user = Users.First(u => u.Value.Email == email).Key;
+            Users[user] = (email, (string?)b?["MatKhauMoi"] ?? "");
+            ResetCodes.TryRemove(email, out _);
+            return Json("Đặt mật khẩu mới thành công.");
+        });
         // Renewal and payment: unpaid.
         app.MapMethods("/api/DichVu/TaoQRCodeChuyenKhoanMobile", ["GET", "POST"], () => Refused("Chưa thanh toán.", -2, status: 402));
         app.MapMethods("/api/DichVu/LayDanhSachHinhThucThanhToan", ["GET", "POST"], () => Json(Array.Empty<object>()));

@@ -24,6 +24,11 @@ public class StartTests(AppFixture app)
         Assert.Equal(new[] { "PHÍ SHIP", "TIỀN CỌC" }, App.dt.LayDanhSachTangGiamDonHang().OrderBy(x => x.Loai).Select(x => x.TenKhoangTangGiam));
         Assert.Equal(new[] { "BEST", "GHN", "JT" }, App.dt.LayDanhSachDonViGiaoHang().Select(x => x.TenRutGon).Order());
         Assert.Equal(Enumerable.Range(1, 17), App.dt.LayDanhSachDinhDangIn().Select(x => x.SoThuTu).Order());
+        // the first download of the address list: provinces, districts and wards joined to their parents
+        var hanoi = App.dt.LayDanhSachTinhThanh().Single(x => x.Ten == "Thành phố Hà Nội");
+        var badinh = App.dt.LayDanhSachQuanHuyenTheoTinhThanh(hanoi.id).Single();
+        Assert.Equal(("Quận Ba Đình", "Ba Đình"), (badinh.Ten, badinh.TenNganGon));
+        Assert.Equal(new[] { "Phường Phúc Xá", "Phường Trúc Bạch" }, App.dt.LayDanhSachPhuongXaTheoQuanHuyen(badinh.id).Select(x => x.Ten).Order());
         var before = new[] { SQLiteCount<Models.clsLoaiKhachHang>(), SQLiteCount<Models.clsMatHang>(), SQLiteCount<Models.clsTenMatHang>(),
             SQLiteCount<Models.clsTrangThaiDonHang>(), SQLiteCount<Models.clsTangGiamDonHang>(), SQLiteCount<Models.clsDonViGiaoHang>(), SQLiteCount<Models.clsDinhDangIn>() };
 
@@ -37,6 +42,7 @@ public class StartTests(AppFixture app)
         var after = new[] { SQLiteCount<Models.clsLoaiKhachHang>(), SQLiteCount<Models.clsMatHang>(), SQLiteCount<Models.clsTenMatHang>(),
             SQLiteCount<Models.clsTrangThaiDonHang>(), SQLiteCount<Models.clsTangGiamDonHang>(), SQLiteCount<Models.clsDonViGiaoHang>(), SQLiteCount<Models.clsDinhDangIn>() };
         Assert.Equal(before, after);
+        Assert.Single(app.Servers.Requests, r => r == "POST /api/LayDiaPhuong");   // a start with provinces asks nothing
         Preferences.Remove("token");
     }
 }

@@ -1,0 +1,65 @@
+using FacebookLivePrinter.Pages;
+using FacebookLivePrinter.Pages.TaiKhoan;
+using Xunit;
+
+namespace FacebookLivePrinter.Tests;
+
+[Collection("App")]
+public class AccountTests(AppFixture app)
+{
+    async Task<PageDangNhap> LoginPage()
+    {
+        await app.OnUi(() => Shell.Current.GoToAsync("//PageDangNhap"));
+        await app.Until(() => Shell.Current.CurrentPage is PageDangNhap);
+        return await app.OnUi(() => Task.FromResult((PageDangNhap)Shell.Current.CurrentPage));
+    }
+
+    [Fact]
+    public async Task Sign_up_checks_the_passwords_then_registers_and_fills_the_login()
+    {
+        var login = await LoginPage();
+        await app.OnUi(() => login.Find<Label>("lnkDangKy").Tap());
+        await app.Until(() => app.CurrentPage is PageDangKy);
+        var page = await app.OnUi(() => Task.FromResult((PageDangKy)app.CurrentPage));
+        var log = app.LogFromNow();
+        await app.OnUi(() =>
+        {
+            page.Find<Entry>("txtTenDangNhap").Text = "shopnew";
+            page.Find<Entry>("txtEmail").Text = "shop@new.vn";
+            page.Find<Entry>("txtMatKhau").Text = "abc123";
+            page.Find<Entry>("txtNhacLaiMatKhau").Text = "abc124";
+            page.Find<Button>("btnDangKy").SendClicked();
+        });
+        await app.Until(() => log().Any(l => l.StartsWith("alert")));
+        Assert.Contains(AppFixture.Text("HaiMatKhauKhongKhop"), log()[0]);
+        await app.OnUi(() => { page.Find<Entry>("txtNhacLaiMatKhau").Text = "abc123"; page.Find<Button>("btnDangKy").SendClicked(); });
+        await app.Until(() => app.CurrentPage is PageDangNhap);
+        Assert.Equal(("shop@new.vn", "abc123"), app.Servers.Users["shopnew"]);
+        Assert.Equal("shopnew", await app.OnUi(() => Task.FromResult(login.Find<Entry>("txtTenDangNhap").Text)));
+    }
+
+    [Fact]
+    public async Task A_password_is_reset_with_the_code_the_server_issued()
+    {
+        app.Servers.Users["resetme"] = ("reset@me.vn", "old");
+        var login = await LoginPage();
+        await app.OnUi(() => login.Find<Label>("lnkQuenMatKhau").Tap());
+        await app.Until(() => app.CurrentPage is PageQuenMatKhau);
+        var page = await app.OnUi(() => Task.FromResult((PageQuenMatKhau)app.CurrentPage));
+        await app.OnUi(() => { page.Find<Entry>("txtEmail").Text = "reset@me.vn"; page.Find<Button>("btnGui").SendClicked(); });
+        await app.Until(() => app.CurrentPage is PageDatMatKhauMoi);
+        var moi = await app.OnUi(() => Task.FromResult((PageDatMatKhauMoi)app.CurrentPage));
+        var log = app.LogFromNow();
+        await app.OnUi(() =>
+        {
+            moi.Find<Entry>("txtMaXacNhan").Text = "000000";
+            moi.Find<Entry>("txtMatKhau").Text = moi.Find<Entry>("txtNhacLaiMatKhau").Text = "new-pass";
+            moi.Find<Button>("btnDatlai").SendClicked();
+        });
+        await app.Until(() => log().Any(l => l.StartsWith("alert")));
+        Assert.Contains("Mã xác nhận không đúng.", log()[0]);
+        await app.OnUi(() => { moi.Find<Entry>("txtMaXacNhan").Text = app.Servers.ResetCodes["reset@me.vn"]; moi.Find<Button>("btnDatlai").SendClicked(); });
+        await app.Until(() => app.CurrentPage is PageDangNhap);
+        Assert.Equal("new-pass", app.Servers.Users["resetme"].MatKhau);
+    }
+}

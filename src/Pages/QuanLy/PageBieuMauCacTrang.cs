@@ -64,7 +64,7 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.MatHang
     {
         public event EventHandler<clsMatHang> ThemMatHang;
 
-        public PageThemMatHang() : base(NgonNgu.ThemVietThuong, new clsMatHang { NgayTao = DateTime.Now, DonVi = "cái" }) { }
+        public PageThemMatHang() : base(NgonNgu.ThemVietThuong, new clsMatHang { NgayTao = DateTime.Now, DonVi = "cái", IdLoaiMatHang = App.lstLoaiMatHang.FirstOrDefault()?.id ?? 0 }) { }
 
         protected override void DaLuu() => ThemMatHang?.Invoke(this, MatHang);
     }

@@ -1,0 +1,118 @@
+using FacebookLivePrinter.Models;
+using FacebookLivePrinter.Pages;
+using FacebookLivePrinter.Pages.ThemSuaXoa.MatHang;
+using FacebookLivePrinter.Pages.ThemSuaXoa.NhanKhachHang;
+using FacebookLivePrinter.Pages.ThemSuaXoa.TaiKhoan;
+using Xunit;
+
+namespace FacebookLivePrinter.Tests;
+
+/// <summary>The Quản lý tab's lists.</summary>
+[Collection("App")]
+public class ManagementTests(AppFixture app)
+{
+    /// <summary>Taps the Quản lý tab's entry of the given kind and waits for the page it opens.</summary>
+    async Task<T> Open<T>(int kind) where T : Page
+    {
+        await app.OnUi(() => Shell.Current.GoToAsync("///PageLivestream"));
+        await app.OnUi(() => Shell.Current.GoToAsync("///PageQuanLy"));
+        await app.Until(() => Shell.Current.CurrentPage is PageQuanLy);
+        await app.OnUi(() =>
+        {
+            var lw = Shell.Current.CurrentPage.Find<ListView>("lwQuanLy");
+            var items = ((IEnumerable<clsMenuQuanLy>)lw.ItemsSource).ToList();
+            lw.NotifyRowTapped(items.FindIndex(x => x.TheLoai == kind), null);
+        });
+        await app.Until(() => app.CurrentPage is T);
+        return await app.OnUi(() => Task.FromResult((T)app.CurrentPage));
+    }
+
+    [Fact]
+    public async Task Facebook_accounts_are_added_through_the_sign_in_page_and_deleted()
+    {
+        var page = await Open<PageQuanLyTaiKhoan>(0);
+        await app.OnUi(() => page.Field<Button>("btnThem").SendClicked());
+        await app.Until(() => app.CurrentPage is PageDangNhapFacebook);
+        var dn = await app.OnUi(() => Task.FromResult((PageDangNhapFacebook)app.CurrentPage));
+        await app.OnUi(() =>
+        {
+            var entries = dn.GetVisualTreeDescendants().OfType<Entry>().ToList();
+            entries[0].Text = "Shop Hoa";
+            entries[1].Text = "100077";
+            entries[2].Text = "EAAB-token";
+            dn.Field<Button>("btnLuu").SendClicked();
+        });
+        await app.Until(() => app.CurrentPage is PageQuanLyTaiKhoan);
+        var tk = App.dt.LayDanhSachTaiKhoan().Single(x => x.UserID == "100077");
+        Assert.Equal(("Shop Hoa", "EAAB-token", true), (tk.TenFacebook, tk.Token, tk.SuDung));
+        var lw = page.Field<CollectionView>("lwDanhSach");
+        await app.OnUi(() => { lw.SelectedItem = App.lstTaiKhoan.Single(x => x.id == tk.id); page.Field<Button>("btnXoa").SendClicked(); });
+        await app.Until(() => App.dt.LayDanhSachTaiKhoan().All(x => x.id != tk.id));
+        Assert.DoesNotContain(App.lstTaiKhoan, x => x.id == tk.id);
+        await app.OnUi(() => page.Navigation.PopAsync());
+    }
+
+    [Fact]
+    public async Task Customer_labels_are_added_and_an_empty_name_is_refused()
+    {
+        var page = await Open<PageQuanLyNhanKhachHang>(2);
+        await app.OnUi(() => page.Field<Button>("btnThem").SendClicked());
+        await app.Until(() => app.CurrentPage is PageThemNhanKhachHang);
+        var them = await app.OnUi(() => Task.FromResult((PageThemNhanKhachHang)app.CurrentPage));
+        var log = app.LogFromNow();
+        await app.OnUi(() => them.Find<Button>("btnThem").SendClicked());
+        await app.Until(() => log().Any(l => l.StartsWith("toast")));
+        Assert.Equal("toast: " + AppFixture.Text("VuiLongNhapTenNhanKhachHang"), log()[0]);
+        await app.OnUi(() => { them.Find<Entry>("txtTenNhanKhachHang").Text = "VIP"; them.Find<Button>("btnThem").SendClicked(); });
+        await app.Until(() => app.CurrentPage is PageQuanLyNhanKhachHang);
+        Assert.Contains(App.dt.LayDanhSachNhanKhachHang(), x => x.TenNhan == "VIP");
+        Assert.Equal(App.lstNhanKhachHang.Count.ToString("n0"), await app.OnUi(() => Task.FromResult(page.Field<Label>("lblSoLuong").Text)));
+        await app.OnUi(() => page.Navigation.PopAsync());
+    }
+
+    [Fact]
+    public async Task Customers_are_searched_by_name_number_and_phone()
+    {
+        await OrderTests.Order(app, "Phạm Quỳnh Anh", 1, "0977111222");
+        var page = await Open<PageQuanLyKhachHang>(8);
+        var lw = page.Field<CollectionView>("lwDanhSach");
+        async Task<List<clsViewKhachHang>> Search(string text)
+        {
+            await app.OnUi(() => page.Field<Entry>("txtTimKiem").Text = text);
+            return await app.OnUi(() => Task.FromResult(((IEnumerable<clsViewKhachHang>)lw.ItemsSource).ToList()));
+        }
+        var found = Assert.Single(await Search("quynh anh"));
+        Assert.Equal("Phạm Quỳnh Anh", found.TenKhachHang);
+        Assert.Single(await Search("*0977111"));
+        Assert.Equal(found.id, Assert.Single(await Search("#" + found.So)).id);
+        Assert.Empty(await Search("không có ai"));
+        await app.OnUi(() => page.Navigation.PopAsync());
+    }
+
+    [Fact]
+    public async Task Items_are_added_with_their_code_and_a_missing_code_is_refused()
+    {
+        await app.OnUi(() => Shell.Current.Navigation.PushAsync(new PageQuanLyMatHang()));
+        await app.Until(() => app.CurrentPage is PageQuanLyMatHang);
+        var page = await app.OnUi(() => Task.FromResult((PageQuanLyMatHang)app.CurrentPage));
+        await app.OnUi(() => page.Find<Button>("btnThem").SendClicked());
+        await app.Until(() => app.CurrentPage is PageThemMatHang);
+        var them = await app.OnUi(() => Task.FromResult((PageThemMatHang)app.CurrentPage));
+        var log = app.LogFromNow();
+        await app.OnUi(() => them.Field<Button>("btnLuu").SendClicked());
+        await app.Until(() => log().Any(l => l.StartsWith("toast")));
+        Assert.Equal("toast: " + AppFixture.Text("VuiLongNhapMaMatHang"), log()[0]);
+        await app.OnUi(() =>
+        {
+            var entries = them.GetVisualTreeDescendants().OfType<Entry>().ToList();
+            entries[0].Text = "AO01";
+            entries[1].Text = "Áo thun trắng";
+            entries[5].Text = "120000";   // retail price
+            them.Field<Button>("btnLuu").SendClicked();
+        });
+        await app.Until(() => app.CurrentPage is PageQuanLyMatHang);
+        var mh = App.dt.TimKiemMatHang("ao01").Single();
+        Assert.Equal(("Áo thun trắng", 120000f, "Ao thun trang"), (mh.TenMatHang, mh.GiaBanLe.Value, mh.TenMatHangKhongDau));
+        await app.OnUi(() => page.Navigation.PopAsync());
+    }
+}

@@ -22,6 +22,8 @@ ui.Run(async () =>
     window.ModalPushed += (_, _) => InTrang();
     window.ModalPopped += (_, _) => InTrang();
     InTrang();
-    var stdin = Task.Run(() => { while (Console.In.ReadLine() != null) { } });
+    var quit = new TaskCompletionSource();
+    Phone.Quit = () => quit.TrySetResult();
+    var stdin = Task.WhenAny(Task.Run(() => { while (Console.In.ReadLine() != null) { } }), quit.Task);
     while (!stdin.IsCompleted) { InTrang(); await Task.Delay(200); }
 });

@@ -22,3 +22,12 @@ public sealed class FontNamedSizeService : Microsoft.Maui.Controls.Internals.IFo
     };
 }
 #pragma warning restore CS0612, CS0618
+
+// The application: Application.Current.Quit() reaches the platform as the Terminate command.
+public sealed class StubApplicationHandler() : ElementHandler<IApplication, object>(
+    new PropertyMapper<IApplication, StubApplicationHandler>(),
+    new CommandMapper<IApplication, StubApplicationHandler> { ["Terminate"] = (h, _, _) => h.Quit?.Invoke() })
+{
+    public Action? Quit;
+    protected override object CreatePlatformElement() => new();
+}

@@ -8,6 +8,9 @@ namespace FacebookLivePrinter.Platform;
 /// </summary>
 public static class Phone
 {
+    /// <summary>What the host does when the app quits (the example ends its run).</summary>
+    public static Action? Quit;
+
     public static Window Start(UiLoop ui, Func<MauiApp> createMauiApp, string dataFolder, ScriptedUser user)
     {
         DispatcherProvider.SetCurrent(new HeadlessDispatcherProvider(new HeadlessDispatcher(ui)));
@@ -19,6 +22,11 @@ public static class Phone
         var mauiApp = createMauiApp();
         EssentialsInstaller.InstallAll(dataFolder, user);
         var platform = new HeadlessPlatform { Context = new MauiContext(new HostServices(mauiApp.Services, AlertSubscriptionProxy.Create(user))) };
-        return platform.Start(mauiApp.Services);
+        var window = platform.Start(mauiApp.Services);
+        var app = (Application)window.Parent!;
+        var handler = new StubApplicationHandler { Quit = () => { user.Print("quit"); Quit?.Invoke(); } };
+        handler.SetMauiContext(platform.Context);
+        app.Handler = handler;
+        return window;
     }
 }

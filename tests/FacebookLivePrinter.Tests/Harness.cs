@@ -17,6 +17,7 @@ public sealed class AppFixture : IAsyncLifetime
     public ScriptedUser User { get; } = new();
     public Window Window { get; private set; }
     readonly UiLoop ui = new();
+    public UiLoop Ui => ui;
     readonly TaskCompletionSource stop = new();
     public readonly List<Exception> UiErrors = new();
 

@@ -1,0 +1,70 @@
+using FacebookLivePrinter.Pages;
+using Xunit;
+
+namespace FacebookLivePrinter.Tests;
+
+[Collection("App")]
+public class SettingsTests(AppFixture app)
+{
+    async Task<PageCaiDat> Settings()
+    {
+        await app.OnUi(() => Shell.Current.GoToAsync("///PageQuanLy"));
+        await app.OnUi(() => Shell.Current.GoToAsync("///PageCaiDat"));
+        await app.Until(() => Shell.Current.CurrentPage is PageCaiDat);
+        return await app.OnUi(() => Task.FromResult((PageCaiDat)Shell.Current.CurrentPage));
+    }
+
+    [Fact]
+    public async Task Print_settings_are_saved_and_a_negative_line_count_is_refused()
+    {
+        var page = await Settings();
+        var log = app.LogFromNow();
+        await app.OnUi(() =>
+        {
+            page.Find<Entry>("txtSoDongChenCuoi").Text = "-2";
+            page.Find<Button>("btnLuuCauHinhInAn").SendClicked();
+        });
+        await app.Until(() => log().Any(l => l.StartsWith("alert")));
+        Assert.Contains(AppFixture.Text("SoDongChenCuoiPhaiLonHon0"), log()[0]);
+        Assert.NotEqual(-2, Preferences.Get("intSoDongChenCuoi", 4));
+        await app.OnUi(() =>
+        {
+            page.Find<Entry>("txtSoDongChenCuoi").Text = "6";
+            page.Find<Entry>("txtCodePage").Text = "30";
+            page.Find<Button>("btnLuuCauHinhInAn").SendClicked();
+        });
+        await app.Until(() => App.SoDongChenCuoiKhiIn == 6 && App.CodePage == 30);
+        Assert.Equal((6, 30), (Preferences.Get("intSoDongChenCuoi", 0), Preferences.Get("intCodePage", 0)));
+        await app.OnUi(() => { page.Find<Entry>("txtCodePage").Text = "0"; page.Find<Entry>("txtSoDongChenCuoi").Text = "4"; page.Find<Button>("btnLuuCauHinhInAn").SendClicked(); });
+        await app.Until(() => App.CodePage == 0);
+    }
+
+    [Fact]
+    public async Task The_database_is_backed_up_online_to_the_account_server()
+    {
+        var page = await Settings();
+        var log = app.LogFromNow();
+        await app.OnUi(() => page.Find<Button>("btnSaoLuu").SendClicked());
+        await app.Until(() => log().Any(l => l.StartsWith("toast")));
+        Assert.Equal("toast: " + AppFixture.Text("SaoLuuThanhCong"), log()[0]);
+        var folder = Path.Combine(app.Servers.DataFolder, "backups", App.MaPhanMem);
+        var file = Assert.Single(Directory.GetFiles(folder, "*.db"));
+        Assert.Equal("SQLite format 3", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 15));
+        Assert.Contains(app.Servers.Requests, r => r.StartsWith("POST /api/UploadFileBackup?FileName=DBMain"));
+    }
+
+    [Fact]
+    public async Task Debug_mode_starts_the_troubleshooting_page_and_leaves_it()
+    {
+        var page = await Settings();
+        await app.OnUi(() => page.Find<Button>("btnMoCheDoDebug").SendClicked());
+        await app.Until(() => Preferences.Get("CheDoDebug", false) && app.Log.Contains("quit"));
+        var window = await app.OnUi(() => Task.FromResult(FacebookLivePrinter.Platform.Phone.Start(app.Ui, MauiProgram.CreateMauiApp, app.DataFolder, app.User)));
+        var xuLy = await app.OnUi(() => Task.FromResult(((NavigationPage)window.Page).CurrentPage as PageXuLySuCo));
+        Assert.NotNull(xuLy);
+        await app.OnUi(() => xuLy.Find<Button>("btnQuayLaiCheDoThuong").SendClicked());
+        await app.Until(() => !Preferences.Get("CheDoDebug", true));
+        await app.StartApp();
+        Assert.IsAssignableFrom<Shell>(app.Window.Page);
+    }
+}

@@ -165,6 +165,8 @@ public sealed class StandIns : IAsyncDisposable
 
     void MapFacebook()
     {
+        // A shared (short) link redirects to the post, as Facebook's /share/ links do.
+        app.MapGet("/share/v/{postId}", (string postId) => Results.Redirect($"https://www.facebook.com/watch/?v={postId}"));
         // A comment: { "from": { "id", "name" }, "message" } (id and created_time are set here).
         app.MapPost("/facebook/{postId}/comments", async (string postId, HttpRequest r) =>
         {

@@ -157,4 +157,61 @@ public class LivestreamTests(AppFixture app)
         Assert.Equal("size L", App.dt.LayBinhLuan(comment.id).GhiChu);
         Assert.Contains("size L", App.LayDanhSachGhiChuGanDay(5));
     }
+
+    [Fact]
+    public async Task A_refused_token_switches_to_another_account()
+    {
+        await UnfollowAll();
+        app.Servers.RefusedTokens.Add("token-dead");
+        await Follow("9100004", "token-live");
+        await app.OnUi(() =>
+        {
+            var dead = new clsTaiKhoan { TenFacebook = "Dead", TaiKhoan = "Dead", Token = "token-dead", TaoLuc = DateTime.Now, SuDung = true };
+            App.dt.ThemHoacSuaTaiKhoan(dead);
+            App.lstTaiKhoan.Insert(0, dead);
+            App.lstLanLivestream[0].IdTaiKhoan = dead.id;   // the broadcast reads with the refused account
+            App.dt.ThemHoacSuaLanLivestream(App.lstLanLivestream[0]);
+        });
+        await Comment("9100004", "t1", "Khoa", "đặt B2");
+        var page = await OpenLivestream();
+        var list = page.Field<RangeObservableCollection<clsViewBinhLuan>>("lstBinhLuan");
+        await app.Until(() => list.Any(x => x.NoiDungBinhLuan == "đặt B2"));
+        Assert.Contains(app.Servers.Requests, r => r.Contains("/9100004/") && r.Contains("access_token=token-dead"));
+        Assert.Contains(app.Servers.Requests, r => r.Contains("/9100004/") && r.Contains("access_token=token-live"));
+        await UnfollowAll();
+    }
+
+    [Fact]
+    public async Task A_broadcast_added_from_Them_live_with_a_short_link_is_followed()
+    {
+        await UnfollowAll();
+        await Follow("9100005");   // makes sure an account exists
+        await UnfollowAll();
+        var page = await OpenLivestream();
+        await app.OnUi(() => ((IMenuItemController)page.Field<ToolbarItem>("mnChonLive")).Activate());
+        await app.Until(() => app.CurrentPage is PageQuanLyLanLivestream);
+        var list = await app.OnUi(() => Task.FromResult((PageQuanLyLanLivestream)app.CurrentPage));
+        await app.OnUi(() => list.Field<Button>("btnThem").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.LanLivestream.PageThemLanLivestream);
+        var them = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await Clipboard.Default.SetTextAsync($"{app.Servers.BaseUrl}/share/v/9100006");
+        await app.OnUi(() => them.Find<Button>("btnDan").SendClicked());
+        await app.Until(() => them.Find<Label>("lblPostID").Text == "9100006");
+        await app.OnUi(() => { them.Find<Entry>("txtTen").Text = "Live tối"; them.Find<Button>("btnThem").SendClicked(); });
+        await app.Until(() => app.CurrentPage is PageQuanLyLanLivestream);
+        var lan = App.lstLanLivestream[0];
+        Assert.Equal(("Live tối", "9100006"), (lan.Ten, lan.PostID));
+        await app.OnUi(() =>
+        {
+            var row = (View)list.Field<CollectionView>("lwDanhSach").ItemTemplate.CreateContent();
+            row.BindingContext = lan;
+            row.GetVisualTreeDescendants().OfType<CheckBox>().Single().IsChecked = true;   // "follow this one"
+        });
+        Assert.True(App.dt.LayDanhSachLanLivestream().Single(x => x.id == lan.id).DangChon);
+        await Comment("9100006", "k1", "Kim", "A1");
+        await app.OnUi(() => list.Navigation.PopAsync());
+        var comments = page.Field<RangeObservableCollection<clsViewBinhLuan>>("lstBinhLuan");
+        await app.Until(() => comments.Any(x => x.NoiDungBinhLuan == "A1" && x.IdLanLivestream == lan.id));
+        await UnfollowAll();
+    }
 }

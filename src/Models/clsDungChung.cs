@@ -227,7 +227,7 @@ namespace FacebookLivePrinter.Models
             {
                 new(donVi, 4, 1, true, false, false, 40),
                 new(donHang.MaVanDon, 4, 1, true, false, false, 40),
-                new("#" + donHang.MaDonHang + " - " + donHang.NgayTao.ToString("dd/MM/yyyy HH:mm"), 1, 1, false, false, false, 20),
+                new(donHang.MaDonHang + " - " + donHang.NgayTao.ToString("dd/MM/yyyy HH:mm"), 1, 1, false, false, false, 20),
                 new(donHang.TenKhachHang, 2, 0, true, false, false, 30),
                 new(donHang.SoDienThoaiKhachHang, 2, 0, true, false, false, 30),
                 new(donHang.DiaChiKhachHang, 1, 0, false, false, false, 20),

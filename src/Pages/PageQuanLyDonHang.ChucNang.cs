@@ -54,7 +54,7 @@ public partial class PageQuanLyDonHang
         var chon = DangChon;
         btnSua.IsEnabled = btnBanHang.IsEnabled = chon.Count == 1;
         btnXoa.IsEnabled = chon.Count > 0;
-        lblDangChon.Text = chon.Count == 0 ? "..." : chon.Count == 1 ? "#" + chon[0].MaDonHang + " " + chon[0].TenKhachHang : chon.Count.ToString("n0");
+        lblDangChon.Text = chon.Count == 0 ? "..." : chon.Count == 1 ? chon[0].MaDonHang + " " + chon[0].TenKhachHang : chon.Count.ToString("n0");
     }
 
     private void txtTimKiem_TextChanged(object sender, TextChangedEventArgs e)
@@ -119,7 +119,7 @@ public partial class PageQuanLyDonHang
     {
         var chon = DangChon;
         if (chon.Count == 0) { await mdlGlobals.ThongBaoOK(this, "VuiLongChonDoiTuongCanXoa"); return; }
-        if (!await mdlGlobals.ThongBaoCauHoi(this, mdlGlobals.DaNgonNgu["XoaDoiTuongHaiCham"].ToString() + string.Join(", ", chon.Select(x => "#" + x.MaDonHang))))
+        if (!await mdlGlobals.ThongBaoCauHoi(this, mdlGlobals.DaNgonNgu["XoaDoiTuongHaiCham"].ToString() + string.Join(", ", chon.Select(x => x.MaDonHang))))
             return;
         foreach (var dh in chon)
         {

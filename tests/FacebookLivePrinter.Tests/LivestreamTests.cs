@@ -214,4 +214,34 @@ public class LivestreamTests(AppFixture app)
         await app.Until(() => comments.Any(x => x.NoiDungBinhLuan == "A1" && x.IdLanLivestream == lan.id));
         await UnfollowAll();
     }
+
+    [Fact]
+    public async Task Printing_by_group_prints_one_ticket_a_person_and_cancel_prints_nothing()
+    {
+        var (page, list) = await Broadcast("9100007", ("g1", "An", "A1"), ("g2", "Bảo", "A2"), ("g1", "An", "A3"));
+        async Task Group(bool confirm)
+        {
+            var log = app.LogFromNow();
+            app.User.Answers.Enqueue($"🖨️  {AppFixture.Text("InTheoNhom")}");
+            await app.OnUi(() => ((IMenuItemController)page.Field<ToolbarItem>("mnConext")).Activate());
+            await app.Until(() => log().Contains("popup: PopupChonKieuIn"));
+            await app.OnUi(() =>
+            {
+                var popup = app.CurrentPage.GetVisualTreeDescendants().OfType<Pages.NghiepVu.PopupChonKieuIn>().Single();
+                popup.Find<RadioButton>("rdoInChu").IsChecked = true;
+                popup.Find<Button>(confirm ? "btnXacNhan" : "btnHuy").SendClicked();
+            });
+        }
+        int jobs = app.Servers.PrintJobs().Length;
+        await Group(confirm: false);
+        await Task.Delay(500);
+        Assert.Equal(jobs, app.Servers.PrintJobs().Length);
+        await Group(confirm: true);
+        await app.Until(() => app.Servers.PrintJobs().Length == jobs + 2);
+        await Task.Delay(200);
+        var tickets = app.Servers.PrintJobs().Skip(jobs).Select(f => System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(f))).ToList();
+        Assert.Single(tickets, t => t.Contains(" A1") && t.Contains(" A3") && t.Contains("2 / 0"));
+        Assert.Single(tickets, t => t.Contains(" A2") && !t.Contains(" A1"));
+        await UnfollowAll();
+    }
 }

@@ -108,4 +108,26 @@ public class PrintingTests(AppFixture app)
         try { Assert.NotNull(await Task.Run(() => clsDungChung.InBinhLuan(BinhLuan))); }
         finally { App.PortMayIn = port; }
     }
+
+    [Fact]
+    public async Task An_order_prints_its_number_customer_lines_and_total()
+    {
+        var don = await OrderTests.Order(app, "Khách In Đơn", 75000);
+        await app.OnUi(() => App.InTheoAnh = false);
+        var list = await app.OnUi(async () => { var p = new PageQuanLyDonHang(); await Shell.Current.Navigation.PushAsync(p); return p; });
+        var lw = list.Field<CollectionView>("lwDonHang");
+        await app.OnUi(() => list.Field<Entry>("txtTimKiem").Text = "Khách In Đơn");
+        await app.Until(() => ((IEnumerable<clsViewDonHang>)lw.ItemsSource).Count() == 1);
+        await app.OnUi(() => lw.SelectedItems.Add(((IEnumerable<clsViewDonHang>)lw.ItemsSource).Single()));
+        int jobs = app.Servers.PrintJobs().Length;
+        app.User.Answers.Enqueue(AppFixture.Text("InDonHang") + " (" + AppFixture.Text("ChonTatCa") + ")");
+        await app.OnUi(() => list.Field<ImageButton>("btnMenuItem").SendClicked());
+        var text = Encoding.Latin1.GetString(await NextJob(jobs));
+        var dh = App.dt.LayChiTietDonHang(don.id);
+        Assert.Contains(dh.MaDonHang, text);
+        Assert.Contains("Khach In Don", text);
+        Assert.Contains($"1 x {75000:N0} = {75000:N0}", text);
+        Assert.Contains($"{dh.TongTien:N0}", text);
+        await app.OnUi(() => list.Navigation.PopAsync());
+    }
 }

@@ -112,7 +112,7 @@ namespace FacebookLivePrinter.Pages.NghiepVu.BanHang
             var dongs = new List<clsDungChung.DongIn>();
             void Them(string chu, bool dam = false, int canh = 0, int size = 1) { if (!string.IsNullOrEmpty(chu)) dongs.Add(new(chu, size, canh, dam, false, false, size > 1 ? 30 : 20)); }
             if (dh == null) return dongs;
-            Them("#" + dh.MaDonHang, true, 1, 4);
+            Them(dh.MaDonHang, true, 1, 4);
             Them(dh.NgayTao.ToString("dd/MM/yyyy HH:mm"), false, 1);
             Them(dh.TenKhachHang, true);
             Them(dh.SoDienThoaiKhachHang);
@@ -198,7 +198,7 @@ namespace FacebookLivePrinter.Pages.NghiepVu.BanHang
                 Ghi($"{ma}: {mdlGlobals.DaNgonNgu["DuLieuSai"]}", Colors.Red);
                 return null;
             }
-            var ketQua = new List<string> { "#" + dh.MaDonHang };
+            var ketQua = new List<string> { dh.MaDonHang };
             if (tacVu.CoChuyenTrangThai && tacVu.IdTrangThaiDich > 0)
             {
                 dh.IdTrangThaiDonHang = tacVu.IdTrangThaiDich;

@@ -514,8 +514,7 @@ public partial class App : Application
 			lstLoaiKhachHang = new ObservableCollection<clsLoaiKhachHang>(dt.LayDanhSachLoaiKhachHang());
 			lstNhanKhachHang = new ObservableCollection<clsNhanKhachHang>(dt.LayDanhSachNhanKhachHang());
 			lstDonViGiaoHang = new ObservableCollection<clsDonViGiaoHang>(dt.LayDanhSachDonViGiaoHang());
-			// lstTinhThanh is not refilled after the download, so it stays empty for the rest of
-			// this session.
+			// Refilled after the first download below.
 			lstTinhThanh = dt.LayDanhSachTinhThanh();
 			lstTrangThaiDonHang = new RangeObservableCollection<clsTrangThaiDonHang>();
 			lstTrangThaiDonHang.AddRange(dt.LayDanhSachTrangThaiDonHang());
@@ -581,6 +580,7 @@ public partial class App : Application
 							}
 						}
 					}
+					lstTinhThanh = dt.LayDanhSachTinhThanh();
 				}
 
 			}

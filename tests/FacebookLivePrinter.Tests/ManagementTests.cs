@@ -115,4 +115,30 @@ public class ManagementTests(AppFixture app)
         Assert.Equal(("Áo thun trắng", 120000f, "Ao thun trang"), (mh.TenMatHang, mh.GiaBanLe.Value, mh.TenMatHangKhongDau));
         await app.OnUi(() => page.Navigation.PopAsync());
     }
+
+    [Fact]
+    public async Task A_nick_opens_its_comments_with_search()
+    {
+        var nick = await app.OnUi(() =>
+        {
+            var n = new clsNick { Ten = "Mai Lan", Nick = "mailan", UID = "n-mailan", TaoLuc = DateTime.Now, ThemLuc = DateTime.Now };
+            App.dt.ThemHoacSuaNick(n);
+            var lan = new clsLanLivestream { So = 77, Link = "https://www.facebook.com/shop/videos/1", TaoLuc = DateTime.Now };
+            App.dt.ThemHoacSuaLanLivestream(lan);
+            foreach (var (noiDung, id) in new[] { ("Áo xanh A1", "x1"), ("Quần đen Q2", "x2") })
+                App.dt.ThemBinhLuan(new clsBinhLuan { IDChat = id, NoiDungBinhLuan = noiDung, IdNick = n.id, IdLanLivestream = lan.id, BinhLuanLuc = DateTime.Now });
+            return Task.FromResult(n);
+        });
+        var page = await Open<PageQuanLyNick>(9);
+        await app.OnUi(() => page.Field<Entry>("txtTimKiem").Text = "@mailan");
+        var lw = page.Field<CollectionView>("lwDanhSach");
+        await app.OnUi(() => { lw.SelectedItem = ((IEnumerable<clsNick>)lw.ItemsSource).Single(); page.Field<Button>("btnSua").SendClicked(); });
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.Nick.PageDanhSachBinhLuan);
+        var ds = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        Assert.Equal(("Mai Lan", "2", "1"), await app.OnUi(() => Task.FromResult((ds.Field<Label>("lblTenFacebook").Text, ds.Field<Label>("lblSoLuong").Text, ds.Field<Label>("lblSoLanLivestream").Text))));
+        await app.OnUi(() => ds.Field<Entry>("txtTimKiem").Text = "quần");
+        await app.Until(() => ds.Field<Label>("lblSoLuong").Text == "1");
+        await app.OnUi(() => ds.Navigation.PopAsync());
+        await app.OnUi(() => page.Navigation.PopAsync());
+    }
 }

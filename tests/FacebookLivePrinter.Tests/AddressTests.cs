@@ -1,0 +1,35 @@
+using FacebookLivePrinter.Models;
+using FacebookLivePrinter.Pages.ThemSuaXoa.KhachHang;
+using FacebookLivePrinter.Pages.ThemSuaXoa.KhachHang.TimKiemDiaPhuong;
+using Xunit;
+
+namespace FacebookLivePrinter.Tests;
+
+[Collection("App")]
+public class AddressTests(AppFixture app)
+{
+    [Fact]
+    public async Task A_ward_found_without_accents_goes_back_to_the_customer()
+    {
+        var don = await OrderTests.Order(app, "Khách Địa Chỉ", 1);
+        var khach = await app.OnUi(() => Task.FromResult(App.dt.LayKhachHang(don.IdKhachHang)));
+        var page = await app.OnUi(async () => { var p = new PageSuaKhachHang(khach); await Shell.Current.Navigation.PushAsync(p); return p; });
+        await app.OnUi(() => page.Find<Button>("btnChonNhanhDiaPhuong").SendClicked());
+        await app.Until(() => app.CurrentPage is PageTimKiemDiaPhuong);
+        var tim = await app.OnUi(() => Task.FromResult((PageTimKiemDiaPhuong)app.CurrentPage));
+        await app.OnUi(() => { tim.Find<Entry>("entryDiaChiChiTiet").Text = "5 Hàng Bông"; tim.Find<Entry>("entrySearch").Text = "Z truc bach"; });
+        var cv = tim.Find<CollectionView>("collectionView");
+        await app.Until(() => ((IEnumerable<clsPhuongXa>)cv.ItemsSource).Count() == 1, 5000);
+        await app.OnUi(() => { tim.Find<Switch>("swNoi").IsToggled = true; cv.SelectedItem = ((IEnumerable<clsPhuongXa>)cv.ItemsSource).Single(); });
+        await app.Until(() => app.CurrentPage is PageSuaKhachHang);
+        Assert.Equal("Phường Trúc Bạch", await app.OnUi(() => Task.FromResult(((clsPhuongXa)page.Find<Picker>("pickerPhuongXa").SelectedItem).Ten)));
+        Assert.Equal("Quận Ba Đình", await app.OnUi(() => Task.FromResult(((clsQuanHuyen)page.Find<Picker>("pickerQuanHuyen").SelectedItem).Ten)));
+        Assert.Equal("5 Hàng Bông, Phường Trúc Bạch, Quận Ba Đình, Thành phố Hà Nội", await app.OnUi(() => Task.FromResult(page.Find<Editor>("txtDiaChi").Text)));
+        Assert.True(Preferences.Get("LuonNoiDiaPhuong", false));
+        await app.OnUi(() => page.Find<Button>("btnThem").SendClicked());
+        await app.Until(() => App.dt.LayKhachHang(khach.id).IdPhuongXa != null);
+        Assert.Equal("Phường Trúc Bạch", App.dt.LayPhuongXa(App.dt.LayKhachHang(khach.id).IdPhuongXa.Value).Ten);
+        Preferences.Set("LuonNoiDiaPhuong", false);
+        App.LuonNoiDiaPhuong = false;
+    }
+}

@@ -62,4 +62,25 @@ public class AccountTests(AppFixture app)
         await app.Until(() => app.CurrentPage is PageDangNhap);
         Assert.Equal("new-pass", app.Servers.Users["resetme"].MatKhau);
     }
+
+    [Fact]
+    public async Task The_information_tab_is_refused_membership_and_offers_an_update()
+    {
+        await app.OnUi(() => { App.Token = "member-token"; });
+        var log = app.LogFromNow();
+        await app.OnUi(() => Shell.Current.GoToAsync("///PageThongTin"));
+        await app.Until(() => log().Any(l => l.StartsWith("alert")) && app.CurrentPage is PageDangNhap);
+        Assert.Contains("Phiên đăng nhập không hợp lệ.", log().First(l => l.StartsWith("alert")));
+        Assert.Contains(app.Servers.Requests, r => r.StartsWith("GET /api/ThongTinThanhVienMobile") );
+
+        var thongTin = await app.OnUi(() => Task.FromResult((Shell.Current.CurrentItem.CurrentItem.CurrentItem as IShellContentController).GetOrCreateContent()));
+        File.WriteAllText(Path.Combine(app.Servers.DataFolder, "CheckUpdate.json"),
+            Newtonsoft.Json.JsonConvert.SerializeObject(new { OldVersion = "1.0.0", NewVersion = "9.9.9", UpdateContent = "Sửa lỗi in", UpdateDate = DateTime.Today, ProductCode = App.MaPhanMem }));
+        log = app.LogFromNow();
+        await app.OnUi(() => thongTin.Find<Label>("lblKiemTraPhienBanMoi").Tap());
+        await app.Until(() => log().Contains("popup: PopupThongBaoCapNhat"));
+        File.Delete(Path.Combine(app.Servers.DataFolder, "CheckUpdate.json"));
+        await app.OnUi(() => app.CurrentPage.GetVisualTreeDescendants().OfType<Pages.NghiepVu.PopupThongBaoCapNhat>().Single().CloseAsync());
+        await app.OnUi(() => { App.Token = null; });
+    }
 }

@@ -67,4 +67,28 @@ public class SettingsTests(AppFixture app)
         await app.StartApp();
         Assert.IsAssignableFrom<Shell>(app.Window.Page);
     }
+
+    [Fact]
+    public async Task The_sql_console_shows_a_select_runs_an_update_and_reports_a_wrong_statement()
+    {
+        var page = await Settings();
+        await app.OnUi(() => page.Find<Button>("btnThucThiTruyVan").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.NghiepVu.CaiDat.PageThucThiTruyVan);
+        var sql = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        var run = sql.GetVisualTreeDescendants().OfType<Button>().First();
+        async Task<string> Run(string query)
+        {
+            var alerts = app.LogFromNow();
+            await app.OnUi(() => { sql.Find<Editor>("editorResult").Text = ""; sql.Find<Editor>("editorQuery").Text = query; run.SendClicked(); });
+            await app.Until(() => sql.Find<Editor>("editorResult").Text is { Length: > 0 } t && !t.StartsWith("⏳") || alerts().Any(l => l.StartsWith("alert")));
+            return await app.OnUi(() => Task.FromResult(sql.Find<Editor>("editorResult").Text));
+        }
+        Assert.Contains("PHÍ SHIP", await Run("SELECT TenKhoangTangGiam FROM tbTangGiamDonHang ORDER BY Loai"));
+        await Run("UPDATE tbTangGiamDonHang SET MoTa = 'sửa bằng SQL' WHERE Loai = 1");
+        Assert.Equal("sửa bằng SQL", App.dt.LayDanhSachTangGiamDonHang().Single(x => x.Loai == 1).MoTa);
+        var log = app.LogFromNow();
+        await Run("SELECT * FROM khong_co_bang");
+        Assert.Contains(log(), l => l.StartsWith("alert") && l.Contains("no such table: khong_co_bang"));
+        await app.OnUi(() => sql.Navigation.PopAsync());
+    }
 }

@@ -32,4 +32,24 @@ public class AddressTests(AppFixture app)
         Preferences.Set("LuonNoiDiaPhuong", false);
         App.LuonNoiDiaPhuong = false;
     }
+
+    [Fact]
+    public async Task Sync_updates_and_adds_the_standard_addresses()
+    {
+        var list = await app.OnUi(async () => { var p = new Pages.PageQuanLyTinhThanh(); await Shell.Current.Navigation.PushAsync(p); return p; });
+        var page = await app.OnUi(async () => { var p = new Pages.ThemSuaXoa.TinhThanh.PageDongBoDiaPhuong(); await list.Navigation.PushAsync(p); return p; });
+        await app.OnUi(() =>
+        {
+            var cmb = page.Find<Picker>("cmbTinhThanh");
+            cmb.SelectedItem = ((IEnumerable<clsTinhThanh>)cmb.ItemsSource).First(x => x.id == 0);   // all provinces
+            page.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "Đồng bộ từ máy chủ").SendClicked();
+        });
+        await app.Until(() => App.dt.LayDanhSachPhuongXa().Any(x => x.Ten == "Phường Điện Biên"));
+        var phucXa = App.dt.LayDanhSachPhuongXa().Single(x => x.Ten == "Phường Phúc Xá");
+        Assert.Equal(("1A0101", "Phúc Xá"), (phucXa.MaGHN, phucXa.TenJT));
+        Assert.Equal("1484", App.dt.LayQuanHuyen(phucXa.IdQuanHuyen).MaGHN);
+        Assert.Contains(app.Servers.Requests, r => r == "GET /api/LayDiaPhuongChuan");
+        await app.OnUi(() => page.Navigation.PopAsync());
+        await app.OnUi(() => list.Navigation.PopAsync());
+    }
 }

@@ -277,7 +277,7 @@ public partial class PageDongBoDiaPhuong : ContentPage
 			// The whole standard province, district and ward tree comes back in one response.
 			// Filtering by province happens locally, so syncing one province still downloads
 			// everything.
-			clsKetQua ketQua = await mdlGlobals.ThucHienRequest(App.Token, "/LayDiaPhuongChuan", null, "GET", false);
+			clsKetQua ketQua = await mdlGlobals.ThucHienRequest(App.Token, "LayDiaPhuongChuan", null, "GET", false);
 
 			if (ketQua.ThanhCong)
 			{

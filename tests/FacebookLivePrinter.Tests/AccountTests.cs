@@ -83,4 +83,19 @@ public class AccountTests(AppFixture app)
         await app.OnUi(() => app.CurrentPage.GetVisualTreeDescendants().OfType<Pages.NghiepVu.PopupThongBaoCapNhat>().Single().CloseAsync());
         await app.OnUi(() => { App.Token = null; });
     }
+
+    [Fact]
+    public async Task The_login_language_radios_switch_the_texts_and_are_saved()
+    {
+        var login = await LoginPage();
+        var culture = await app.OnUi(() => Task.FromResult(System.Globalization.CultureInfo.CurrentCulture));
+        await app.OnUi(() => login.Find<RadioButton>("rdoTiengAnh").IsChecked = true);
+        Assert.Equal("Sign in", await app.OnUi(() => Task.FromResult(login.Find<Button>("btnDangNhap").Text)));
+        Assert.Equal("en-US", Preferences.Get("NgonNguQuocGia", ""));
+        Assert.Equal("Please enter password", AppFixture.Text("VuiLongNhapMatKhau"));
+        await app.OnUi(() => login.Find<RadioButton>("rdoTiengViet").IsChecked = true);
+        Assert.Equal("Đăng nhập", await app.OnUi(() => Task.FromResult(login.Find<Button>("btnDangNhap").Text)));
+        Assert.Equal("vi-VN", Preferences.Get("NgonNguQuocGia", ""));
+        await app.OnUi(() => { System.Globalization.CultureInfo.CurrentCulture = culture; Models.mdlGlobals.DaNgonNgu.SetCulture(culture); });
+    }
 }

@@ -68,4 +68,35 @@ public class ShippingTests(AppFixture app)
         Assert.False(app.Servers.Orders.ContainsKey("GHN/" + pushed.MaVanDon));
         await app.OnUi(() => list.Navigation.PopAsync());
     }
+
+    [Fact]
+    public async Task A_shipping_account_is_added_with_its_GHN_settings()
+    {
+        var ghn = App.lstDonViGiaoHang.Single(x => x.TenRutGon == "GHN");
+        var them = await app.OnUi(async () => { var p = new Pages.ThemSuaXoa.TaiKhoanDayDon.PageThemTaiKhoanDayDon(ghn); await Shell.Current.Navigation.PushAsync(p); return p; });
+        await app.OnUi(() => them.Find<Button>("btnCaiDatThongSo").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.TaiKhoanDayDon.PageCaiDatThongSoGiaoHangNhanh);
+        var caiDat = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        Entry Setting(string name)   // the entry under the setting's label
+        {
+            var label = caiDat.GetVisualTreeDescendants().OfType<Label>().Single(l => l.Text == name);
+            var layout = (Layout)label.Parent;
+            return (Entry)layout.Children[layout.IndexOf(label) + 1];
+        }
+        await app.OnUi(() =>
+        {
+            Setting("IDShop").Text = "4242";
+            Setting("TenNguoiGui").Text = "Shop Hoa";
+            Setting("KhoiLuong").Text = "abc";
+            caiDat.Field<Button>("btnLuu").SendClicked();
+        });
+        await app.Until(() => app.Log.Last().StartsWith("toast"));   // a number field with letters is refused
+        Assert.IsType<Pages.ThemSuaXoa.TaiKhoanDayDon.PageCaiDatThongSoGiaoHangNhanh>(app.CurrentPage);
+        await app.OnUi(() => { Setting("KhoiLuong").Text = "300"; caiDat.Field<Button>("btnLuu").SendClicked(); });
+        await app.Until(() => app.CurrentPage == them);
+        await app.OnUi(() => { them.Find<Entry>("txtTenTaiKhoan").Text = "GHN Hoa"; them.Find<Button>("btnThem").SendClicked(); });
+        await app.Until(() => App.dt.LayDanhSachTaiKhoanDayDon().Any(x => x.Ten == "GHN Hoa"));
+        var thongSo = App.dt.LayDanhSachTaiKhoanDayDon().Single(x => x.Ten == "GHN Hoa").ThongSoGHN;
+        Assert.Equal((4242, "Shop Hoa", 300), (thongSo.IDShop, thongSo.TenNguoiGui, thongSo.KhoiLuong));
+    }
 }

@@ -100,6 +100,15 @@ public static class PageExtensions
             ?? throw new InvalidOperationException($"{name} not found on {page.GetType().Name}");
     }
 
+    /// <summary>What the camera sees when held over a barcode: 24-bit RGB pixels.</summary>
+    public static (byte[] rgb, int width, int height) Frame(ZXing.BarcodeFormat format, string text, int width, int height)
+    {
+        var pixels = new ZXing.BarcodeWriterPixelData { Format = format, Options = new ZXing.Common.EncodingOptions { Width = width, Height = height } }.Write(text);
+        var rgb = new byte[pixels.Width * pixels.Height * 3];
+        for (int i = 0; i < pixels.Width * pixels.Height; i++) { rgb[3 * i] = pixels.Pixels[4 * i + 2]; rgb[3 * i + 1] = pixels.Pixels[4 * i + 1]; rgb[3 * i + 2] = pixels.Pixels[4 * i]; }
+        return (rgb, pixels.Width, pixels.Height);
+    }
+
     /// <summary>Taps the view as a finger does: its tap gesture recognizer fires.</summary>
     public static void Tap(this View view)
     {

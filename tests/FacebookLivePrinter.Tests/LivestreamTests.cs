@@ -244,4 +244,20 @@ public class LivestreamTests(AppFixture app)
         Assert.Single(tickets, t => t.Contains(" A2") && !t.Contains(" A1"));
         await UnfollowAll();
     }
+
+    [Fact]
+    public async Task A_scanned_Facebook_QR_code_searches_for_the_nick()
+    {
+        var (page, list) = await Broadcast("9100008", ("qr1", "Quyên", "A5"), ("qr2", "Sơn", "A6"));
+        await app.OnUi(() => page.Field<ImageButton>("btnQuetQRCode").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.NghiepVu.PageScanQRCode);
+        var camera = await app.OnUi(() => Task.FromResult(app.CurrentPage.Find<Camera.MAUI.CameraView>("cameraView")));
+        await app.Until(() => camera.IsRunning);
+        var (rgb, w, h) = PageExtensions.Frame(ZXing.BarcodeFormat.QR_CODE, "https://Facebook.com/@qr2", 300, 300);
+        await app.OnUi(() => camera.ProcessFrame(rgb, w, h));
+        await app.Until(() => app.CurrentPage is PageLivestream && page.Field<Entry>("txtTimKiem").Text == "@qr2");
+        await app.Until(() => list.Count == 1 && list[0].NoiDungBinhLuan == "A6");
+        await app.OnUi(() => page.Field<Entry>("txtTimKiem").Text = "");
+        await UnfollowAll();
+    }
 }

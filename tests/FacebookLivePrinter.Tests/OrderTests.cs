@@ -112,10 +112,8 @@ public class OrderTests(AppFixture app)
         await app.Until(() => camera.IsRunning);
 
         // A frame of the order's CODE_128 barcode, as the camera sees it.
-        var pixels = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.CODE_128, Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 120 } }.Write(don.id.ToString());
-        var rgb = new byte[pixels.Width * pixels.Height * 3];
-        for (int i = 0; i < pixels.Width * pixels.Height; i++) { rgb[3 * i] = pixels.Pixels[4 * i + 2]; rgb[3 * i + 1] = pixels.Pixels[4 * i + 1]; rgb[3 * i + 2] = pixels.Pixels[4 * i]; }
-        await app.OnUi(() => camera.ProcessFrame(rgb, pixels.Width, pixels.Height));
+        var (rgb, w, h) = PageExtensions.Frame(ZXing.BarcodeFormat.CODE_128, don.id.ToString(), 400, 120);
+        await app.OnUi(() => camera.ProcessFrame(rgb, w, h));
         await app.Until(() => App.dt.LayDonHang(don.id).IdTrangThaiDonHang == daGiao.id);
         await app.Until(() => app.CurrentPage is PageQuetMaVachDonHang);
 

@@ -7,17 +7,10 @@ namespace FacebookLivePrinter.Tests;
 [Collection("App")]
 public class AccountTests(AppFixture app)
 {
-    async Task<PageDangNhap> LoginPage()
-    {
-        await app.OnUi(() => Shell.Current.GoToAsync("//PageDangNhap"));
-        await app.Until(() => Shell.Current.CurrentPage is PageDangNhap);
-        return await app.OnUi(() => Task.FromResult((PageDangNhap)Shell.Current.CurrentPage));
-    }
-
     [Fact]
     public async Task Sign_up_checks_the_passwords_then_registers_and_fills_the_login()
     {
-        var login = await LoginPage();
+        var login = await app.LoginPage();
         await app.OnUi(() => login.Find<Label>("lnkDangKy").Tap());
         await app.Until(() => app.CurrentPage is PageDangKy);
         var page = await app.OnUi(() => Task.FromResult((PageDangKy)app.CurrentPage));
@@ -42,7 +35,7 @@ public class AccountTests(AppFixture app)
     public async Task A_password_is_reset_with_the_code_the_server_issued()
     {
         app.Servers.Users["resetme"] = ("reset@me.vn", "old");
-        var login = await LoginPage();
+        var login = await app.LoginPage();
         await app.OnUi(() => login.Find<Label>("lnkQuenMatKhau").Tap());
         await app.Until(() => app.CurrentPage is PageQuenMatKhau);
         var page = await app.OnUi(() => Task.FromResult((PageQuenMatKhau)app.CurrentPage));
@@ -87,7 +80,7 @@ public class AccountTests(AppFixture app)
     [Fact]
     public async Task The_login_language_radios_switch_the_texts_and_are_saved()
     {
-        var login = await LoginPage();
+        var login = await app.LoginPage();
         var culture = await app.OnUi(() => Task.FromResult(System.Globalization.CultureInfo.CurrentCulture));
         await app.OnUi(() => login.Find<RadioButton>("rdoTiengAnh").IsChecked = true);
         Assert.Equal("Sign in", await app.OnUi(() => Task.FromResult(login.Find<Button>("btnDangNhap").Text)));

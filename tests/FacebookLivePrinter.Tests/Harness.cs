@@ -77,6 +77,14 @@ public sealed class AppFixture : IAsyncLifetime
         return () => Log.Skip(start).ToArray();
     }
 
+    /// <summary>Goes to the login page, as the app does when it has no sign-in.</summary>
+    public async Task<Pages.PageDangNhap> LoginPage()
+    {
+        await OnUi(() => Shell.Current.GoToAsync("//PageDangNhap"));
+        await Until(() => Shell.Current.CurrentPage is Pages.PageDangNhap);
+        return await OnUi(() => Task.FromResult((Pages.PageDangNhap)Shell.Current.CurrentPage));
+    }
+
     public Page CurrentPage => Window.Navigation.ModalStack.LastOrDefault() ?? Shell.Current.CurrentPage;
 
     public static string Text(string key) => Models.mdlGlobals.DaNgonNgu[key].ToString();

@@ -6,19 +6,12 @@ namespace FacebookLivePrinter.Tests;
 [Collection("App")]
 public class LoginTests(AppFixture app)
 {
-    async Task<PageDangNhap> LoginPage()
-    {
-        await app.OnUi(() => Shell.Current.GoToAsync("//PageDangNhap"));
-        await app.Until(() => Shell.Current.CurrentPage is PageDangNhap);
-        return await app.OnUi(() => Task.FromResult((PageDangNhap)Shell.Current.CurrentPage));
-    }
-
     [Theory]
     [InlineData("", "secret", "VuiLongNhapTenDangNhapHoacEmail")]
     [InlineData("shop", "", "VuiLongNhapMatKhau")]
     public async Task An_empty_field_is_asked_for(string user, string password, string message)
     {
-        var page = await LoginPage();
+        var page = await app.LoginPage();
         var log = app.LogFromNow();
         int requests = app.Servers.Requests.Count;
         await app.OnUi(() =>
@@ -35,7 +28,7 @@ public class LoginTests(AppFixture app)
     [Fact]
     public async Task The_account_server_refuses_sign_in_and_asks_for_renewal()
     {
-        var page = await LoginPage();
+        var page = await app.LoginPage();
         var log = app.LogFromNow();
         await app.OnUi(() =>
         {

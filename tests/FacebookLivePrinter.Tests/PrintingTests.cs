@@ -130,4 +130,25 @@ public class PrintingTests(AppFixture app)
         Assert.Contains($"{dh.TongTien:N0}", text);
         await app.OnUi(() => list.Navigation.PopAsync());
     }
+
+    [Fact]
+    public async Task Moving_a_print_format_up_changes_the_next_print()
+    {
+        await app.OnUi(() => Shell.Current.GoToAsync("///PageQuanLy"));
+        await app.OnUi(() => Shell.Current.GoToAsync("///PageCaiDat"));
+        await app.Until(() => Shell.Current.CurrentPage is PageCaiDat);
+        await app.OnUi(() => Shell.Current.CurrentPage.Find<Button>("btnQuanLyDinhDangIn").SendClicked());
+        await app.Until(() => app.CurrentPage is PageQuanLyDinhDangIn);
+        var page = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        var lw = page.Find<CollectionView>("lwDinhDangIn");
+        await app.OnUi(() => { App.InTheoAnh = false; App.BoDauKhiIn = true; lw.SelectedItem = App.lstDinhDangIn.Single(x => x.MaNoiDungIn == 9); page.Find<Button>("btnLen").SendClicked(); });
+        Assert.True(App.dt.LayDanhSachDinhDangIn().Single(x => x.MaNoiDungIn == 9).SoThuTu < App.dt.LayDanhSachDinhDangIn().Single(x => x.MaNoiDungIn == 8).SoThuTu);
+        int jobs = app.Servers.PrintJobs().Length;
+        Assert.Null(await Task.Run(() => clsDungChung.InBinhLuan(BinhLuan)));
+        var text = Encoding.Latin1.GetString(await NextJob(jobs));
+        Assert.True(text.IndexOf("\0A12\n") < text.IndexOf("Chot ao do A12"));
+        await app.OnUi(() => { lw.SelectedItem = App.lstDinhDangIn.Single(x => x.MaNoiDungIn == 9); page.Find<Button>("btnXuong").SendClicked(); });
+        Assert.True(App.dt.LayDanhSachDinhDangIn().Single(x => x.MaNoiDungIn == 9).SoThuTu > App.dt.LayDanhSachDinhDangIn().Single(x => x.MaNoiDungIn == 8).SoThuTu);
+        await app.OnUi(() => page.Navigation.PopAsync());
+    }
 }

@@ -260,4 +260,22 @@ public class LivestreamTests(AppFixture app)
         await app.OnUi(() => page.Field<Entry>("txtTimKiem").Text = "");
         await UnfollowAll();
     }
+
+    [Fact]
+    public async Task The_log_popup_copies_and_clears_the_page_log()
+    {
+        var (page, _) = await Broadcast("9100009", ("l1", "Lý", "A1"));
+        var log = app.LogFromNow();
+        await app.OnUi(() => ((IMenuItemController)page.Field<ToolbarItem>("mnXemLog")).Activate());
+        await app.Until(() => log().Contains("popup: PopupXemLog"));
+        var popup = await app.OnUi(() => Task.FromResult(app.CurrentPage.GetVisualTreeDescendants().OfType<Pages.NghiepVu.PopupXemLog>().Single()));
+        var lines = page.Field<System.Collections.ObjectModel.ObservableCollection<clsLog>>("lstLog");
+        Assert.NotEmpty(lines);
+        await app.OnUi(() => popup.Find<Button>("btnCopy").SendClicked());
+        await app.Until(() => log().Any(l => l.StartsWith("clipboard <- ")));
+        Assert.Contains(lines.Last().NoiDung, log().Last(l => l.StartsWith("clipboard <- ")));
+        await app.OnUi(() => { popup.Find<Button>("btnXoa").SendClicked(); popup.Find<Button>("btDong").SendClicked(); });
+        Assert.Empty(lines);
+        await UnfollowAll();
+    }
 }

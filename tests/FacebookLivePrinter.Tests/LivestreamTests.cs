@@ -278,4 +278,26 @@ public class LivestreamTests(AppFixture app)
         Assert.Empty(lines);
         await UnfollowAll();
     }
+
+    [Fact]
+    public async Task With_two_broadcasts_followed_the_chosen_one_opens_in_the_browser()
+    {
+        await UnfollowAll();
+        await Follow("9100010");
+        await Follow("9100011");
+        var page = await OpenLivestream();
+        await app.Until(() => page.Field<List<int>>("lstIdLanLivestreamCu").Count == 2);
+        var log = app.LogFromNow();
+        app.User.Answers.Enqueue($"🎥  {AppFixture.Text("XemLive")}");
+        await app.OnUi(() => ((IMenuItemController)page.Field<ToolbarItem>("mnConext")).Activate());
+        await app.Until(() => log().Contains("popup: PopupChonLanLivestream"));
+        await app.OnUi(() =>
+        {
+            var picker = app.CurrentPage.Find<Picker>("pickerLanLivestream");
+            picker.SelectedItem = ((IEnumerable<clsLanLivestream>)picker.ItemsSource).Single(x => x.PostID == "9100011" || x.Link.EndsWith("9100011"));
+        });
+        await app.Until(() => log().Contains("browser: https://www.facebook.com/shop/videos/9100011"));
+        await app.Until(() => app.CurrentPage is PageLivestream);
+        await UnfollowAll();
+    }
 }

@@ -1,0 +1,68 @@
+using FacebookLivePrinter.Models;
+using FacebookLivePrinter.Pages;
+using FacebookLivePrinter.Pages.NghiepVu;
+using Xunit;
+
+namespace FacebookLivePrinter.Tests;
+
+[Collection("App")]
+public class GoodsTests(AppFixture app)
+{
+    async Task<PageQuanLyBanHang> SalesMenu()
+    {
+        await app.OnUi(() => Shell.Current.GoToAsync("///PageLivestream"));
+        await app.OnUi(() => Shell.Current.GoToAsync("///PageQuanLy"));
+        await app.OnUi(() =>
+        {
+            var lw = Shell.Current.CurrentPage.Find<ListView>("lwQuanLy");
+            lw.NotifyRowTapped(((IEnumerable<clsMenuQuanLy>)lw.ItemsSource).ToList().FindIndex(x => x.TheLoai == 10), null);
+        });
+        await app.Until(() => app.CurrentPage is PageQuanLyBanHang);
+        return await app.OnUi(() => Task.FromResult((PageQuanLyBanHang)app.CurrentPage));
+    }
+
+    [Fact]
+    public async Task The_sales_menu_opens_each_list()
+    {
+        var menu = await SalesMenu();
+        var expected = new Dictionary<int, Type>
+        {
+            [1] = typeof(PageQuanLyDonHang), [2] = typeof(PageQuanLyTrangThaiDonHang), [3] = typeof(PageQuanLyTangGiamDonHang),
+            [4] = typeof(Pages.ThemSuaXoa.DonViGiaoHang.PageQuanLyDonViGiaoHang), [5] = typeof(Pages.ThemSuaXoa.MatHang.PageQuanLyMatHang),
+            [6] = typeof(PageQuanLyNhanMatHang), [7] = typeof(Pages.ThemSuaXoa.LoaiMatHang.PageQuanLyLoaiMatHang), [8] = typeof(Pages.ThemSuaXoa.TenMatHang.PageQuanLyTenMatHang),
+        };
+        foreach (var (kind, type) in expected)
+        {
+            await app.OnUi(() =>
+            {
+                var lw = menu.Find<ListView>("lwBanHang");
+                lw.NotifyRowTapped(((IEnumerable<clsMenuQuanLy>)lw.ItemsSource).ToList().FindIndex(x => x.TheLoai == kind), null);
+            });
+            await app.Until(() => app.CurrentPage.GetType() == type);
+            await app.OnUi(() => app.CurrentPage.Navigation.PopAsync());
+            await app.Until(() => app.CurrentPage == menu);
+        }
+        await app.OnUi(() => menu.Navigation.PopAsync());
+    }
+
+    [Fact]
+    public async Task An_item_type_in_use_is_not_deleted()
+    {
+        var menu = await SalesMenu();
+        await app.OnUi(() =>
+        {
+            var lw = menu.Find<ListView>("lwBanHang");
+            lw.NotifyRowTapped(((IEnumerable<clsMenuQuanLy>)lw.ItemsSource).ToList().FindIndex(x => x.TheLoai == 7), null);
+        });
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.LoaiMatHang.PageQuanLyLoaiMatHang);
+        var page = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        var log = app.LogFromNow();
+        var loai = App.lstLoaiMatHang.Single(x => x.TenLoai == "MẶC ĐỊNH");
+        await app.OnUi(() => { page.Find<CollectionView>("lwLoaiMatHang").SelectedItem = loai; page.Find<Button>("btnXoa").SendClicked(); });
+        await app.Until(() => log().Any(l => l.StartsWith("alert")));
+        Assert.Contains("Không thể xóa loại mặt hàng: MẶC ĐỊNH", log()[0]);
+        Assert.NotNull(App.dt.LayLoaiMatHang(loai.id));
+        await app.OnUi(() => page.Navigation.PopAsync());
+        await app.OnUi(() => menu.Navigation.PopAsync());
+    }
+}

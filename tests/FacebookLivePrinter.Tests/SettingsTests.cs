@@ -91,4 +91,15 @@ public class SettingsTests(AppFixture app)
         Assert.Contains(log(), l => l.StartsWith("alert") && l.Contains("no such table: khong_co_bang"));
         await app.OnUi(() => sql.Navigation.PopAsync());
     }
+
+    [Fact]
+    public async Task The_database_is_exported_through_the_file_saver()
+    {
+        var page = await Settings();
+        var log = app.LogFromNow();
+        await app.OnUi(() => page.Find<Button>("btnXuatDatabase").SendClicked());
+        await app.Until(() => log().Any(l => l.StartsWith("file saved: ")));
+        var file = log().First(l => l.StartsWith("file saved: "))["file saved: ".Length..];
+        Assert.Equal("SQLite format 3", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 15));
+    }
 }

@@ -99,4 +99,17 @@ public class ShippingTests(AppFixture app)
         var thongSo = App.dt.LayDanhSachTaiKhoanDayDon().Single(x => x.Ten == "GHN Hoa").ThongSoGHN;
         Assert.Equal((4242, "Shop Hoa", 300), (thongSo.IDShop, thongSo.TenNguoiGui, thongSo.KhoiLuong));
     }
+
+    [Fact]
+    public async Task A_seeded_carrier_is_not_deleted()
+    {
+        var page = await app.OnUi(async () => { var p = new Pages.ThemSuaXoa.DonViGiaoHang.PageQuanLyDonViGiaoHang(); await Shell.Current.Navigation.PushAsync(p); return p; });
+        var log = app.LogFromNow();
+        var jt = App.lstDonViGiaoHang.Single(x => x.TenRutGon == "JT");
+        await app.OnUi(() => { page.Find<CollectionView>("lwDonViGiaoHang").SelectedItem = jt; page.Find<Button>("btnXoa").SendClicked(); });
+        await app.Until(() => log().Any(l => l.StartsWith("alert")));
+        Assert.Contains(AppFixture.Text("KhongDuocXoaDoiTuong"), log()[0]);
+        Assert.NotNull(App.dt.LayDonViGiaoHang(jt.id));
+        await app.OnUi(() => page.Navigation.PopAsync());
+    }
 }

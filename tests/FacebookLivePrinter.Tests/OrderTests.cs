@@ -122,4 +122,40 @@ public class OrderTests(AppFixture app)
         Preferences.Set("QuetMa_CoChuyenTrangThai", false);
         await app.OnUi(() => scan.Navigation.PopAsync());
     }
+
+    [Fact]
+    public async Task An_orders_lines_and_charges_are_edited_from_its_page_and_the_total_follows()
+    {
+        var don = await Order(app, "Khách Sửa Đơn", 100000);
+        var sua = await app.OnUi(async () => { var p = new Pages.ThemSuaXoa.DonHang.PageSuaDonHang(don.id); await Shell.Current.Navigation.PushAsync(p); return p; });
+        await app.OnUi(() => sua.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == AppFixture.Text("ChiTietDonHang")).SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.ChiTietDonHang.PageQuanLyChiTietDonHang);
+        var lines = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        var line = App.dt.LayDanhSachChiTietDonHang(don.id).Single();
+        await app.OnUi(() => ((Pages.ThemSuaXoa.ChiTietDonHang.PageQuanLyChiTietDonHang)lines).SuaCommand.Execute(line));   // the row's swipe "edit"
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.ChiTietDonHang.PageSuaChiTietDonHang);
+        var editLine = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => { editLine.GetVisualTreeDescendants().OfType<Entry>().First().Text = "3"; editLine.Field<Button>("btnLuu").SendClicked(); });
+        await app.Until(() => app.CurrentPage == lines);
+        Assert.Equal($"Giá trị đơn hàng: {300000:N0} đ", await app.OnUi(() => Task.FromResult(lines.Find<Label>("lblTongTien").Text)));
+        await app.OnUi(() => lines.Navigation.PopAsync());
+
+        await app.OnUi(() => sua.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == AppFixture.Text("TangGiam")).SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.ChiTietTangGiamDonHang.PageQuanLyChiTietTangGiamDonHang);
+        var charges = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => charges.Find<Button>("btnThem").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.ChiTietTangGiamDonHang.PageThemChiTietTangGiam);
+        var add = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() =>
+        {
+            var picker = add.GetVisualTreeDescendants().OfType<Picker>().Single();
+            picker.SelectedItem = App.lstTangGiamDonHang.Single(x => x.Loai == 1);   // PHÍ SHIP
+            add.GetVisualTreeDescendants().OfType<Entry>().First().Text = "30000";
+            add.Field<Button>("btnLuu").SendClicked();
+        });
+        await app.Until(() => app.CurrentPage == charges);
+        Assert.Equal(330000, App.dt.LayChiTietDonHang(don.id).TongTien);
+        await app.OnUi(() => charges.Navigation.PopAsync());
+        await app.OnUi(() => sua.Navigation.PopAsync());
+    }
 }

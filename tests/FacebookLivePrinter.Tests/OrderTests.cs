@@ -158,4 +158,24 @@ public class OrderTests(AppFixture app)
         await app.OnUi(() => charges.Navigation.PopAsync());
         await app.OnUi(() => sua.Navigation.PopAsync());
     }
+
+    [Fact]
+    public async Task A_new_default_status_becomes_the_only_default()
+    {
+        var list = await app.OnUi(async () => { var p = new PageQuanLyTrangThaiDonHang(false); await Shell.Current.Navigation.PushAsync(p); return p; });
+        await app.OnUi(() => list.Field<Button>("btnThem").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.DonHang.PageThemTrangThaiDonHang);
+        var them = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() =>
+        {
+            them.Find<Entry>("txtTenTrangThaiDonHang").Text = "CHỜ XÁC NHẬN";
+            them.Find<CheckBox>("chkMacDinh").IsChecked = true;
+            them.Find<Button>("btnThem").SendClicked();
+        });
+        await app.Until(() => app.CurrentPage == list);
+        Assert.Equal("CHỜ XÁC NHẬN", App.dt.LayTrangThaiDonHangMacDinh().TenTrangThaiDonHang);
+        Assert.Single(App.dt.LayDanhSachTrangThaiDonHang(), x => x.IsMacDinhLucMoiTao);
+        Assert.Contains(await app.OnUi(() => Task.FromResult(((System.Collections.IEnumerable)list.Field<CollectionView>("lwDanhSach").ItemsSource).Cast<clsTrangThaiDonHang>().ToList())), x => x.TenTrangThaiDonHang == "CHỜ XÁC NHẬN");
+        await app.OnUi(() => list.Navigation.PopAsync());
+    }
 }

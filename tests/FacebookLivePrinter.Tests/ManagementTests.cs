@@ -141,4 +141,29 @@ public class ManagementTests(AppFixture app)
         await app.OnUi(() => ds.Navigation.PopAsync());
         await app.OnUi(() => page.Navigation.PopAsync());
     }
+
+    [Fact]
+    public async Task A_customer_type_is_added_and_a_type_with_customers_is_not_deleted()
+    {
+        var page = await Open<PageQuanLyLoaiKhachHang>(1);
+        await app.OnUi(() => page.Find<Button>("btnThem").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.LoaiKhachHang.PageThemLoaiKhachHang);
+        var them = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        var log = app.LogFromNow();
+        await app.OnUi(() => them.Find<Button>("btnThem").SendClicked());
+        await app.Until(() => log().Any(l => l.StartsWith("toast")));
+        Assert.Equal("toast: " + AppFixture.Text("VuiLongNhapTenLoaiKhachHang"), log()[0]);
+        await app.OnUi(() => { them.Find<Entry>("txtTenLoaiKhachHang").Text = "SỈ"; them.Find<Button>("btnThem").SendClicked(); });
+        await app.Until(() => app.CurrentPage is PageQuanLyLoaiKhachHang);
+        Assert.Contains(App.dt.LayDanhSachLoaiKhachHang(), x => x.TenLoai == "SỈ");
+
+        await OrderTests.Order(app, "Khách Loại Mới", 1);   // a customer of the first type
+        var dung = App.lstLoaiKhachHang[0];
+        log = app.LogFromNow();
+        await app.OnUi(() => { page.Find<CollectionView>("lwLoaiKhachHang").SelectedItem = dung; page.Find<Button>("btnXoa").SendClicked(); });
+        await app.Until(() => log().Any(l => l.StartsWith("alert")));
+        Assert.Contains(string.Format(AppFixture.Text("KhongTheXoaLoaiConKhachHang"), App.dt.DemKhachHangTheoLoai(dung.id)), log()[0]);
+        Assert.NotNull(App.dt.LayLoaiKhachHang(dung.id));
+        await app.OnUi(() => page.Navigation.PopAsync());
+    }
 }

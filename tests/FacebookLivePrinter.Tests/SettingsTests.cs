@@ -102,4 +102,29 @@ public class SettingsTests(AppFixture app)
         var file = log().First(l => l.StartsWith("file saved: "))["file saved: ".Length..];
         Assert.Equal("SQLite format 3", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 15));
     }
+
+    [Fact]
+    public async Task Close_settings_are_saved_and_a_regex_that_does_not_compile_is_reported()
+    {
+        var page = await Settings();
+        var log = app.LogFromNow();
+        await app.OnUi(() =>
+        {
+            page.Find<Switch>("swTuDongChot").IsToggled = true;
+            page.Find<RadioButton>("rdoChotKhiBatMat").IsChecked = true;
+            page.Find<Entry>("txtRegexBatMa").Text = "([A-";
+            page.Find<Button>("btnLuuCauHinhChot").SendClicked();
+        });
+        await app.Until(() => log().Any(l => l.StartsWith("alert")));
+        Assert.Contains("Invalid pattern '([A-'", log()[0]);
+        Assert.Equal((true, 1), (App.TuDongChot, App.KieuTuDongChot));
+        await app.OnUi(() =>
+        {
+            page.Find<Switch>("swTuDongChot").IsToggled = false;
+            page.Find<Entry>("txtRegexBatMa").Text = @"\bA\d+\b";
+            page.Find<Button>("btnLuuCauHinhChot").SendClicked();
+        });
+        await app.Until(() => App.RegexBatMaHang?.ToString() == @"\bA\d+\b" && !App.TuDongChot);
+        Assert.Equal("A77", App.RegexBatMaHang.Match("lấy A77 nha").Value);
+    }
 }

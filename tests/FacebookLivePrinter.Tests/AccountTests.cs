@@ -91,4 +91,15 @@ public class AccountTests(AppFixture app)
         Assert.Equal("vi-VN", Preferences.Get("NgonNguQuocGia", ""));
         await app.OnUi(() => { System.Globalization.CultureInfo.CurrentCulture = culture; Models.mdlGlobals.DaNgonNgu.SetCulture(culture); });
     }
+
+    [Fact]
+    public async Task The_renewal_page_is_refused_by_the_licence_server_and_goes_to_login()
+    {
+        await app.OnUi(() => App.Token = "renewal-token");
+        var log = app.LogFromNow();
+        await app.OnUi(() => Shell.Current.Navigation.PushAsync(new PageGiaHan()));
+        await app.Until(() => log().Any(l => l.StartsWith("alert")) && app.CurrentPage is PageDangNhap);
+        Assert.Contains("Phiên đăng nhập không hợp lệ.", log()[0]);
+        await app.OnUi(() => App.Token = null);
+    }
 }

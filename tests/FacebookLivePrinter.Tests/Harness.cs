@@ -80,7 +80,7 @@ public sealed class AppFixture : IAsyncLifetime
     /// <summary>Goes to the login page, as the app does when it has no sign-in.</summary>
     public async Task<Pages.PageDangNhap> LoginPage()
     {
-        await OnUi(() => Shell.Current.GoToAsync("//PageDangNhap"));
+        await OnUi(() => Shell.Current.GoToAsync("//DangNhap"));
         await Until(() => Shell.Current.CurrentPage is Pages.PageDangNhap);
         return await OnUi(() => Task.FromResult((Pages.PageDangNhap)Shell.Current.CurrentPage));
     }

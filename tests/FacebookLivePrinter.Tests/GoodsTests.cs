@@ -65,4 +65,26 @@ public class GoodsTests(AppFixture app)
         await app.OnUi(() => page.Navigation.PopAsync());
         await app.OnUi(() => menu.Navigation.PopAsync());
     }
+
+    [Fact]
+    public async Task Item_names_are_added_and_edited()
+    {
+        var page = await app.OnUi(async () => { var p = new Pages.ThemSuaXoa.TenMatHang.PageQuanLyTenMatHang(false); await Shell.Current.Navigation.PushAsync(p); return p; });
+        await app.OnUi(() => page.Find<Button>("btnThem").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.TenMatHang.PageThemTenMatHang);
+        var them = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => { them.Find<Entry>("txtTenMatHang").Text = "Váy xòe"; them.Find<Button>("btnThem").SendClicked(); });
+        await app.Until(() => App.dt.LayDanhSachTenMatHang().Any(x => x.TenMatHang == "Váy xòe"));
+        await app.Until(() => app.CurrentPage == page || app.CurrentPage is Pages.ThemSuaXoa.TenMatHang.PageThemTenMatHang);
+        if (app.CurrentPage != page) await app.OnUi(() => app.CurrentPage.Navigation.PopAsync());
+        var ten = App.dt.LayDanhSachTenMatHang().Single(x => x.TenMatHang == "Váy xòe");
+        await app.OnUi(() => { page.Find<CollectionView>("lwTenMatHang").SelectedItem = ten; page.Find<Button>("btnSua").SendClicked(); });
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.TenMatHang.PageSuaTenMatHang);
+        var sua = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => { sua.GetVisualTreeDescendants().OfType<Entry>().Single().Text = "Váy xòe hoa"; sua.Field<Button>("btnLuu").SendClicked(); });
+        await app.Until(() => app.CurrentPage == page);
+        var sau = App.dt.LayTenMatHang(ten.id);
+        Assert.Equal(("Váy xòe hoa", "vay xoe hoa"), (sau.TenMatHang, sau.TenMatHangKhongDau));
+        await app.OnUi(() => page.Navigation.PopAsync());
+    }
 }

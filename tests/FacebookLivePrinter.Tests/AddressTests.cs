@@ -52,4 +52,27 @@ public class AddressTests(AppFixture app)
         await app.OnUi(() => page.Navigation.PopAsync());
         await app.OnUi(() => list.Navigation.PopAsync());
     }
+
+    [Fact]
+    public async Task A_province_is_added_and_an_empty_short_name_is_refused()
+    {
+        var list = await app.OnUi(async () => { var p = new Pages.PageQuanLyTinhThanh(); await Shell.Current.Navigation.PushAsync(p); return p; });
+        await app.OnUi(() => list.Find<Button>("btnThem").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.TinhThanh.PageThemTinhThanh);
+        var them = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        var log = app.LogFromNow();
+        await app.OnUi(() => { them.Find<Entry>("txtTenTinhThanh").Text = "Tỉnh Lâm Đồng"; them.Find<Entry>("txtTenTinhThanhNganGon").Text = ""; them.Find<Button>("btnThem").SendClicked(); });
+        await app.Until(() => log().Any(l => l.StartsWith("toast")));
+        Assert.Equal("toast: " + AppFixture.Text("VuiLongNhapTenTinhThanNganGon"), log()[0]);
+        await app.OnUi(() =>
+        {
+            them.Find<Entry>("txtTenTinhThanhNganGon").Text = "Lâm Đồng";
+            them.Find<Entry>("txtMaTinhThanh").Text = "68";
+            them.Find<Button>("btnThem").SendClicked();
+        });
+        await app.Until(() => App.dt.LayDanhSachTinhThanh().Any(x => x.Ma == "68"));
+        Assert.Equal("Lâm Đồng", App.dt.LayDanhSachTinhThanh().Single(x => x.Ma == "68").TenNganGon);
+        await app.Until(() => app.CurrentPage == list);
+        await app.OnUi(() => list.Navigation.PopAsync());
+    }
 }

@@ -127,4 +127,24 @@ public class SettingsTests(AppFixture app)
         await app.Until(() => App.RegexBatMaHang?.ToString() == @"\bA\d+\b" && !App.TuDongChot);
         Assert.Equal("A77", App.RegexBatMaHang.Match("lấy A77 nha").Value);
     }
+
+    [Fact]
+    public async Task Comment_fetch_settings_are_saved_and_a_zero_count_is_refused()
+    {
+        var page = await Settings();
+        var log = app.LogFromNow();
+        await app.OnUi(() =>
+        {
+            page.Find<Entry>("txtSoCommentNapToanBo").Text = "300";
+            page.Find<Entry>("txtSoCommentMoiLanLay").Text = "0";
+            page.Find<Entry>("txtDelayLayComment").Text = "200";
+            page.Find<Button>("btnLuuCauHinhLayBinhLuan").SendClicked();
+        });
+        await app.Until(() => log().Any(l => l.StartsWith("alert")));
+        Assert.NotEqual(0, App.SoCommentMoiLanLay);
+        await app.OnUi(() => { page.Find<Entry>("txtSoCommentMoiLanLay").Text = "25"; page.Find<Button>("btnLuuCauHinhLayBinhLuan").SendClicked(); });
+        await app.Until(() => App.SoCommentMoiLanLay == 25);
+        Assert.Equal((300, 25, 200), (Preferences.Get("SoCommentNapToanBo", 0), Preferences.Get("SoCommentMoiLanLay", 0), Preferences.Get("DelayLayComment", 0)));
+        Assert.Equal((300, 200), (App.SoCommentNapToanBo, App.DelayLayComment));
+    }
 }

@@ -1,3 +1,4 @@
+// Stand-in of the phone's platform (stubs/Platform): runs the app headless; see README.
 using Microsoft.Maui.Handlers;
 namespace FacebookLivePrinter.Platform;
 

@@ -1,3 +1,4 @@
+// Stand-in of the phone's platform (stubs/Platform): runs the app headless; see README.
 using System.Collections.Concurrent;
 using Microsoft.Maui.Dispatching;
 namespace FacebookLivePrinter.Platform;

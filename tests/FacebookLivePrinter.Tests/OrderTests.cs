@@ -178,4 +178,28 @@ public class OrderTests(AppFixture app)
         Assert.Contains(await app.OnUi(() => Task.FromResult(((System.Collections.IEnumerable)list.Field<CollectionView>("lwDanhSach").ItemsSource).Cast<clsTrangThaiDonHang>().ToList())), x => x.TenTrangThaiDonHang == "CHỜ XÁC NHẬN");
         await app.OnUi(() => list.Navigation.PopAsync());
     }
+
+    [Fact]
+    public async Task The_advanced_filter_keeps_the_orders_of_the_chosen_customer()
+    {
+        await Order(app, "Lọc Khách Một", 1);
+        await Order(app, "Lọc Khách Hai", 2);
+        var list = await app.OnUi(async () => { var p = new PageQuanLyDonHang(); await Shell.Current.Navigation.PushAsync(p); return p; });
+        await app.OnUi(() => list.Field<ImageButton>("btnLocNangCao").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.DonHang.PageLocDonHang);
+        var loc = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => loc.Find<Button>("btnChonKhachHang").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.DonHang.PageChonKhachHang);
+        var chon = await app.OnUi(() => Task.FromResult((Pages.ThemSuaXoa.DonHang.PageChonKhachHang)app.CurrentPage));
+        await app.OnUi(() => chon.Field<Entry>("txtTimKiem").Text = "Lọc Khách Hai");
+        await app.OnUi(() => { var lw = chon.Field<CollectionView>("lwDanhSach"); lw.SelectedItem = ((IEnumerable<clsViewKhachHang>)lw.ItemsSource).Single(); });
+        await app.Until(() => app.CurrentPage == loc);
+        Assert.Equal("Lọc Khách Hai", await app.OnUi(() => Task.FromResult(loc.Find<Entry>("txtKhachHang").Text)));
+        await app.OnUi(() => loc.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == AppFixture.Text("ApDung")).SendClicked());
+        await app.Until(() => app.CurrentPage == list);
+        var shown = await app.OnUi(() => Task.FromResult(((IEnumerable<clsViewDonHang>)list.Field<CollectionView>("lwDonHang").ItemsSource).ToList()));
+        Assert.NotEmpty(shown);
+        Assert.All(shown, x => Assert.Equal("Lọc Khách Hai", x.TenKhachHang));
+        await app.OnUi(() => list.Navigation.PopAsync());
+    }
 }

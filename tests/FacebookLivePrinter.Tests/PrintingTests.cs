@@ -126,6 +126,7 @@ public class PrintingTests(AppFixture app)
         var dh = App.dt.LayChiTietDonHang(don.id);
         Assert.Contains(dh.MaDonHang, text);
         Assert.Contains("Khach In Don", text);
+        Assert.True(text.IndexOf("TEN CUA HANG CUA BAN") < text.IndexOf(dh.MaDonHang));   // the shop header set on PageCaiDatThongSoDonHang
         Assert.Contains($"1 x {75000:N0} = {75000:N0}", text);
         Assert.Contains($"{dh.TongTien:N0}", text);
         await app.OnUi(() => list.Navigation.PopAsync());

@@ -89,6 +89,9 @@ namespace FacebookLivePrinter.Pages.NghiepVu.BanHang
         {
             idDonHang = donHang.id;
             Title = NgonNgu.InDonHang;
+            var mnCaiDat = new ToolbarItem { Text = NgonNgu.CaiDatThongSo };
+            mnCaiDat.Clicked += (s, e) => Navigation.PushAsync(new PageCaiDatThongSoDonHang());
+            ToolbarItems.Add(mnCaiDat);
             var pnl = new VerticalStackLayout { Padding = 10, Spacing = 2 };
             foreach (var d in TaoDong(idDonHang))
                 pnl.Add(new Label { Text = d.Chu, FontAttributes = d.InDam ? FontAttributes.Bold : FontAttributes.None, HorizontalTextAlignment = d.CanhChu == 1 ? TextAlignment.Center : d.CanhChu == 2 ? TextAlignment.End : TextAlignment.Start });
@@ -105,25 +108,33 @@ namespace FacebookLivePrinter.Pages.NghiepVu.BanHang
             await Toast.Make(loi ?? mdlGlobals.DaNgonNgu["DaInMauInThuToiMayIn"].ToString() + App.IPMayIn).Show();
         }
 
-        /// <summary>The receipt's lines: shop note, order, customer, items, charges and total.</summary>
+        /// <summary>
+        /// The receipt's lines: the shop header and the reminders set on PageCaiDatThongSoDonHang,
+        /// the order, customer, items (with their codes when CoInKemMaMatHang), charges and total.
+        /// </summary>
         static List<clsDungChung.DongIn> TaoDong(int idDonHang)
         {
             var dh = App.dt.LayChiTietDonHang(idDonHang);
             var dongs = new List<clsDungChung.DongIn>();
             void Them(string chu, bool dam = false, int canh = 0, int size = 1) { if (!string.IsNullOrEmpty(chu)) dongs.Add(new(chu, size, canh, dam, false, false, size > 1 ? 30 : 20)); }
             if (dh == null) return dongs;
+            Them(Preferences.Get("TenShop", "TÊN CỬA HÀNG CỦA BẠN"), true, 1, 2);
+            Them(Preferences.Get("ThongTinShop1", "Địa chỉ"), false, 1);
+            Them(Preferences.Get("ThongTinShop2", "Thông tin liên hệ"), false, 1);
+            Them(Preferences.Get("TenPhieu", "ĐƠN HÀNG"), true, 1, 2);
             Them(dh.MaDonHang, true, 1, 4);
             Them(dh.NgayTao.ToString("dd/MM/yyyy HH:mm"), false, 1);
             Them(dh.TenKhachHang, true);
             Them(dh.SoDienThoaiKhachHang);
             Them(dh.DiaChiKhachHang);
             foreach (var ct in App.dt.LayDanhSachChiTietDonHang(idDonHang) ?? new())
-                Them($"{ct.TenMatHang}: {ct.SoLuong:0.##} x {ct.DonGia:N0} = {ct.ThanhTien:N0}");
+                Them($"{(App.CoInKemMaMatHang ? ct.MaMatHang + " " : "")}{ct.TenMatHang}: {ct.SoLuong:0.##} x {ct.DonGia:N0} = {ct.ThanhTien:N0}");
             foreach (var tg in App.dt.LayDanhSachChiTietTangGiamDonHang(idDonHang) ?? new())
                 Them($"{tg.TenKhoangTangGiam}: {(tg.isCongTien ? "+" : "-")}{tg.SoTien:N0}");
             Them($"{NgonNgu.TongTienHaiCham} {dh.TongTien:N0}", true, 2, 2);
             Them(dh.GhiChu);
-            Them(App.GhiChuRiengMauIn, false, 1);
+            Them(Preferences.Get("GhiChuNhacNho1", "Kiểm tra hàng trước khi nhận"), false, 1);
+            Them(Preferences.Get("GhiChuNhacNho2", "Cảm ơn quý khách đã mua hàng"), false, 1);
             return dongs;
         }
 

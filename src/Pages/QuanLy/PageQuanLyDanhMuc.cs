@@ -183,6 +183,13 @@ namespace FacebookLivePrinter.Pages
         public PageQuanLyNick() : base(VanBan.Lay("NickBinhLuan"), false, true)
         {
             btnThem.IsVisible = false;
+            var mnCauHinh = new ToolbarItem { Text = VanBan.Lay("CauHinhTimKiemTuKhoa") };
+            mnCauHinh.Clicked += async (s, e) =>
+            {
+                var kq = await CommunityToolkit.Maui.Extensions.PopupExtensions.ShowPopupAsync<bool>(this, new NghiepVu.PopupCauHinhTimKiemNick(CauHinh));
+                if (kq.Result) NapLai();
+            };
+            ToolbarItems.Add(mnCauHinh);
         }
 
         protected override IEnumerable DanhSach(string tuKhoa)
@@ -194,7 +201,8 @@ namespace FacebookLivePrinter.Pages
                 if (tuKhoa.StartsWith(CauHinh.TienToTimKiemNick)) ds = ds.Where(x => Co(x.Nick, sau));
                 else if (tuKhoa.StartsWith(CauHinh.TienToTimKiemUID)) ds = ds.Where(x => x.UID == sau);
                 else if (tuKhoa.StartsWith(CauHinh.TienToTimKiemTen)) ds = ds.Where(x => Co(x.Ten, sau));
-                else ds = ds.Where(x => Co(x.Ten, tuKhoa) || Co(x.Nick, tuKhoa));
+                else ds = ds.Where(x => CauHinh.CoBoDau ? Co(x.Ten, tuKhoa) || Co(x.Nick, tuKhoa)
+                    : (x.Ten ?? "").Contains(tuKhoa, StringComparison.OrdinalIgnoreCase) || (x.Nick ?? "").Contains(tuKhoa, StringComparison.OrdinalIgnoreCase));
             }
             App.lstNick = new RangeObservableCollection<clsNick>(ds);
             return App.lstNick;

@@ -147,4 +147,13 @@ public class SettingsTests(AppFixture app)
         Assert.Equal((300, 25, 200), (Preferences.Get("SoCommentNapToanBo", 0), Preferences.Get("SoCommentMoiLanLay", 0), Preferences.Get("DelayLayComment", 0)));
         Assert.Equal((300, 200), (App.SoCommentNapToanBo, App.DelayLayComment));
     }
+
+    [Fact]
+    public async Task The_printer_help_link_opens_in_the_browser()
+    {
+        var page = await Settings();
+        var log = app.LogFromNow();
+        await app.OnUi(() => page.Find<Label>("lblLayIPMayIn").Tap());
+        await app.Until(() => log().Contains("browser: https://youtu.be/-8rptThYgyE"));
+    }
 }

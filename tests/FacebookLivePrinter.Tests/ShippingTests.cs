@@ -112,4 +112,37 @@ public class ShippingTests(AppFixture app)
         Assert.NotNull(App.dt.LayDonViGiaoHang(jt.id));
         await app.OnUi(() => page.Navigation.PopAsync());
     }
+
+    [Fact]
+    public async Task An_order_is_pushed_to_BEST_after_signing_in_with_the_accounts_settings()
+    {
+        var (phuong, _) = await GhnSetup();
+        var best = App.lstDonViGiaoHang.Single(x => x.TenRutGon == "BEST");
+        await app.OnUi(() =>
+        {
+            App.dt.ThemHoacSuaTaiKhoanDayDon(new clsTaiKhoanDayDon { IdDonViGiaoHang = best.id, Ten = "BEST Shop",
+                ThongSoJson = JsonConvert.SerializeObject(new clsThongSoBest { TaiKhoanBest = "shop", MatKhauBest = "secret", TenNguoiGui = "Shop", SDTGui = "0900000000", KhoiLuongGram = 400 }) });
+            Preferences.Remove("BESTToken");
+        });
+        var don = await OrderTests.Order(app, "Khách BEST", 90000);
+        await app.OnUi(() => { var kh = App.dt.LayKhachHang(don.IdKhachHang); kh.IdPhuongXa = phuong.id; App.dt.ThemHoacSuaKhachHang(kh); });
+        var list = await app.OnUi(async () => { var p = new PageQuanLyDonHang(); await Shell.Current.Navigation.PushAsync(p); return p; });
+        var lw = list.Field<CollectionView>("lwDonHang");
+        await app.OnUi(() => list.Field<Entry>("txtTimKiem").Text = "Khách BEST");
+        await app.Until(() => ((IEnumerable<clsViewDonHang>)lw.ItemsSource).Count() == 1);
+        await app.OnUi(() => lw.SelectedItems.Add(((IEnumerable<clsViewDonHang>)lw.ItemsSource).Single()));
+        foreach (var answer in new[] { "Đẩy đơn tùy chọn", best.TenDayDu, "BEST Shop" }) app.User.Answers.Enqueue(answer);
+        await app.OnUi(() => list.Field<ImageButton>("btnMenuItem").SendClicked());
+        await app.Until(() => app.CurrentPage is PageDayDonBEST);
+        var day = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => { day.Find<CheckBox>("chkDoiTrangThai").IsChecked = false; day.Find<CheckBox>("chkInSauKhiDay").IsChecked = false; day.Find<Button>("btnDayDon").SendClicked(); });
+        await app.Until(() => !string.IsNullOrEmpty(App.dt.LayDonHang(don.id).MaVanDon));
+        var code = App.dt.LayDonHang(don.id).MaVanDon;
+        Assert.StartsWith("BEST", code);
+        Assert.Equal("Khách BEST", (string)app.Servers.Orders["BEST/" + code]["receiverName"]);
+        Assert.False(string.IsNullOrEmpty(Preferences.Get("BESTToken", "")));
+        await app.Until(() => app.Log.Any(l => l.StartsWith("launcher: ") && l.EndsWith(".pdf")));   // the labels' PDF, opened
+        await app.OnUi(() => day.Navigation.PopAsync());
+        await app.OnUi(() => list.Navigation.PopAsync());
+    }
 }

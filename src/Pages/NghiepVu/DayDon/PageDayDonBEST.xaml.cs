@@ -333,6 +333,7 @@ public partial class PageDayDonBEST : ContentPage
                              $"Thất bại: {thatBai}";
                              
         ThemLogMessage(ketQuaChung);
+        await TaiVaMoPhieuVanDon(danhSachMaVanDonThanhCong);
     }
 
     private void InPhieuGiaoHang(clsViewDonHang donHang)

@@ -126,13 +126,7 @@ public class ShippingTests(AppFixture app)
         });
         var don = await OrderTests.Order(app, "Khách BEST", 90000);
         await app.OnUi(() => { var kh = App.dt.LayKhachHang(don.IdKhachHang); kh.IdPhuongXa = phuong.id; App.dt.ThemHoacSuaKhachHang(kh); });
-        var list = await app.OnUi(async () => { var p = new PageQuanLyDonHang(); await Shell.Current.Navigation.PushAsync(p); return p; });
-        var lw = list.Field<CollectionView>("lwDonHang");
-        await app.OnUi(() => list.Field<Entry>("txtTimKiem").Text = "Khách BEST");
-        await app.Until(() => ((IEnumerable<clsViewDonHang>)lw.ItemsSource).Count() == 1);
-        await app.OnUi(() => lw.SelectedItems.Add(((IEnumerable<clsViewDonHang>)lw.ItemsSource).Single()));
-        foreach (var answer in new[] { "Đẩy đơn tùy chọn", best.TenDayDu, "BEST Shop" }) app.User.Answers.Enqueue(answer);
-        await app.OnUi(() => list.Field<ImageButton>("btnMenuItem").SendClicked());
+        var (list, _) = await PushFromMenu("Khách BEST", "Đẩy đơn tùy chọn", best.TenDayDu, "BEST Shop");
         await app.Until(() => app.CurrentPage is PageDayDonBEST);
         var day = await app.OnUi(() => Task.FromResult(app.CurrentPage));
         await app.OnUi(() => { day.Find<CheckBox>("chkDoiTrangThai").IsChecked = false; day.Find<CheckBox>("chkInSauKhiDay").IsChecked = false; day.Find<Button>("btnDayDon").SendClicked(); });
@@ -142,6 +136,40 @@ public class ShippingTests(AppFixture app)
         Assert.Equal("Khách BEST", (string)app.Servers.Orders["BEST/" + code]["receiverName"]);
         Assert.False(string.IsNullOrEmpty(Preferences.Get("BESTToken", "")));
         await app.Until(() => app.Log.Any(l => l.StartsWith("launcher: ") && l.EndsWith(".pdf")));   // the labels' PDF, opened
+        await app.OnUi(() => day.Navigation.PopAsync());
+        await app.OnUi(() => list.Navigation.PopAsync());
+    }
+
+    /// <summary>Selects the customer's orders on the order list and answers the menu and its sheets.</summary>
+    async Task<(PageQuanLyDonHang list, CollectionView lw)> PushFromMenu(string customer, params string[] answers)
+    {
+        var list = await app.OnUi(async () => { var p = new PageQuanLyDonHang(); await Shell.Current.Navigation.PushAsync(p); return p; });
+        var lw = list.Field<CollectionView>("lwDonHang");
+        await app.OnUi(() => list.Field<Entry>("txtTimKiem").Text = customer);
+        await app.Until(() => ((IEnumerable<clsViewDonHang>)lw.ItemsSource).Any());
+        await app.OnUi(() => { foreach (var d in (IEnumerable<clsViewDonHang>)lw.ItemsSource) lw.SelectedItems.Add(d); });
+        foreach (var answer in answers) app.User.Answers.Enqueue(answer);
+        await app.OnUi(() => list.Field<ImageButton>("btnMenuItem").SendClicked());
+        return (list, lw);
+    }
+
+    [Fact]
+    public async Task An_order_is_pushed_to_JT_with_the_wards_JT_names()
+    {
+        var (phuong, _) = await GhnSetup();
+        var jt = App.lstDonViGiaoHang.Single(x => x.TenRutGon == "JT");
+        await app.OnUi(() => App.dt.ThemHoacSuaTaiKhoanDayDon(new clsTaiKhoanDayDon { IdDonViGiaoHang = jt.id, Ten = "JT Shop",
+            ThongSoJson = JsonConvert.SerializeObject(new clsThongSoJT { MaShop = "SHOP01", MatKhau = "pw", TenNguoiGui = "Shop", SDTGui = "0900000000", DiaChiGui = "1 Lê Duẩn" }) }));
+        var don = await OrderTests.Order(app, "Khách JT", 55000);
+        await app.OnUi(() => { var kh = App.dt.LayKhachHang(don.IdKhachHang); kh.IdPhuongXa = phuong.id; App.dt.ThemHoacSuaKhachHang(kh); });
+        var (list, _) = await PushFromMenu("Khách JT", "Đẩy đơn tùy chọn", jt.TenDayDu, "JT Shop");
+        await app.Until(() => app.CurrentPage is PageDayDonJT);
+        var day = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => { day.Find<CheckBox>("chkDoiTrangThai").IsChecked = false; day.Find<CheckBox>("chkInSauKhiDay").IsChecked = false; day.Find<Button>("btnDayDon").SendClicked(); });
+        await app.Until(() => !string.IsNullOrEmpty(App.dt.LayDonHang(don.id).MaVanDon));
+        var sent = app.Servers.Orders["JT/" + App.dt.LayDonHang(don.id).MaVanDon];
+        Assert.Equal(("SHOP01", "Bến Nghé", "Một", "Thử"), ((string)sent["customerCode"], (string)sent["receiver"]["area"], (string)sent["receiver"]["city"], (string)sent["receiver"]["prov"]));
+        Assert.Equal("55000", (string)sent["codMoney"]);
         await app.OnUi(() => day.Navigation.PopAsync());
         await app.OnUi(() => list.Navigation.PopAsync());
     }

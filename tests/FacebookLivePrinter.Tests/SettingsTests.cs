@@ -156,4 +156,20 @@ public class SettingsTests(AppFixture app)
         await app.OnUi(() => page.Find<Label>("lblLayIPMayIn").Tap());
         await app.Until(() => log().Contains("browser: https://youtu.be/-8rptThYgyE"));
     }
+
+    [Fact]
+    public async Task The_online_backup_is_restored_over_the_database()
+    {
+        var page = await Settings();
+        var log = app.LogFromNow();
+        await app.OnUi(() => page.Find<Button>("btnSaoLuu").SendClicked());
+        await app.Until(() => log().Contains("toast: " + AppFixture.Text("SaoLuuThanhCong")));
+        await app.OnUi(() => App.dt.ThemHoacSuaNick(new Models.clsNick { Ten = "Sau sao lưu", UID = "after-backup", TaoLuc = DateTime.Now }));
+        await app.OnUi(() => page.Find<Button>("btnPhucHoi").SendClicked());
+        await app.Until(() => log().Contains("quit"));
+        Assert.Contains(app.Servers.Requests, r => r.StartsWith("POST /api/LayThongTinFileBackupCuoi"));
+        Assert.Contains(log(), l => l.Contains(AppFixture.Text("PhucHoiDuLieuThanhCongTatMoLai")));
+        await app.StartApp();
+        Assert.Null(App.dt.LayNickTheoUID("after-backup"));
+    }
 }

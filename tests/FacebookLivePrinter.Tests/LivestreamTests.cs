@@ -75,6 +75,7 @@ public class LivestreamTests(AppFixture app)
     async Task<(PageLivestream page, RangeObservableCollection<clsViewBinhLuan> list)> Broadcast(string postId, params (string uid, string name, string text)[] comments)
     {
         await UnfollowAll();
+        App.DelayLayComment = 200;
         foreach (var c in comments) await Comment(postId, c.uid, c.name, c.text);
         await Follow(postId);
         var page = await OpenLivestream();
@@ -117,7 +118,9 @@ public class LivestreamTests(AppFixture app)
     public async Task Closing_a_comment_numbers_it_creates_the_customer_and_the_order_with_the_preset_item()
     {
         var item = await app.OnUi(() => Task.FromResult(App.dt.LayMatHangDauTien()));
-        Preferences.Set("isInKhiChot", false);
+        Preferences.Set("isInKhiChot", true);
+        Preferences.Set("isBoDauKhiIn", true);
+        Preferences.Set("InTheoAnh", false);
         Preferences.Set("NhapGhiChuKhiChot", false);
         App.LoadThongSoMayIn();
         Preferences.Set("KieuChotDon", 2);
@@ -126,8 +129,11 @@ public class LivestreamTests(AppFixture app)
         var (page, list) = await Broadcast("9100002", ("c1", "Thu Hà", "chốt A1"));
         var comment = list.Single();
         var card = await Card(page, comment);
+        int jobs = app.Servers.PrintJobs().Length;
         await app.OnUi(() => card.Find<Button>("btnChot").SendClicked());
         await app.Until(() => comment.SoChot == 1 && comment.IdDonHang != null);
+        await app.Until(() => app.Servers.PrintJobs().Length > jobs);   // InKhiChot: the closed comment is printed
+        Assert.Contains("chot A1", System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(app.Servers.PrintJobs()[jobs])));
         var khach = App.dt.LayKhachHang(comment.IdKhachHang.Value);
         Assert.Equal("Thu Hà", khach.TenKhachHang);
         Assert.Equal(App.lstLoaiKhachHang.Single(x => x.MacDinh).id, khach.IdLoaiKhachHang);
@@ -135,6 +141,8 @@ public class LivestreamTests(AppFixture app)
         Assert.Equal((item.id, 1f, 50000f), (line.IdMatHang, line.SoLuong, line.DonGia));
         Assert.Equal(1, App.dt.LayBinhLuan(comment.id).SoChot);
         Preferences.Set("KieuChotDon", 0);
+        Preferences.Set("isInKhiChot", false);
+        App.LoadThongSoMayIn();
     }
 
     [Fact]
@@ -299,5 +307,30 @@ public class LivestreamTests(AppFixture app)
         await app.Until(() => log().Contains("browser: https://www.facebook.com/shop/videos/9100011"));
         await app.Until(() => app.CurrentPage is PageLivestream);
         await UnfollowAll();
+    }
+
+    [Fact]
+    public async Task A_broadcast_button_pauses_resumes_and_unfollows()
+    {
+        var (page, list) = await Broadcast("9100012", ("p1", "Phúc", "A1"));
+        var lan = App.lstLanLivestream[0];
+        var button = await app.OnUi(() => Task.FromResult(page.Field<StackLayout>("pnlButton").Children.OfType<Button>().Single(b => b.ClassId == lan.id.ToString())));
+        app.User.Answers.Enqueue("⏸ Ngưng lấy bình luận");
+        await app.OnUi(() => button.SendClicked());
+        await app.Until(() => App.dt.LayLanLivestream(lan.id).KetThucLuc != null);
+        await Comment("9100012", "p2", "Phong", "A2 khi ngưng");
+        await Task.Delay(3 * App.DelayLayComment + 200);
+        Assert.DoesNotContain(App.dt.LayDanhSachBinhLuan(), x => x.NoiDungBinhLuan == "A2 khi ngưng");
+
+        app.User.Answers.Enqueue("🔴 Lấy tiếp bình luận");
+        await app.OnUi(() => button.SendClicked());
+        await app.Until(() => list.Any(x => x.NoiDungBinhLuan == "A2 khi ngưng"));
+        Assert.Null(App.dt.LayLanLivestream(lan.id).KetThucLuc);
+
+        app.User.Answers.Enqueue("🗑️ " + AppFixture.Text("BoTheoDoi"));
+        await app.OnUi(() => button.SendClicked());
+        await app.Until(() => !App.dt.LayLanLivestream(lan.id).DangChon);
+        Assert.Empty(await app.OnUi(() => Task.FromResult(page.Field<StackLayout>("pnlButton").Children.OfType<Button>().Where(b => b.ClassId == lan.id.ToString()).ToList())));
+        Assert.Empty(list);
     }
 }

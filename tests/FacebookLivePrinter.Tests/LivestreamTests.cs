@@ -96,22 +96,21 @@ public class LivestreamTests(AppFixture app)
     public async Task Search_prefixes_and_avatar_filter_the_list()
     {
         var (page, list) = await Broadcast("9100001", ("s1", "Hoa Trần", "lấy áo đỏ"), ("s2", "Bình", "0987654321 A55"), ("s1", "Hoa Trần", "thêm quần"));
-        async Task<int> Search(string text)
+        async Task Search(string text, int shown)
         {
             await app.OnUi(() => page.Field<Entry>("txtTimKiem").Text = text);
-            await Task.Delay(App.DelayTimKiemBinhLuan + 300);
-            return await app.OnUi(() => Task.FromResult(list.Count));
+            await app.Until(() => list.Count == shown && !page.Field<IDispatcherTimer>("trmTimKiemCham").IsRunning);
         }
-        Assert.Equal(2, await Search("!hoa tran"));
-        Assert.Equal(1, await Search("@s2"));
-        Assert.Equal(1, await Search("$s2"));
-        Assert.Equal(1, await Search("ao do"));
-        Assert.Equal(0, await Search("*0000"));
-        await Search("");
+        await Search("!hoa tran", 2);
+        await Search("@s2", 1);
+        await Search("$s2", 1);
+        await Search("ao do", 1);
+        await Search("*0000", 0);
+        await Search("", 3);
         var card = await Card(page, list.First(x => x.IdNick == list.First(y => y.TenNguoiBinhLuan == "Hoa Trần").IdNick));
         await app.OnUi(() => card.Find<Border>("btnAnhDaiDien").Tap());
         await app.Until(() => list.Count == 2 && list.All(x => x.TenNguoiBinhLuan == "Hoa Trần"));
-        await Search("");
+        await Search("", 3);
     }
 
     [Fact]

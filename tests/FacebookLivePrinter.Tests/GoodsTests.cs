@@ -87,4 +87,45 @@ public class GoodsTests(AppFixture app)
         Assert.Equal(("Váy xòe hoa", "vay xoe hoa"), (sau.TenMatHang, sau.TenMatHangKhongDau));
         await app.OnUi(() => page.Navigation.PopAsync());
     }
+
+    [Fact]
+    public async Task An_adjustment_type_is_added_and_a_taken_name_is_refused()
+    {
+        var page = await app.OnUi(async () => { var p = new PageQuanLyTangGiamDonHang(); await Shell.Current.Navigation.PushAsync(p); return p; });
+        await app.OnUi(() => page.Find<Button>("btnThem").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.TangGiamDonHang.PageThemTangGiamDonHang);
+        var them = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        var log = app.LogFromNow();
+        await app.OnUi(() => { them.Find<Entry>("txtTenKhoangTangGiam").Text = "PHÍ SHIP"; them.Find<Button>("btnThem").SendClicked(); });
+        await app.Until(() => log().Any(l => l.StartsWith("toast")));
+        Assert.Equal("toast: " + AppFixture.Text("TenKhoangTangGiamDaCo"), log()[0]);
+        await app.OnUi(() =>
+        {
+            them.Find<Entry>("txtTenKhoangTangGiam").Text = "PHÍ ĐÓNG GÓI";
+            them.Find<Entry>("txtSoTienMacDinh").Text = "5000";
+            them.Find<Entry>("txtThuTu").Text = "3";
+            them.Find<Button>("btnThem").SendClicked();
+        });
+        await app.Until(() => app.CurrentPage == page);
+        var tg = App.dt.LayDanhSachTangGiamDonHang().Single(x => x.TenKhoangTangGiam == "PHÍ ĐÓNG GÓI");
+        Assert.Equal(5000, tg.SoTienMacDinh);
+        Assert.Equal(2, App.dt.LayDanhSachTangGiamDonHang().Count(x => x.TenKhoangTangGiam is "PHÍ SHIP" or "TIỀN CỌC"));
+        await app.OnUi(() => page.Navigation.PopAsync());
+    }
+
+    [Fact]
+    public async Task Item_labels_are_added_and_deleted()
+    {
+        var page = await app.OnUi(async () => { var p = new PageQuanLyNhanMatHang(); await Shell.Current.Navigation.PushAsync(p); return p; });
+        await app.OnUi(() => page.Field<Button>("btnThem").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.NhanMatHang.PageThemNhanMatHang);
+        var them = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => { them.Find<Entry>("txtTenNhanMatHang").Text = "HÀNG MỚI"; them.Find<Button>("btnThem").SendClicked(); });
+        await app.Until(() => app.CurrentPage == page);
+        var nhan = App.dt.LayDanhSachNhanMatHang().Single(x => x.TenNhan == "HÀNG MỚI");
+        await app.OnUi(() => { page.Field<CollectionView>("lwDanhSach").SelectedItem = App.lstNhanMatHang.Single(x => x.id == nhan.id); page.Field<Button>("btnXoa").SendClicked(); });
+        await app.Until(() => App.dt.LayDanhSachNhanMatHang().All(x => x.id != nhan.id));
+        Assert.DoesNotContain(App.lstNhanMatHang, x => x.id == nhan.id);
+        await app.OnUi(() => page.Navigation.PopAsync());
+    }
 }

@@ -172,4 +172,25 @@ public class SettingsTests(AppFixture app)
         await app.StartApp();
         Assert.Null(App.dt.LayNickTheoUID("after-backup"));
     }
+
+    [Fact]
+    public async Task The_language_chosen_in_settings_applies_on_the_next_start()
+    {
+        var page = await Settings();
+        await app.OnUi(() => { page.Find<RadioButton>("rdoTiengAnh").IsChecked = true; page.Find<Button>("btnApDungNgonNgu").SendClicked(); });
+        await app.Until(() => app.Log.Last() == "quit");
+        Assert.Equal("en-US", Preferences.Get("NgonNguQuocGia", ""));
+        try
+        {
+            await app.StartApp();
+            Assert.Equal("en", App.NgonNgu);
+            Assert.Equal("Sign in", await app.OnUi(() => Task.FromResult(((Pages.PageDangNhap)Shell.Current.CurrentPage).Find<Button>("btnDangNhap").Text)));
+        }
+        finally
+        {
+            Preferences.Remove("NgonNguQuocGia");
+            await app.StartApp();
+        }
+        Assert.Equal("Đăng nhập", AppFixture.Text("DangNhap"));
+    }
 }

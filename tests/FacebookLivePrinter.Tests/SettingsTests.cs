@@ -93,7 +93,7 @@ public class SettingsTests(AppFixture app)
     }
 
     [Fact]
-    public async Task The_database_is_exported_through_the_file_saver()
+    public async Task The_database_is_exported_through_the_file_saver_and_restored_from_a_picked_file()
     {
         var page = await Settings();
         var log = app.LogFromNow();
@@ -101,6 +101,14 @@ public class SettingsTests(AppFixture app)
         await app.Until(() => log().Any(l => l.StartsWith("file saved: ")));
         var file = log().First(l => l.StartsWith("file saved: "))["file saved: ".Length..];
         Assert.Equal("SQLite format 3", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 15));
+
+        // restore from the exported file, picked by the user: the database is replaced and the app quits
+        await app.OnUi(() => App.dt.ThemHoacSuaNick(new Models.clsNick { Ten = "Sau xuất", UID = "after-export", TaoLuc = DateTime.Now }));
+        app.User.FilePicks.Enqueue(file);
+        await app.OnUi(() => page.Find<Button>("btnPhucHoiDatabase").SendClicked());
+        await app.Until(() => log().Contains("quit"));
+        await app.StartApp();
+        Assert.Null(App.dt.LayNickTheoUID("after-export"));
     }
 
     [Fact]

@@ -62,6 +62,11 @@ public class SettingsTests(AppFixture app)
         var window = await app.OnUi(() => Task.FromResult(FacebookLivePrinter.Platform.Phone.Start(app.Ui, MauiProgram.CreateMauiApp, app.DataFolder, app.User)));
         var xuLy = await app.OnUi(() => Task.FromResult(((NavigationPage)window.Page).CurrentPage as PageXuLySuCo));
         Assert.NotNull(xuLy);
+        var log = app.LogFromNow();
+        await app.OnUi(() => xuLy.Find<Button>("btnBackup").SendClicked());
+        await app.Until(() => log().Any(l => l.StartsWith("file saved: ") && l.EndsWith(".db")));
+        await app.OnUi(() => xuLy.Find<Button>("btnBackupOnline").SendClicked());
+        await app.Until(() => app.Servers.Requests.Count(r => r.StartsWith("POST /api/UploadFileBackup")) > 0 && log().Any(l => l.StartsWith("toast: " + AppFixture.Text("SaoLuuThanhCong"))));
         await app.OnUi(() => xuLy.Find<Button>("btnQuayLaiCheDoThuong").SendClicked());
         await app.Until(() => !Preferences.Get("CheDoDebug", true));
         await app.StartApp();

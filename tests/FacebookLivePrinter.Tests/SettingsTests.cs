@@ -43,12 +43,13 @@ public class SettingsTests(AppFixture app)
     public async Task The_database_is_backed_up_online_to_the_account_server()
     {
         var page = await Settings();
+        var folder = Path.Combine(app.Servers.DataFolder, "backups", App.MaPhanMem);
+        var before = Directory.Exists(folder) ? Directory.GetFiles(folder, "*.db") : [];
         var log = app.LogFromNow();
         await app.OnUi(() => page.Find<Button>("btnSaoLuu").SendClicked());
         await app.Until(() => log().Any(l => l.StartsWith("toast")));
         Assert.Equal("toast: " + AppFixture.Text("SaoLuuThanhCong"), log()[0]);
-        var folder = Path.Combine(app.Servers.DataFolder, "backups", App.MaPhanMem);
-        var file = Assert.Single(Directory.GetFiles(folder, "*.db"));
+        var file = Assert.Single(Directory.GetFiles(folder, "*.db").Except(before));
         Assert.Equal("SQLite format 3", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 15));
         Assert.Contains(app.Servers.Requests, r => r.StartsWith("POST /api/UploadFileBackup?FileName=DBMain"));
     }

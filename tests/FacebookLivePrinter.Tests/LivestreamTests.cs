@@ -332,4 +332,18 @@ public class LivestreamTests(AppFixture app)
         Assert.Empty(await app.OnUi(() => Task.FromResult(page.Field<StackLayout>("pnlButton").Children.OfType<Button>().Where(b => b.ClassId == lan.id.ToString()).ToList())));
         Assert.Empty(list);
     }
+
+    [Fact]
+    public async Task The_page_menu_exports_the_comments_to_Excel_and_shares_the_file()
+    {
+        var (page, _) = await Broadcast("9100013", ("e1", "Én", "A1 xuất excel"));
+        var log = app.LogFromNow();
+        app.User.Answers.Enqueue($"📗  {AppFixture.Text("XuatExcel")}");
+        await app.OnUi(() => ((IMenuItemController)page.Field<ToolbarItem>("mnConext")).Activate());
+        await app.Until(() => log().Any(l => l.StartsWith("share file: ")));
+        var file = log().First(l => l.StartsWith("share file: "))["share file: ".Length..];
+        using var wb = new ClosedXML.Excel.XLWorkbook(file);
+        Assert.Contains(wb.Worksheet("Comment").CellsUsed(), c => c.GetString() == "A1 xuất excel");
+        await UnfollowAll();
+    }
 }

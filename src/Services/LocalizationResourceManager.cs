@@ -48,7 +48,7 @@ namespace FacebookLivePrinter.Services
 
         public static Task StartIfNeeded()
         {
-            DangChay = App.lstLanLivestream?.Count > 0;
+            DangChay = App.lstLanLivestream?.Any(x => x.DangChon && x.KetThucLuc == null) == true;
             return Task.CompletedTask;
         }
 

@@ -138,6 +138,23 @@ public class ManagementTests(AppFixture app)
         Assert.Equal(("Mai Lan", "2", "1"), await app.OnUi(() => Task.FromResult((ds.Field<Label>("lblTenFacebook").Text, ds.Field<Label>("lblSoLuong").Text, ds.Field<Label>("lblSoLanLivestream").Text))));
         await app.OnUi(() => ds.Field<Entry>("txtTimKiem").Text = "quần");
         await app.Until(() => ds.Field<Label>("lblSoLuong").Text == "1");
+
+        // print the nick's comments as one group ticket, as text
+        int jobs = app.Servers.PrintJobs().Length;
+        var log = app.LogFromNow();
+        await app.OnUi(() => { App.BoDauKhiIn = true; ds.Field<Button>("btnIn").SendClicked(); });
+        await app.Until(() => log().Contains("popup: PopupChonKieuIn"));
+        await app.OnUi(() =>
+        {
+            var popup = app.CurrentPage.GetVisualTreeDescendants().OfType<Pages.NghiepVu.PopupChonKieuIn>().Single();
+            popup.Find<RadioButton>("rdoInChu").IsChecked = true;
+            popup.Find<Button>("btnXacNhan").SendClicked();
+        });
+        await app.Until(() => app.Servers.PrintJobs().Length > jobs);
+        await Task.Delay(200);
+        var ticket = System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(app.Servers.PrintJobs()[jobs]));
+        Assert.Contains("Quan den Q2", ticket);
+        Assert.DoesNotContain("Ao xanh A1", ticket);
         await app.OnUi(() => ds.Navigation.PopAsync());
         await app.OnUi(() => page.Navigation.PopAsync());
     }

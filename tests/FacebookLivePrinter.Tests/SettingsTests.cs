@@ -68,6 +68,18 @@ public class SettingsTests(AppFixture app)
         await app.Until(() => log().Any(l => l.StartsWith("file saved: ") && l.EndsWith(".db")));
         await app.OnUi(() => xuLy.Find<Button>("btnBackupOnline").SendClicked());
         await app.Until(() => app.Servers.Requests.Count(r => r.StartsWith("POST /api/UploadFileBackup")) > 0 && log().Any(l => l.StartsWith("toast: " + AppFixture.Text("SaoLuuThanhCong"))));
+        // each restore replaces the database with the copy made above and quits
+        var saved = log().First(l => l.StartsWith("file saved: ") && l.EndsWith(".db"))["file saved: ".Length..];
+        foreach (var (button, uid) in new[] { ("btnRestoreOffline", "after-offline-backup"), ("btnRestoreOnline", "after-online-backup") })
+        {
+            await app.OnUi(() => App.dt.ThemHoacSuaNick(new Models.clsNick { Ten = uid, UID = uid, TaoLuc = DateTime.Now }));
+            app.User.FilePicks.Enqueue(saved);
+            var quit = app.LogFromNow();
+            await app.OnUi(() => xuLy.Find<Button>(button).SendClicked());
+            await app.Until(() => quit().Contains("quit"));
+            Assert.Contains(quit(), l => l.Contains(AppFixture.Text("PhucHoiDuLieuThanhCongTatMoLai")));
+            Assert.Null(App.dt.LayNickTheoUID(uid));
+        }
         await app.OnUi(() => xuLy.Find<Button>("btnQuayLaiCheDoThuong").SendClicked());
         await app.Until(() => !Preferences.Get("CheDoDebug", true));
         await app.StartApp();

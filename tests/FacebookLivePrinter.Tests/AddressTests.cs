@@ -54,6 +54,39 @@ public class AddressTests(AppFixture app)
     }
 
     [Fact]
+    public async Task Sync_actions_delete_by_date_unlink_and_wipe_and_the_next_start_downloads_again()
+    {
+        clsPhuongXa Unsynced(string ten) { var x = App.dt.LayDanhSachPhuongXa().First(); (x.id, x.Ten, x.LanCuoiDongBo) = (0, ten, null); App.dt.ThemPhuongXa(x); return x; }
+        var (linked, unlinked) = (Unsynced("Phường Gắn Khách"), Unsynced("Phường Không Gắn"));
+        var khach = new clsKhachHang { TenKhachHang = "Khách gắn địa phương", IdPhuongXa = linked.id };
+        await app.OnUi(() => Task.FromResult(App.dt.ThemHoacSuaKhachHang(khach)));
+        var list = await app.OnUi(async () => { var p = new Pages.PageQuanLyTinhThanh(); await Shell.Current.Navigation.PushAsync(p); return p; });
+        var page = await app.OnUi(async () => { var p = new Pages.ThemSuaXoa.TinhThanh.PageDongBoDiaPhuong(); await list.Navigation.PushAsync(p); return p; });
+        var menu = page.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "Tác vụ");
+        async Task Action(string name)
+        {
+            var log = app.LogFromNow();
+            app.User.Answers.Enqueue(name);
+            await app.OnUi(() => menu.SendClicked());
+            await app.Until(() => log().Any(l => l.StartsWith("alert 'Thông báo'") || l.StartsWith("alert 'Hoàn tất'") || l.StartsWith("popup")));
+        }
+        // entries not synced since a month ago go, but not the ward a customer points to, nor its district and province
+        await Action("Xóa địa phương lần đồng bộ trước thời điểm...");
+        await app.OnUi(() => app.CurrentPage.GetVisualTreeDescendants().OfType<Pages.ThemSuaXoa.TinhThanh.PopupChonThoiGian>().Single().Find<Button>("btnConfirm").SendClicked());
+        await app.Until(() => app.Log.Any(l => l.StartsWith("alert 'Hoàn tất'")));
+        Assert.Equal([linked.id], App.dt.LayDanhSachPhuongXa().Where(x => x.id == linked.id || x.id == unlinked.id).Select(x => x.id));
+        Assert.NotNull(App.dt.LayQuanHuyen(linked.IdQuanHuyen));
+        await Action("Bỏ liên kết với địa chỉ khách hàng");
+        Assert.Null(App.dt.LayKhachHang(khach.id).IdPhuongXa);
+        await Action("Xoá tất cả dữ liệu địa phương");
+        Assert.Empty(App.dt.LayDanhSachTinhThanh());
+        var asked = app.Servers.Requests.Count(r => r.EndsWith("/api/LayDiaPhuong"));
+        await app.StartApp();
+        await app.Until(() => App.dt.LayDanhSachTinhThanh().Count > 0);
+        Assert.Equal(asked + 1, app.Servers.Requests.Count(r => r.EndsWith("/api/LayDiaPhuong")));
+    }
+
+    [Fact]
     public async Task A_province_is_added_and_an_empty_short_name_is_refused()
     {
         var list = await app.OnUi(async () => { var p = new Pages.PageQuanLyTinhThanh(); await Shell.Current.Navigation.PushAsync(p); return p; });

@@ -16,6 +16,7 @@ public class StartTests(AppFixture app)
     public async Task Start_seeds_the_database_once_and_lands_on_login_and_a_saved_token_is_refused()
     {
         await app.Until(() => Shell.Current.CurrentPage is PageDangNhap);
+        Assert.Contains(app.Servers.Requests, r => r == "POST /api/LayDiaPhuong");
         Assert.Contains(App.dt.LayDanhSachLoaiKhachHang(), x => x.TenLoai == "NEW" && x.MacDinh);
         Assert.Contains(App.dt.LayDanhSachLoaiMatHang(), x => x.TenLoai == "MẶC ĐỊNH");
         Assert.Equal("MHMD", App.dt.LayMatHangDauTien().MaMatHang);
@@ -35,6 +36,7 @@ public class StartTests(AppFixture app)
         // Second start, now with a saved token: the account server refuses it and the app goes back to login.
         Preferences.Set("token", "saved-token");
         var log = app.LogFromNow();
+        var downloads = app.Servers.Requests.Count(r => r == "POST /api/LayDiaPhuong");
         await app.StartApp();
         await app.Until(() => Shell.Current.CurrentPage is PageDangNhap && log().Any(l => l.StartsWith("alert")));
         Assert.Contains(app.Servers.Requests, r => r.StartsWith("GET /api/ThongTinThanhVienMobile"));
@@ -42,7 +44,7 @@ public class StartTests(AppFixture app)
         var after = new[] { SQLiteCount<Models.clsLoaiKhachHang>(), SQLiteCount<Models.clsMatHang>(), SQLiteCount<Models.clsTenMatHang>(),
             SQLiteCount<Models.clsTrangThaiDonHang>(), SQLiteCount<Models.clsTangGiamDonHang>(), SQLiteCount<Models.clsDonViGiaoHang>(), SQLiteCount<Models.clsDinhDangIn>() };
         Assert.Equal(before, after);
-        Assert.Single(app.Servers.Requests, r => r == "POST /api/LayDiaPhuong");   // a start with provinces asks nothing
+        Assert.Equal(downloads, app.Servers.Requests.Count(r => r == "POST /api/LayDiaPhuong"));   // a start with provinces asks nothing
         Preferences.Remove("token");
     }
 }

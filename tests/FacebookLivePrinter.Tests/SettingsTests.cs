@@ -87,6 +87,23 @@ public class SettingsTests(AppFixture app)
     }
 
     [Fact]
+    public async Task The_data_repair_page_clears_only_the_avatars_of_nicks_older_than_119_days()
+    {
+        var page = await Settings();
+        var (old, recent) = (new Models.clsNick { Ten = "Nick cũ", UID = "old-avatar", DuongDanAnh = "https://a/old.jpg", TaoLuc = DateTime.Now.AddDays(-120) },
+                             new Models.clsNick { Ten = "Nick mới", UID = "recent-avatar", DuongDanAnh = "https://a/new.jpg", TaoLuc = DateTime.Now.AddDays(-100) });
+        await app.OnUi(() => { App.dt.ThemHoacSuaNick(old); App.dt.ThemHoacSuaNick(recent); page.Find<Button>("btnSuaLoiDuLieu").SendClicked(); });
+        await app.Until(() => app.CurrentPage is Pages.NghiepVu.CaiDat.PageSuaLoiDuLieu);
+        var sua = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        var log = app.LogFromNow();
+        await app.OnUi(() => sua.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text.StartsWith("Xóa ảnh đại diện nick cũ")).SendClicked());
+        await app.Until(() => log().Any(l => l.StartsWith("toast")));
+        Assert.Null(App.dt.LayNickTheoUID("old-avatar").DuongDanAnh);
+        Assert.Equal("https://a/new.jpg", App.dt.LayNickTheoUID("recent-avatar").DuongDanAnh);
+        await app.OnUi(() => sua.Navigation.PopAsync());
+    }
+
+    [Fact]
     public async Task The_sql_console_shows_a_select_runs_an_update_and_reports_a_wrong_statement()
     {
         var page = await Settings();

@@ -53,7 +53,7 @@ public class OrderTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Orders_are_searched_sold_into_saved_and_deleted()
+    public async Task Orders_are_searched_sold_into_given_a_status_and_deleted()
     {
         var don = await Order(app, "Khách Bán Hàng", 20000);
         clsCaiDatBanHang.CoXacNhanSoLuongDonGia = false;
@@ -84,6 +84,14 @@ public class OrderTests(AppFixture app)
 
         await app.OnUi(() => sell.Navigation.PopAsync());
         await app.Until(() => app.CurrentPage is PageQuanLyDonHang);
+        // the menu's status entry: the status picked on the next page is given to the selected orders
+        var moi = new clsTrangThaiDonHang { TenTrangThaiDonHang = "ĐANG GÓI", MauDaiDien = "#FFAA00" };
+        await app.OnUi(() => { App.dt.ThemHoacSuaTrangThaiDonHang(moi); App.lstTrangThaiDonHang.Add(moi); return Task.CompletedTask; });
+        app.User.Answers.Enqueue(AppFixture.Text("TrangThaiDonHang"));
+        await app.OnUi(() => { lw.SelectedItems.Clear(); lw.SelectedItems.Add(((IEnumerable<clsViewDonHang>)lw.ItemsSource).Single()); list.Field<ImageButton>("btnMenuItem").SendClicked(); });
+        await app.Until(() => app.CurrentPage is Pages.PageChonTrangThaiDonHang);
+        await app.OnUi(() => app.CurrentPage.Field<CollectionView>("lwDanhSach").SelectedItem = moi);
+        await app.Until(() => app.CurrentPage is PageQuanLyDonHang && App.dt.LayDonHang(don.id).IdTrangThaiDonHang == moi.id);
         await app.OnUi(() => { lw.SelectedItems.Clear(); lw.SelectedItems.Add(((IEnumerable<clsViewDonHang>)lw.ItemsSource).Single()); list.Field<Button>("btnXoa").SendClicked(); });
         await app.Until(() => App.dt.LayDonHang(don.id) == null);
         await app.OnUi(() => list.Navigation.PopAsync());

@@ -90,7 +90,7 @@ public class ManagementTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Items_are_added_with_their_code_and_a_missing_code_is_refused()
+    public async Task Items_are_added_with_their_code_and_edited_and_a_missing_code_is_refused()
     {
         await app.OnUi(() => Shell.Current.Navigation.PushAsync(new PageQuanLyMatHang()));
         await app.Until(() => app.CurrentPage is PageQuanLyMatHang);
@@ -113,6 +113,18 @@ public class ManagementTests(AppFixture app)
         await app.Until(() => app.CurrentPage is PageQuanLyMatHang);
         var mh = App.dt.TimKiemMatHang("ao01").Single();
         Assert.Equal(("Áo thun trắng", 120000f, "Ao thun trang"), (mh.TenMatHang, mh.GiaBanLe.Value, mh.TenMatHangKhongDau));
+        // edited from the list: PageSuaMatHang saves over the same item
+        await app.OnUi(() =>
+        {
+            var lw = page.Find<CollectionView>("lwMatHang");
+            lw.SelectedItem = ((IEnumerable<clsViewMatHang>)lw.ItemsSource).Single(x => x.tMatHang.id == mh.id);
+            page.Find<Button>("btnSua").SendClicked();
+        });
+        await app.Until(() => app.CurrentPage is PageSuaMatHang);
+        var sua = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => { sua.GetVisualTreeDescendants().OfType<Entry>().ToList()[5].Text = "99000"; sua.Field<Button>("btnLuu").SendClicked(); });
+        await app.Until(() => app.CurrentPage is PageQuanLyMatHang);
+        Assert.Equal(99000f, App.dt.TimKiemMatHang("ao01").Single().GiaBanLe);
         await app.OnUi(() => page.Navigation.PopAsync());
     }
 

@@ -122,9 +122,14 @@ public class ManagementTests(AppFixture app)
         });
         await app.Until(() => app.CurrentPage is PageSuaMatHang);
         var sua = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        var phuKien = new clsLoaiMatHang { TenLoai = "PHỤ KIỆN" };
+        await app.OnUi(() => { App.dt.ThemHoacSuaLoaiMatHang(phuKien); App.lstLoaiMatHang.Add(phuKien); sua.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == AppFixture.Text("ChonLoaiMatHang")).SendClicked(); return Task.CompletedTask; });
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.LoaiMatHang.PageChonLoaiMatHang);
+        await app.OnUi(() => app.CurrentPage.Find<CollectionView>("lwLoaiMatHang").SelectedItem = phuKien);
+        await app.Until(() => app.CurrentPage == sua);
         await app.OnUi(() => { sua.GetVisualTreeDescendants().OfType<Entry>().ToList()[5].Text = "99000"; sua.Field<Button>("btnLuu").SendClicked(); });
         await app.Until(() => app.CurrentPage is PageQuanLyMatHang);
-        Assert.Equal(99000f, App.dt.TimKiemMatHang("ao01").Single().GiaBanLe);
+        Assert.Equal((99000f, phuKien.id), (App.dt.TimKiemMatHang("ao01").Single().GiaBanLe.Value, App.dt.TimKiemMatHang("ao01").Single().IdLoaiMatHang));
         await app.OnUi(() => page.Navigation.PopAsync());
     }
 

@@ -18,6 +18,14 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.MatHang
             txtMa = ONhap(NgonNgu.MaMatHang, matHang.MaMatHang);
             txtTen = ONhap(NgonNgu.TenMatHang, matHang.TenMatHang);
             pickerLoai = OChon(NgonNgu.LoaiMatHang, App.lstLoaiMatHang, x => x.id == matHang.IdLoaiMatHang, nameof(clsLoaiMatHang.TenLoai));
+            var btnChonLoai = new Button { Text = NgonNgu.ChonLoaiMatHang };
+            btnChonLoai.Clicked += async (s, e) =>
+            {
+                var page = new LoaiMatHang.PageChonLoaiMatHang();
+                page.LoaiMatHangDuocChon += (_, loai) => pickerLoai.SelectedItem = App.lstLoaiMatHang.FirstOrDefault(x => x.id == loai.id);
+                await Navigation.PushAsync(page);
+            };
+            pnlMain.Add(btnChonLoai);
             pickerNhan = OChon(NgonNgu.NhanMatHang, App.lstNhanMatHang, x => x.id == matHang.IdNhanMatHang, nameof(clsNhanMatHang.TenNhan));
             txtDonVi = ONhap(NgonNgu.DonVi, matHang.DonVi);
             txtQuyCach = ONhap(NgonNgu.QuyCach, matHang.QuyCach);

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Text;
 using SkiaSharp;
 
@@ -16,16 +15,18 @@ namespace FacebookLivePrinter.Models
 
         public static string KhongBoDauHoacBoDau(bool boDau, string chuoi) => boDau ? RemoveVietnameseSigns(chuoi) : chuoi;
 
+        static readonly System.Text.RegularExpressions.Regex DauKetHop = new(@"\p{IsCombiningDiacriticalMarks}+");
+
+        /// <summary>The text without its Vietnamese accents, case kept; null or empty gives "".</summary>
         public static string RemoveVietnameseSigns(string chuoi)
         {
-            if (string.IsNullOrEmpty(chuoi)) return chuoi ?? "";
-            var sb = new StringBuilder();
-            foreach (char c in chuoi.Normalize(NormalizationForm.FormD))
-            {
-                if (CharUnicodeInfo.GetUnicodeCategory(c) == UnicodeCategory.NonSpacingMark) continue;
-                sb.Append(c == 'đ' ? 'd' : c == 'Đ' ? 'D' : c);
-            }
-            return sb.ToString().Normalize(NormalizationForm.FormC);
+            if (string.IsNullOrEmpty(chuoi)) return "";
+            // FormD splits each accented letter into base letter plus combining marks, so the
+            // regex can drop the marks.
+            var temp = chuoi.Normalize(NormalizationForm.FormD);
+            // đ and Đ are separate letters, not base plus mark, so normalization leaves them and
+            // they are mapped by hand.
+            return DauKetHop.Replace(temp, string.Empty).Replace('đ', 'd').Replace('Đ', 'D');
         }
 
         // TCVN3 (ABC), the single-byte Vietnamese encoding of code pages 30, 31 and 52: each letter below
@@ -205,9 +206,12 @@ namespace FacebookLivePrinter.Models
         }
 
         /// <summary>The lines of a comment's ticket as labels, for the preview page.</summary>
-        public static List<View> TaoMauIn(clsViewBinhLuan binhLuan)
+        public static List<View> TaoMauIn(clsViewBinhLuan binhLuan) => TaoMauIn(TaoDong(binhLuan));
+
+        /// <summary>The lines of a ticket as labels, for the previews.</summary>
+        internal static List<View> TaoMauIn(IEnumerable<DongIn> dongs)
         {
-            return TaoDong(binhLuan).Select(d => (View)new Label
+            return dongs.Select(d => (View)new Label
             {
                 Text = d.Chu,
                 FontSize = App.InTheoAnh ? d.SizeChuInAnh : d.SizeChu switch { 0 => 12, 1 => 14, _ => 24 },

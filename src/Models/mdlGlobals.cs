@@ -129,17 +129,7 @@ namespace FacebookLivePrinter.Models
         /// Strips Vietnamese accents and lowercases for accent-insensitive search, for example "Đà
         /// Nẵng" becomes "da nang"; null or empty gives "".
         /// </summary>
-        public static string BoDauTiengViet(string accented)
-        {
-            if (string.IsNullOrEmpty(accented)) return "";
-            var regex = new System.Text.RegularExpressions.Regex(@"\p{IsCombiningDiacriticalMarks}+");
-            // FormD splits each accented letter into base letter plus combining marks, so the
-            // regex can drop the marks.
-            var temp = accented.Normalize(System.Text.NormalizationForm.FormD);
-            // đ and Đ are separate letters, not base plus mark, so normalization leaves them and
-            // they are mapped by hand.
-            return regex.Replace(temp, string.Empty).Replace('đ', 'd').Replace('Đ', 'D').ToLower();
-        }
+        public static string BoDauTiengViet(string accented) => clsDungChung.RemoveVietnameseSigns(accented).ToLower();
 
         /// <summary>
         /// Returns null when the link was handed to the browser, otherwise a message with the

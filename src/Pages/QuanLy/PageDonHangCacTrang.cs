@@ -93,8 +93,8 @@ namespace FacebookLivePrinter.Pages.NghiepVu.BanHang
             mnCaiDat.Clicked += (s, e) => Navigation.PushAsync(new PageCaiDatThongSoDonHang());
             ToolbarItems.Add(mnCaiDat);
             var pnl = new VerticalStackLayout { Padding = 10, Spacing = 2 };
-            foreach (var d in TaoDong(idDonHang))
-                pnl.Add(new Label { Text = d.Chu, FontAttributes = d.InDam ? FontAttributes.Bold : FontAttributes.None, HorizontalTextAlignment = d.CanhChu == 1 ? TextAlignment.Center : d.CanhChu == 2 ? TextAlignment.End : TextAlignment.Start });
+            foreach (var v in clsDungChung.TaoMauIn(TaoDong(idDonHang)))
+                pnl.Add(v);
             var btnIn = new Button { Text = NgonNgu.InDonHang };
             btnIn.Clicked += async (s, e) => await In();
             pnl.Add(btnIn);
@@ -219,14 +219,25 @@ namespace FacebookLivePrinter.Pages.NghiepVu.BanHang
             var donVi = App.dt.LayDonViGiaoHang(dh.IdDonViGiaoHang ?? tacVu.IdDonViGiaoHang);
             if (tacVu.CoDayDon && !(tacVu.ChiDayKhiChuaDayTruocDo && dh.DaDay) && donVi != null && App.dt.LayTaiKhoanDayDon(tacVu.IdTaiKhoanDayDon) is clsTaiKhoanDayDon tk)
             {
-                (bool thanhCong, string maVanDon, string maLienKet, string loi) kq = donVi.TenRutGon switch
+                (bool thanhCong, string maVanDon, string maLienKet, string loi) kq = (false, null, null, donVi.TenRutGon);
+                clsDonViVanChuyen vanChuyen = null;
+                switch (donVi.TenRutGon)
                 {
-                    "GHN" => await new clsGHN(tk).DayDonGHNAsync(new clsGHN(tk).ChuyenDonHangSangDonGHN(dh)),
-                    "BEST" => await DayBest(new clsBest(tk), dh),
-                    "JT" => await new clsJT(tk).DayDonJTAsync(new clsJT(tk).ChuyenDonHangSangDonJT(dh), ""),
-                    _ => (false, null, null, donVi.TenRutGon),
-                };
-                if (kq.thanhCong) new clsGHN(tk).CapNhatDonHangSauKhiDay(dh, kq.maVanDon, kq.maLienKet, null);
+                    case "GHN":
+                        var ghn = new clsGHN(tk);
+                        (vanChuyen, kq) = (ghn, await ghn.DayDonGHNAsync(ghn.ChuyenDonHangSangDonGHN(dh)));
+                        break;
+                    case "BEST":
+                        var best = new clsBest(tk);
+                        var kqBest = await best.DayDonBestAsync(best.ChuyenDonHangSangDonBest(dh), "");
+                        (vanChuyen, kq) = (best, (kqBest.maKetQua, kqBest.maVanDon, dh.MaDonHang, kqBest.loi));
+                        break;
+                    case "JT":
+                        var jt = new clsJT(tk);
+                        (vanChuyen, kq) = (jt, await jt.DayDonJTAsync(jt.ChuyenDonHangSangDonJT(dh), ""));
+                        break;
+                }
+                if (kq.thanhCong) vanChuyen.CapNhatDonHangSauKhiDay(dh, kq.maVanDon, kq.maLienKet, null);
                 ketQua.Add(kq.thanhCong ? kq.maVanDon : kq.loi);
             }
             if (tacVu.CoInPhieuGiaoHang && donVi != null)
@@ -237,12 +248,6 @@ namespace FacebookLivePrinter.Pages.NghiepVu.BanHang
             string dong = string.Join(" | ", ketQua.Where(x => !string.IsNullOrEmpty(x)));
             Ghi(dong, Colors.Green);
             return dong;
-        }
-
-        static async Task<(bool, string, string, string)> DayBest(clsBest best, clsViewDonHang dh)
-        {
-            var kq = await best.DayDonBestAsync(best.ChuyenDonHangSangDonBest(dh), "");
-            return (kq.maKetQua, kq.maVanDon, dh.MaDonHang, kq.loi);
         }
     }
 }

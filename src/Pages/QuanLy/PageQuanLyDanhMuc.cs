@@ -7,18 +7,14 @@ using FacebookLivePrinter.Pages.ThemSuaXoa.NhanKhachHang;
 using FacebookLivePrinter.Pages.ThemSuaXoa.NhanMatHang;
 using FacebookLivePrinter.Pages.ThemSuaXoa.Nick;
 using FacebookLivePrinter.Pages.ThemSuaXoa.TaiKhoan;
+using FacebookLivePrinter.Resources.Languages;
 
 namespace FacebookLivePrinter.Pages
 {
-    static class VanBan
-    {
-        public static string Lay(string khoa) => mdlGlobals.DaNgonNgu[khoa].ToString();
-    }
-
     /// <summary>The Facebook accounts that read the comments.</summary>
     public class PageQuanLyTaiKhoan : PageDanhSach<clsTaiKhoan>
     {
-        public PageQuanLyTaiKhoan() : base(VanBan.Lay("TaiKhoanFacebookLayBinhLuan"), false, false) { }
+        public PageQuanLyTaiKhoan() : base(NgonNgu.TaiKhoanFacebookLayBinhLuan, false, false) { }
 
         protected override IEnumerable DanhSach(string tuKhoa) => App.lstTaiKhoan;
         protected override View TaoDong() => new VerticalStackLayout { Children = { Chu("TenFacebook", true), Chu("UserID"), Chu("GhiChu") } };
@@ -44,7 +40,7 @@ namespace FacebookLivePrinter.Pages
     /// <summary>Customer labels.</summary>
     public class PageQuanLyNhanKhachHang : PageDanhSach<clsNhanKhachHang>
     {
-        public PageQuanLyNhanKhachHang() : base(VanBan.Lay("NhanKhachHang"), false, false) { }
+        public PageQuanLyNhanKhachHang() : base(NgonNgu.NhanKhachHang, false, false) { }
 
         protected override IEnumerable DanhSach(string tuKhoa) => App.lstNhanKhachHang;
         protected override View TaoDong() => The("TenNhan", "Mau");
@@ -72,7 +68,7 @@ namespace FacebookLivePrinter.Pages
     /// </summary>
     public class PageQuanLyLanLivestream : PageDanhSach<clsLanLivestream>
     {
-        public PageQuanLyLanLivestream(bool chonLive) : base(VanBan.Lay("LanLivestream"), false, false)
+        public PageQuanLyLanLivestream(bool chonLive) : base(NgonNgu.LanLivestream, false, false)
         {
             ChonLive = chonLive;
         }
@@ -119,9 +115,9 @@ namespace FacebookLivePrinter.Pages
     {
         protected readonly clsTimKiemKhachHang CauHinh = new();
 
-        public PageQuanLyKhachHang(bool chonKhachHang) : base(VanBan.Lay("KhachHang"), chonKhachHang, true)
+        public PageQuanLyKhachHang(bool chonKhachHang) : base(NgonNgu.KhachHang, chonKhachHang, true)
         {
-            var mnCauHinh = new ToolbarItem { Text = VanBan.Lay("CauHinhTimKiemTuKhoa") };
+            var mnCauHinh = new ToolbarItem { Text = NgonNgu.CauHinhTimKiemTuKhoa };
             mnCauHinh.Clicked += async (s, e) =>
             {
                 var kq = await CommunityToolkit.Maui.Extensions.PopupExtensions.ShowPopupAsync<bool>(this, new NghiepVu.PopupCauHinhTimKiemKhachHang(CauHinh));
@@ -180,10 +176,10 @@ namespace FacebookLivePrinter.Pages
     {
         readonly clsTimKiemNick CauHinh = new();
 
-        public PageQuanLyNick() : base(VanBan.Lay("NickBinhLuan"), false, true)
+        public PageQuanLyNick() : base(NgonNgu.NickBinhLuan, false, true)
         {
             btnThem.IsVisible = false;
-            var mnCauHinh = new ToolbarItem { Text = VanBan.Lay("CauHinhTimKiemTuKhoa") };
+            var mnCauHinh = new ToolbarItem { Text = NgonNgu.CauHinhTimKiemTuKhoa };
             mnCauHinh.Clicked += async (s, e) =>
             {
                 var kq = await CommunityToolkit.Maui.Extensions.PopupExtensions.ShowPopupAsync<bool>(this, new NghiepVu.PopupCauHinhTimKiemNick(CauHinh));
@@ -223,7 +219,7 @@ namespace FacebookLivePrinter.Pages
     /// <summary>Order statuses. With chonTrangThai a tap chooses the status.</summary>
     public class PageQuanLyTrangThaiDonHang : PageDanhSach<clsTrangThaiDonHang>
     {
-        public PageQuanLyTrangThaiDonHang(bool chonTrangThai) : base(VanBan.Lay("TrangThaiDonHang"), chonTrangThai, false) { }
+        public PageQuanLyTrangThaiDonHang(bool chonTrangThai) : base(NgonNgu.TrangThaiDonHang, chonTrangThai, false) { }
 
         protected override IEnumerable DanhSach(string tuKhoa) => App.lstTrangThaiDonHang;
         protected override View TaoDong() => The("TenTrangThaiDonHang", "MauDaiDien");
@@ -250,7 +246,7 @@ namespace FacebookLivePrinter.Pages
     /// <summary>Item labels.</summary>
     public class PageQuanLyNhanMatHang : PageDanhSach<clsNhanMatHang>
     {
-        public PageQuanLyNhanMatHang() : base(VanBan.Lay("NhanMatHang"), false, false) { }
+        public PageQuanLyNhanMatHang() : base(NgonNgu.NhanMatHang, false, false) { }
 
         protected override IEnumerable DanhSach(string tuKhoa) => App.lstNhanMatHang;
         protected override View TaoDong() => The("TenNhan", "Mau");

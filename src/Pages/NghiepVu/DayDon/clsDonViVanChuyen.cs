@@ -48,14 +48,20 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
             return lst.Count == 0 ? macDinh : string.Join(", ", lst.Select(x => $"{x.SoLuong:0.##}x{x.TenMatHang}"));
         }
 
-        protected static async Task<JObject> GuiAsync(string url, object body, Action<HttpRequestHeaders> header = null)
+        /// <summary>Posts the body as JSON, with the carrier's headers when given.</summary>
+        protected static async Task<HttpResponseMessage> PostAsync(string url, object body, Action<HttpRequestHeaders> header = null)
         {
             using var request = new HttpRequestMessage(HttpMethod.Post, url)
             {
                 Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"),
             };
             header?.Invoke(request.Headers);
-            using var response = await client.SendAsync(request);
+            return await client.SendAsync(request);
+        }
+
+        protected static async Task<JObject> GuiAsync(string url, object body, Action<HttpRequestHeaders> header = null)
+        {
+            using var response = await PostAsync(url, body, header);
             string text = await response.Content.ReadAsStringAsync();
             return string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
         }
@@ -255,12 +261,7 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
         {
             try
             {
-                using var request = new HttpRequestMessage(HttpMethod.Post, DiaChiApi + "/order/label")
-                {
-                    Content = new StringContent(JsonConvert.SerializeObject(new { billCodes = maVanDons }), Encoding.UTF8, "application/json"),
-                };
-                Header(request.Headers);
-                using var response = await client.SendAsync(request);
+                using var response = await PostAsync(DiaChiApi + "/order/label", new { billCodes = maVanDons }, Header);
                 if (!response.IsSuccessStatusCode) return (false, null, response.StatusCode.ToString());
                 string path = Path.Combine(FileSystem.CacheDirectory, $"BEST_{DateTime.Now:yyyyMMddHHmmss}.pdf");
                 await File.WriteAllBytesAsync(path, await response.Content.ReadAsByteArrayAsync());

@@ -38,7 +38,7 @@ public partial class PageLivestream
                 await Share.Default.RequestAsync(new ShareTextRequest
                 {
                     Title = binhLuan.TenNguoiBinhLuan,
-                    Text = khachHang?.ThongTinKhachHang ?? $"{binhLuan.TenNguoiBinhLuan}\\n{binhLuan.NoiDungBinhLuan}\\n{soDienThoai}",
+                    Text = khachHang?.ThongTinKhachHang ?? $"{binhLuan.TenNguoiBinhLuan}\n{binhLuan.NoiDungBinhLuan}\n{soDienThoai}",
                 });
                 break;
             case 6: // Bán hàng

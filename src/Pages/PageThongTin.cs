@@ -89,7 +89,7 @@ public partial class PageThongTin : ContentPage
             Preferences.Set("token", "");
             // The absolute "///" route resets the navigation stack, so Back cannot return to this
             // page after sign-out; the other redirects push a relative route instead.
-            await Shell.Current.GoToAsync("///PageDangNhap");
+            await Shell.Current.GoToAsync("///DangNhap");
         }
     }
 

@@ -57,7 +57,7 @@ public class AccountTests(AppFixture app)
     }
 
     [Fact]
-    public async Task The_information_tab_is_refused_membership_and_offers_an_update()
+    public async Task The_information_tab_is_refused_membership_offers_an_update_and_logs_out()
     {
         await app.OnUi(() => { App.Token = "member-token"; });
         var log = app.LogFromNow();
@@ -74,7 +74,11 @@ public class AccountTests(AppFixture app)
         await app.Until(() => log().Contains("popup: PopupThongBaoCapNhat"));
         File.Delete(Path.Combine(app.Servers.DataFolder, "CheckUpdate.json"));
         await app.OnUi(() => app.CurrentPage.GetVisualTreeDescendants().OfType<Pages.NghiepVu.PopupThongBaoCapNhat>().Single().CloseAsync());
-        await app.OnUi(() => { App.Token = null; });
+
+        await app.OnUi(() => thongTin.Find<Button>("btnDangXuat").SendClicked());   // logout, answered yes
+        await app.Until(() => Shell.Current.CurrentState.Location.OriginalString == "//DangNhap" && Shell.Current.CurrentPage is PageDangNhap);
+        Assert.True(App.Token == null && Preferences.Get("token", "?") == "");
+        Assert.IsNotType<TabBar>(await app.OnUi(() => Task.FromResult(Shell.Current.CurrentItem)));   // no tab bar
     }
 
     [Fact]

@@ -166,6 +166,18 @@ public class LivestreamTests(AppFixture app)
     }
 
     [Fact]
+    public async Task The_comment_menu_shares_a_comment_with_no_customer_on_three_lines()
+    {
+        var (page, list) = await Broadcast("9100011", ("h1", "Hà Vy", "cho em F2"));
+        await app.OnUi(() => page.Field<CollectionView>("lwBinhLuan").SelectedItem = list.Single());
+        var log = app.LogFromNow();
+        app.User.Answers.Enqueue($"📤  {AppFixture.Text("ShareThongTin")}");
+        await app.OnUi(() => page.Field<ImageButton>("btnMenuItem").SendClicked());
+        await app.Until(() => log().Any(l => l.StartsWith("share text: ")));
+        Assert.Equal("share text: Hà Vy\ncho em F2\n", log().Single(l => l.StartsWith("share text: ")));
+    }
+
+    [Fact]
     public async Task A_refused_token_switches_to_another_account()
     {
         await UnfollowAll();

@@ -90,6 +90,30 @@ public class ManagementTests(AppFixture app)
     }
 
     [Fact]
+    public async Task The_customer_forms_Facebook_button_opens_the_nicks_profile()
+    {
+        var don = await OrderTests.Order(app, "Khách Có Nick", 1);
+        await app.OnUi(() =>
+        {
+            var n = new clsNick { Ten = "Khách Có Nick", Nick = "khachconick", UID = "n-kcn", TaoLuc = DateTime.Now, ThemLuc = DateTime.Now };
+            App.dt.ThemHoacSuaNick(n);
+            var kh = App.dt.LayKhachHang(don.IdKhachHang);
+            kh.IdNick = n.id;
+            App.dt.ThemHoacSuaKhachHang(kh);
+        });
+        var page = await Open<PageQuanLyKhachHang>(8);
+        var lw = page.Field<CollectionView>("lwDanhSach");
+        await app.OnUi(() => { page.Field<Entry>("txtTimKiem").Text = "Khách Có Nick"; lw.SelectedItem = ((IEnumerable<clsViewKhachHang>)lw.ItemsSource).Single(); page.Field<Button>("btnSua").SendClicked(); });
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.KhachHang.PageSuaKhachHang);
+        var sua = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        var log = app.LogFromNow();
+        await app.OnUi(() => sua.Find<Button>("btnXemFacebook").SendClicked());
+        await app.Until(() => log().Contains("browser: https://facebook.com/khachconick"));
+        await app.OnUi(() => sua.Navigation.PopAsync());
+        await app.OnUi(() => page.Navigation.PopAsync());
+    }
+
+    [Fact]
     public async Task Items_are_added_with_their_code_and_edited_and_a_missing_code_is_refused()
     {
         await app.OnUi(() => Shell.Current.Navigation.PushAsync(new PageQuanLyMatHang()));

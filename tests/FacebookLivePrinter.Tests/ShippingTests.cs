@@ -159,7 +159,7 @@ public class ShippingTests(AppFixture app)
         var (phuong, _) = await GhnSetup();
         var jt = App.lstDonViGiaoHang.Single(x => x.TenRutGon == "JT");
         await app.OnUi(() => App.dt.ThemHoacSuaTaiKhoanDayDon(new clsTaiKhoanDayDon { IdDonViGiaoHang = jt.id, Ten = "JT Shop",
-            ThongSoJson = JsonConvert.SerializeObject(new clsThongSoJT { MaShop = "SHOP01", MatKhau = "pw", TenNguoiGui = "Shop", SDTGui = "0900000000", DiaChiGui = "1 Lê Duẩn" }) }));
+            ThongSoJson = JsonConvert.SerializeObject(new clsThongSoJT { MaShop = "SHOP01", MatKhau = "pw", TenNguoiGui = "Shop", SDTGui = "0900000000", DiaChiGui = "1 Lê Duẩn", KieuTienThuHo = 1, HinhThucThanhToan = 2 }) }));
         var don = await OrderTests.Order(app, "Khách JT", 55000);
         await app.OnUi(() => { var kh = App.dt.LayKhachHang(don.IdKhachHang); kh.IdPhuongXa = phuong.id; App.dt.ThemHoacSuaKhachHang(kh); });
         var (list, _) = await PushFromMenu("Khách JT", "Đẩy đơn tùy chọn", jt.TenDayDu, "JT Shop");
@@ -169,7 +169,7 @@ public class ShippingTests(AppFixture app)
         await app.Until(() => !string.IsNullOrEmpty(App.dt.LayDonHang(don.id).MaVanDon));
         var sent = app.Servers.Orders["JT/" + App.dt.LayDonHang(don.id).MaVanDon];
         Assert.Equal(("SHOP01", "Bến Nghé", "Một", "Thử"), ((string)sent["customerCode"], (string)sent["receiver"]["area"], (string)sent["receiver"]["city"], (string)sent["receiver"]["prov"]));
-        Assert.Equal("55000", (string)sent["codMoney"]);
+        Assert.Equal(("55000", "CC_CASH"), ((string)sent["codMoney"], (string)sent["payType"]));   // = TỔNG ĐƠN HÀNG, NGƯỜI NHẬN THANH TOÁN
         await app.OnUi(() => day.Navigation.PopAsync());
         await app.OnUi(() => list.Navigation.PopAsync());
     }

@@ -298,7 +298,8 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
         {
             var (khach, phuong, quan, tinh) = DiaChi(donHang);
             var chiTiet = App.dt.LayDanhSachChiTietDonHang(donHang.Id) ?? new();
-            double thuHo = thongSo.KieuTienThuHo == 0 ? donHang.TongTien : (double)thongSo.SoTienThuHo;
+            // The COD picker: none, the order's total, the total plus the amount set, the amount set.
+            double thuHo = thongSo.KieuTienThuHo switch { 0 => 0, 1 => donHang.TongTien, 2 => donHang.TongTien + (double)thongSo.SoTienThuHo, _ => (double)thongSo.SoTienThuHo };
             return new clsDonHangUploadJT
             {
                 customerCode = thongSo.MaShop,
@@ -307,7 +308,7 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
                 orderType = thongSo.LoaiDon,
                 selfAddress = thongSo.XacMinhDiaChiTheo == 1 ? 0 : 1,
                 serviceType = thongSo.KieuChuyenToiTram == 1 ? "1" : "6",
-                payType = thongSo.HinhThucThanhToan == 1 ? "PP_PM" : (thongSo.HinhThucThanhToan == 2 ? "PP_CASH" : "CC_CASH"),
+                payType = thongSo.HinhThucThanhToan == 0 ? "PP_PM" : (thongSo.HinhThucThanhToan == 1 ? "PP_CASH" : "CC_CASH"),
                 goodsType = thongSo.LoaiHangHoa == 0 ? "bm000010" : "bm000001",
                 deliveryType = thongSo.PhatHang,
                 sender = new clsNguoiGuiJT { name = thongSo.TenNguoiGui, mobile = thongSo.SDTGui, address = thongSo.DiaChiGui, area = thongSo.PhuongXaGui, city = thongSo.QuanHuyenGui, prov = thongSo.TinhThanhGui },

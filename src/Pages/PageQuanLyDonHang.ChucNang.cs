@@ -88,7 +88,7 @@ public partial class PageQuanLyDonHang
     private async void btnThem_Click(object sender, EventArgs e)
     {
         var page = new PageChonKhachHang();
-        page.KhachHangDuocChon += async (s, khach) =>
+        page.KhachHangDuocChon += (s, khach) =>
         {
             var donHang = new clsDonHang
             {
@@ -97,8 +97,9 @@ public partial class PageQuanLyDonHang
                 IdKhachHang = khach.id,
                 IdTrangThaiDonHang = App.dt.LayTrangThaiDonHangMacDinh()?.id ?? 0,
             };
+            // The chooser closes itself after this event, uncovering the selling page put under it.
             if (App.dt.ThemDonHang(donHang) > 0)
-                await Navigation.PushAsync(new NghiepVu.BanHang.PageBanHang(donHang));
+                Navigation.InsertPageBefore(new NghiepVu.BanHang.PageBanHang(donHang), page);
         };
         await Navigation.PushAsync(page);
     }

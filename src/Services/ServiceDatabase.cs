@@ -2001,7 +2001,7 @@ WHERE
         {
             return _database
                 .Table<clsMatHang>()
-                .Where(m => m.MaMatHangKhongDau.Contains(tuKhoaKhongDau) || m.TenMatHangKhongDau.Contains(tuKhoaKhongDau) || (m.MaVach != null && m.MaVach.Contains(tuKhoaKhongDau)))
+                .Where(m => m.MaMatHangKhongDau.ToLower().Contains(tuKhoaKhongDau) || m.TenMatHangKhongDau.ToLower().Contains(tuKhoaKhongDau) || (m.MaVach != null && m.MaVach.Contains(tuKhoaKhongDau)))
                 .Take(soLuong)
                 .ToList();
         }

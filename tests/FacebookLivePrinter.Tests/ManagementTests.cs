@@ -90,6 +90,20 @@ public class ManagementTests(AppFixture app)
     }
 
     [Fact]
+    public async Task A_customer_added_from_the_list_is_saved_once_and_shown()
+    {
+        var page = await Open<PageQuanLyKhachHang>(8);
+        await app.OnUi(() => page.Field<Button>("btnThem").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.KhachHang.PageThemKhachHang);
+        var them = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => { them.Find<Entry>("txtTenKhachHang").Text = "Đỗ Minh Thư"; them.Find<Entry>("txtSoDienThoai").Text = "0966555444"; them.Find<Button>("btnThem").SendClicked(); });
+        await app.Until(() => app.CurrentPage == page);
+        Assert.Single(App.dt.LayDanhSachViewKhachHang(), x => x.SoDienThoai == "0966555444");
+        Assert.Contains(await app.OnUi(() => Task.FromResult(((IEnumerable<clsViewKhachHang>)page.Field<CollectionView>("lwDanhSach").ItemsSource).ToList())), x => x.TenKhachHang == "Đỗ Minh Thư");
+        await app.OnUi(() => page.Navigation.PopAsync());
+    }
+
+    [Fact]
     public async Task The_customer_forms_Facebook_button_opens_the_nicks_profile()
     {
         var don = await OrderTests.Order(app, "Khách Có Nick", 1);
@@ -114,8 +128,13 @@ public class ManagementTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Items_are_added_with_their_code_and_edited_and_a_missing_code_is_refused()
+    public async Task Items_are_added_with_every_type_and_edited_and_a_missing_or_taken_code_is_refused_and_found_by_barcode()
     {
+        // a search left on the item-type list
+        var types = await app.OnUi(async () => { var p = new Pages.ThemSuaXoa.LoaiMatHang.PageQuanLyLoaiMatHang(); await Shell.Current.Navigation.PushAsync(p); return p; });
+        await app.OnUi(() => types.Find<Entry>("txtTimKiem").Text = "không có loại này");
+        await app.Until(() => App.lstLoaiMatHang.Count == 0);
+        await app.OnUi(() => types.Navigation.PopAsync());
         await app.OnUi(() => Shell.Current.Navigation.PushAsync(new PageQuanLyMatHang()));
         await app.Until(() => app.CurrentPage is PageQuanLyMatHang);
         var page = await app.OnUi(() => Task.FromResult((PageQuanLyMatHang)app.CurrentPage));
@@ -126,15 +145,23 @@ public class ManagementTests(AppFixture app)
         await app.OnUi(() => them.Field<Button>("btnLuu").SendClicked());
         await app.Until(() => log().Any(l => l.StartsWith("toast")));
         Assert.Equal("toast: " + AppFixture.Text("VuiLongNhapMaMatHang"), log()[0]);
+        Assert.Equal(App.dt.LayDanhSachLoaiMatHang().Count, await app.OnUi(() => Task.FromResult(((System.Collections.IList)them.GetVisualTreeDescendants().OfType<Picker>().First().ItemsSource).Count)));
         await app.OnUi(() =>
         {
             var entries = them.GetVisualTreeDescendants().OfType<Entry>().ToList();
-            entries[0].Text = "AO01";
+            entries[0].Text = "MHMD";   // taken
             entries[1].Text = "Áo thun trắng";
+            entries[4].Text = "8931234567890";   // barcode
             entries[5].Text = "120000";   // retail price
             them.Field<Button>("btnLuu").SendClicked();
         });
+        await app.Until(() => log().Contains("toast: " + AppFixture.Text("MaMatHangDaTonTai")));
+        await app.OnUi(() => { them.GetVisualTreeDescendants().OfType<Entry>().First().Text = "AO01"; them.Field<Button>("btnLuu").SendClicked(); });
         await app.Until(() => app.CurrentPage is PageQuanLyMatHang);
+        await app.OnUi(() => page.Find<Entry>("txtTimKiem").Text = "*1234567");   // by barcode; the seeded item has none
+        await app.Until(() => App.lstMatHang.Count == 1 && !page.Field<IDispatcherTimer>("trmTimKiemCham").IsRunning);
+        Assert.Equal("AO01", App.lstMatHang.Single().MaMatHang);
+        await app.OnUi(() => page.Find<Entry>("txtTimKiem").Text = "");
         var mh = App.dt.TimKiemMatHang("ao01").Single();
         Assert.Equal(("Áo thun trắng", 120000f, "Ao thun trang"), (mh.TenMatHang, mh.GiaBanLe.Value, mh.TenMatHangKhongDau));
         // edited from the list: PageSuaMatHang saves over the same item

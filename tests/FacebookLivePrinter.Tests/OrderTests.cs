@@ -68,9 +68,12 @@ public class OrderTests(AppFixture app)
         await app.Until(() => app.CurrentPage is PageBanHang);
 
         var sell = await app.OnUi(() => Task.FromResult((PageBanHang)app.CurrentPage));
-        await app.OnUi(() => sell.Field<Entry>("txtTimKiemMatHang").Text = "mhmd");
         var items = sell.Field<System.Collections.ObjectModel.ObservableCollection<clsMatHang>>("_danhSachMatHang");
-        await app.Until(() => items.Count == 1);
+        foreach (var search in new[] { "MHMD", "Mặt Hàng" })   // by code or name, any case, with or without accents
+        {
+            await app.OnUi(() => sell.Field<Entry>("txtTimKiemMatHang").Text = search);
+            await app.Until(() => items.Count == 1 && !sell.Field<IDispatcherTimer>("_timKiemTimer").IsRunning);
+        }
         await app.OnUi(() =>
         {
             var row = (View)sell.Field<CollectionView>("lvDanhSachMatHang").ItemTemplate.CreateContent();
@@ -78,9 +81,15 @@ public class OrderTests(AppFixture app)
             row.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "+").SendClicked();
         });
         await app.Until(() => App.dt.LayDanhSachChiTietDonHang(don.id).Single().SoLuong == 2);
+        await app.OnUi(() => Press(sell.Field<ToolbarItem>("btnSuaDonHang")));   // a discount and a note, saved on the order's page
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.DonHang.PageSuaDonHang);
+        var sua = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => { var e = sua.GetVisualTreeDescendants().OfType<Entry>().ToList(); e[1].Text = "4000"; e[2].Text = "gói quà"; sua.Field<Button>("btnLuu").SendClicked(); });
+        await app.Until(() => app.CurrentPage == sell);
+        Assert.Equal($"{36000:N0} đ", await app.OnUi(() => Task.FromResult(sell.Field<Label>("lblTongTien").Text)));
         await app.OnUi(() => Press(sell.Field<ToolbarItem>("btnLuuDonHang")));
         await app.Until(() => App.dt.LayDonHang(don.id).LanSuaCuoi != null);
-        Assert.Equal(40000, App.dt.LayChiTietDonHang(don.id).TongTien);
+        Assert.Equal((36000f, "gói quà"), (App.dt.LayChiTietDonHang(don.id).TongTien, App.dt.LayDonHang(don.id).GhiChu));
 
         await app.OnUi(() => sell.Navigation.PopAsync());
         await app.Until(() => app.CurrentPage is PageQuanLyDonHang);
@@ -94,6 +103,22 @@ public class OrderTests(AppFixture app)
         await app.Until(() => app.CurrentPage is PageQuanLyDonHang && App.dt.LayDonHang(don.id).IdTrangThaiDonHang == moi.id);
         await app.OnUi(() => { lw.SelectedItems.Clear(); lw.SelectedItems.Add(((IEnumerable<clsViewDonHang>)lw.ItemsSource).Single()); list.Field<Button>("btnXoa").SendClicked(); });
         await app.Until(() => App.dt.LayDonHang(don.id) == null);
+        await app.OnUi(() => list.Navigation.PopAsync());
+    }
+
+    [Fact]
+    public async Task A_new_order_from_the_order_list_opens_its_selling_page_after_choosing_the_customer()
+    {
+        var cu = await Order(app, "Khách Đơn Mới", 1);
+        var list = await app.OnUi(async () => { var p = new PageQuanLyDonHang(); await Shell.Current.Navigation.PushAsync(p); return p; });
+        await app.OnUi(() => list.Field<Button>("btnThem").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.DonHang.PageChonKhachHang);
+        var chon = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => { chon.Field<Entry>("txtTimKiem").Text = "Khách Đơn Mới"; var lw = chon.Field<CollectionView>("lwDanhSach"); lw.SelectedItem = ((IEnumerable<clsViewKhachHang>)lw.ItemsSource).Single(); });
+        await app.Until(() => app.CurrentPage is PageBanHang && !Shell.Current.Navigation.NavigationStack.Contains(chon));
+        Assert.Equal(2, App.dt.TimKiemDonHang(idKhachHang: cu.IdKhachHang).Count);
+        await app.OnUi(() => app.CurrentPage.Navigation.PopAsync());
+        await app.Until(() => app.CurrentPage == list);
         await app.OnUi(() => list.Navigation.PopAsync());
     }
 
@@ -146,6 +171,16 @@ public class OrderTests(AppFixture app)
         await app.OnUi(() => { editLine.GetVisualTreeDescendants().OfType<Entry>().First().Text = "3"; editLine.Field<Button>("btnLuu").SendClicked(); });
         await app.Until(() => app.CurrentPage == lines);
         Assert.Equal($"Giá trị đơn hàng: {300000:N0} đ", await app.OnUi(() => Task.FromResult(lines.Find<Label>("lblTongTien").Text)));
+        await app.OnUi(() => lines.Find<Button>("btnThem").SendClicked());   // a second line, through the item chooser
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.ChiTietDonHang.PageThemChiTietDonHang);
+        var addLine = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => addLine.Find<Button>("btnChonMatHang").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.MatHang.PageChonMatHang);
+        await app.OnUi(() => { var lw = app.CurrentPage.Find<CollectionView>("lwMatHang"); lw.SelectedItem = ((IEnumerable<clsViewMatHang>)lw.ItemsSource).First(); });
+        await app.Until(() => app.CurrentPage == addLine);
+        await app.OnUi(() => { addLine.Find<Entry>("txtSoLuong").Text = "2"; addLine.Find<Entry>("txtDonGia").Text = "5000"; addLine.Find<Button>("btnThem").SendClicked(); });
+        await app.Until(() => app.CurrentPage == lines);
+        Assert.Equal(310000, App.dt.LayChiTietDonHang(don.id).TongTien);
         await app.OnUi(() => lines.Navigation.PopAsync());
 
         await app.OnUi(() => sua.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == AppFixture.Text("TangGiam")).SendClicked());
@@ -162,28 +197,37 @@ public class OrderTests(AppFixture app)
             add.Field<Button>("btnLuu").SendClicked();
         });
         await app.Until(() => app.CurrentPage == charges);
-        Assert.Equal(330000, App.dt.LayChiTietDonHang(don.id).TongTien);
+        Assert.Equal(340000, App.dt.LayChiTietDonHang(don.id).TongTien);
         await app.OnUi(() => charges.Navigation.PopAsync());
         await app.OnUi(() => sua.Navigation.PopAsync());
     }
 
     [Fact]
-    public async Task A_new_default_status_becomes_the_only_default()
+    public async Task A_new_default_status_becomes_the_only_default_and_the_former_one_deletes()
     {
         var list = await app.OnUi(async () => { var p = new PageQuanLyTrangThaiDonHang(false); await Shell.Current.Navigation.PushAsync(p); return p; });
-        await app.OnUi(() => list.Field<Button>("btnThem").SendClicked());
-        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.DonHang.PageThemTrangThaiDonHang);
-        var them = await app.OnUi(() => Task.FromResult(app.CurrentPage));
-        await app.OnUi(() =>
+        async Task AddDefault(string name)
         {
-            them.Find<Entry>("txtTenTrangThaiDonHang").Text = "CHỜ XÁC NHẬN";
-            them.Find<CheckBox>("chkMacDinh").IsChecked = true;
-            them.Find<Button>("btnThem").SendClicked();
-        });
-        await app.Until(() => app.CurrentPage == list);
+            await app.OnUi(() => list.Field<Button>("btnThem").SendClicked());
+            await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.DonHang.PageThemTrangThaiDonHang);
+            var them = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+            await app.OnUi(() =>
+            {
+                them.Find<Entry>("txtTenTrangThaiDonHang").Text = name;
+                them.Find<CheckBox>("chkMacDinh").IsChecked = true;
+                them.Find<Button>("btnThem").SendClicked();
+            });
+            await app.Until(() => app.CurrentPage == list);
+        }
+        await AddDefault("TẠM MẶC ĐỊNH");
+        await AddDefault("CHỜ XÁC NHẬN");
         Assert.Equal("CHỜ XÁC NHẬN", App.dt.LayTrangThaiDonHangMacDinh().TenTrangThaiDonHang);
         Assert.Single(App.dt.LayDanhSachTrangThaiDonHang(), x => x.IsMacDinhLucMoiTao);
-        Assert.Contains(await app.OnUi(() => Task.FromResult(((System.Collections.IEnumerable)list.Field<CollectionView>("lwDanhSach").ItemsSource).Cast<clsTrangThaiDonHang>().ToList())), x => x.TenTrangThaiDonHang == "CHỜ XÁC NHẬN");
+        var shown = await app.OnUi(() => Task.FromResult(((System.Collections.IEnumerable)list.Field<CollectionView>("lwDanhSach").ItemsSource).Cast<clsTrangThaiDonHang>().ToList()));
+        Assert.Contains(shown, x => x.TenTrangThaiDonHang == "CHỜ XÁC NHẬN");
+        // the former default deletes
+        await app.OnUi(() => { list.Field<CollectionView>("lwDanhSach").SelectedItem = shown.Single(x => x.TenTrangThaiDonHang == "TẠM MẶC ĐỊNH"); list.Field<Button>("btnXoa").SendClicked(); });
+        await app.Until(() => App.dt.LayDanhSachTrangThaiDonHang().All(x => x.TenTrangThaiDonHang != "TẠM MẶC ĐỊNH"));
         await app.OnUi(() => list.Navigation.PopAsync());
     }
 

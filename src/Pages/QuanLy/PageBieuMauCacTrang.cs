@@ -17,12 +17,17 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.MatHang
             MatHang = matHang;
             txtMa = ONhap(NgonNgu.MaMatHang, matHang.MaMatHang);
             txtTen = ONhap(NgonNgu.TenMatHang, matHang.TenMatHang);
-            pickerLoai = OChon(NgonNgu.LoaiMatHang, App.lstLoaiMatHang, x => x.id == matHang.IdLoaiMatHang, nameof(clsLoaiMatHang.TenLoai));
+            var lstLoai = App.dt.LayDanhSachLoaiMatHang();   // every type: the type list's search refills App.lstLoaiMatHang
+            pickerLoai = OChon(NgonNgu.LoaiMatHang, lstLoai, x => x.id == matHang.IdLoaiMatHang, nameof(clsLoaiMatHang.TenLoai));
             var btnChonLoai = new Button { Text = NgonNgu.ChonLoaiMatHang };
             btnChonLoai.Clicked += async (s, e) =>
             {
                 var page = new LoaiMatHang.PageChonLoaiMatHang();
-                page.LoaiMatHangDuocChon += (_, loai) => pickerLoai.SelectedItem = App.lstLoaiMatHang.FirstOrDefault(x => x.id == loai.id);
+                page.LoaiMatHangDuocChon += (_, loai) =>
+                {
+                    pickerLoai.ItemsSource = lstLoai = App.dt.LayDanhSachLoaiMatHang();   // with a type added from the chooser
+                    pickerLoai.SelectedItem = lstLoai.FirstOrDefault(x => x.id == loai.id);
+                };
                 await Navigation.PushAsync(page);
             };
             pnlMain.Add(btnChonLoai);
@@ -46,7 +51,7 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.MatHang
             if (string.IsNullOrWhiteSpace(txtTen.Text)) { await BaoLoi("VuiLongNhapTenMatHang"); return; }
             if (pickerLoai.SelectedItem is not clsLoaiMatHang loai) { await BaoLoi("VuiLongChonLoaiMatHang"); return; }
             if (App.dt.LayDanhSachViewMatHang().Any(x => x.id != MatHang.id && string.Equals(x.MaMatHang, txtMa.Text.Trim(), StringComparison.OrdinalIgnoreCase)))
-            { await BaoLoi("MaMatHangDaCo"); return; }
+            { await BaoLoi("MaMatHangDaTonTai"); return; }
             MatHang.MaMatHang = txtMa.Text.Trim();
             MatHang.TenMatHang = txtTen.Text.Trim();
             MatHang.IdLoaiMatHang = loai.id;
@@ -72,7 +77,7 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.MatHang
     {
         public event EventHandler<clsMatHang> ThemMatHang;
 
-        public PageThemMatHang() : base(NgonNgu.ThemVietThuong, new clsMatHang { NgayTao = DateTime.Now, DonVi = "cái", IdLoaiMatHang = App.lstLoaiMatHang.FirstOrDefault()?.id ?? 0 }) { }
+        public PageThemMatHang() : base(NgonNgu.ThemVietThuong, new clsMatHang { NgayTao = DateTime.Now, DonVi = "cái", IdLoaiMatHang = App.dt.LayDanhSachLoaiMatHang().FirstOrDefault()?.id ?? 0 }) { }
 
         protected override void DaLuu() => ThemMatHang?.Invoke(this, MatHang);
     }
@@ -105,7 +110,6 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.TenMatHang
         {
             string ten = txtTenMatHang.Text?.Trim();
             if (string.IsNullOrEmpty(ten)) { await BaoLoi("VuiLongNhapTenMatHang"); return; }
-            if (App.dt.LayDanhSachTenMatHang().Any(x => x.id != tenMatHang.id && x.TenMatHang == ten)) { await BaoLoi("TenMatHangDaCo"); return; }
             tenMatHang.TenMatHang = ten;
             tenMatHang.TenMatHangKhongDau = mdlGlobals.BoDauTiengViet(ten);
             App.dt.ThemHoacSuaTenMatHang(tenMatHang);

@@ -40,6 +40,8 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.DonHang
     /// <summary>Edits an order: status, discounts and notes, and opens its lines and its charges.</summary>
     public class PageSuaDonHang : PageBieuMau
     {
+        /// <summary>Raised with the saved order, before the page closes.</summary>
+        public event EventHandler<clsDonHang> SuaDonHang;
         readonly clsDonHang donHang;
         readonly Picker pickerTrangThai;
         readonly Entry txtChietKhauPhanTram, txtGiamTien, txtGhiChu, txtGhiChuGiaoHang;
@@ -70,6 +72,7 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.DonHang
             donHang.GhiChuGiaoHang = txtGhiChuGiaoHang.Text;
             donHang.LanSuaCuoi = DateTime.Now;
             App.dt.CapNhatDonHang(donHang);
+            SuaDonHang?.Invoke(this, donHang);
             await Navigation.PopAsync();
         }
     }

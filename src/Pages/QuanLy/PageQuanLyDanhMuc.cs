@@ -160,7 +160,12 @@ namespace FacebookLivePrinter.Pages
 
         protected override string MoTa(clsViewKhachHang item) => item.TenKhachHang;
 
-        protected override Task Them() => Navigation.PushAsync(new PageThemKhachHang());
+        protected override Task Them()
+        {
+            var page = new PageThemKhachHang();
+            page.ThemKhachHang += (s, khach) => NapLai();
+            return Navigation.PushAsync(page);
+        }
 
         protected override Task Sua(clsViewKhachHang item) => Navigation.PushAsync(new PageSuaKhachHang(item.tKhachHang));
 
@@ -236,7 +241,7 @@ namespace FacebookLivePrinter.Pages
 
         protected override async Task<bool> Xoa(clsTrangThaiDonHang item)
         {
-            if (item.IsMacDinhLucMoiTao) return false;
+            if (App.dt.LayTrangThaiDonHangMacDinh()?.id == item.id) return false;   // the database holds which is the default now
             await App.dt.XoaTrangThaiDonHang(item.id);
             App.lstTrangThaiDonHang.Remove(item);
             return true;

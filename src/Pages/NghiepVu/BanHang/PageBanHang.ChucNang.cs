@@ -21,7 +21,10 @@ public partial class PageBanHang
 
     private async void btnSuaDonHang_Clicked(object? sender, EventArgs e)
     {
-        if (_donHang != null) await Navigation.PushAsync(new PageSuaDonHang(_donHang.id));
+        if (_donHang == null) return;
+        var page = new PageSuaDonHang(_donHang.id);
+        page.SuaDonHang += (s, donHang) => _donHang = donHang;   // shown again on return, and saved from here
+        await Navigation.PushAsync(page);
     }
 
     /// <summary>Switches between style 1 (search the items) and style 2 (item names and a price pad).</summary>

@@ -268,9 +268,8 @@ public partial class PageBanHang : ContentPage
             if (string.IsNullOrEmpty(tu))
                 return;
 
-            // Only lower-cased here, unlike the name search, which also strips Vietnamese
-            // diacritics before querying.
-            string tuBoDau = tu.ToLower();
+            // Lower-cased and without Vietnamese diacritics, as the columns searched are.
+            string tuBoDau = mdlGlobals.BoDauTiengViet(tu);
             List<clsMatHang> lst = App.dt.TimKiemMatHang(tuBoDau, 10);
             foreach (clsMatHang mh in lst)
             {

@@ -165,7 +165,7 @@ public partial class PageQuanLyMatHang : ContentPage
             ret = (KieuTimKiem == 0 && (clsDungChung.KhongBoDauHoacBoDau(CauHinhTimKiem.CoBoDau, itm.TenMatHang).Contains(clsDungChung.KhongBoDauHoacBoDau(CauHinhTimKiem.CoBoDau, keyWord), StringComparison.OrdinalIgnoreCase)) ||
                    (KieuTimKiem == 1 && (itm.MaMatHang.Contains(keyWord, StringComparison.OrdinalIgnoreCase))) ||
                    (KieuTimKiem == 2 && (clsDungChung.KhongBoDauHoacBoDau(CauHinhTimKiem.CoBoDau, itm.TenMatHang).Contains(clsDungChung.KhongBoDauHoacBoDau(CauHinhTimKiem.CoBoDau, keyWord), StringComparison.OrdinalIgnoreCase))) ||
-                   (KieuTimKiem == 3 && (itm.MaVach.Contains(keyWord, StringComparison.OrdinalIgnoreCase)))
+                   (KieuTimKiem == 3 && ((itm.MaVach ?? "").Contains(keyWord, StringComparison.OrdinalIgnoreCase)))
                    );
         if (!ret) return (false);
         // 0 means no category filter.

@@ -75,8 +75,10 @@ public class AccountTests(AppFixture app)
         File.Delete(Path.Combine(app.Servers.DataFolder, "CheckUpdate.json"));
         await app.OnUi(() => app.CurrentPage.GetVisualTreeDescendants().OfType<Pages.NghiepVu.PopupThongBaoCapNhat>().Single().CloseAsync());
 
+        log = app.LogFromNow();
         await app.OnUi(() => thongTin.Find<Button>("btnDangXuat").SendClicked());   // logout, answered yes
         await app.Until(() => Shell.Current.CurrentState.Location.OriginalString == "//DangNhap" && Shell.Current.CurrentPage is PageDangNhap);
+        Assert.Contains("Bạn có muốn đăng xuất?", log().First(l => l.StartsWith("alert")));
         Assert.True(App.Token == null && Preferences.Get("token", "?") == "");
         Assert.IsNotType<TabBar>(await app.OnUi(() => Task.FromResult(Shell.Current.CurrentItem)));   // no tab bar
     }

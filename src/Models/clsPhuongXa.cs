@@ -18,7 +18,7 @@ namespace FacebookLivePrinter.Models
         [NotNull, MaxLength(50)]
         public string TenKhongDau { get; set; }
         [Ignore]
-        public string TenNganGonKhongDau => mdlGlobals.BoDauTiengViet(TenNganGon ?? "").ToLower();
+        public string TenNganGonKhongDau => mdlGlobals.BoDauTiengViet(TenNganGon);
         [NotNull, MaxLength(5)]
         public string Ma { get; set; }
         [Indexed]

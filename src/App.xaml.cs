@@ -587,7 +587,7 @@ public partial class App : Application
 
 			mdlGlobals.BoSungDinhDangIn();
 			//Cập nhật lại phần mô tả cho đúng theo tên mẫu in
-			clsDinhDangIn dd = lstDinhDangIn.Where(x => x.SoThuTu == 7).FirstOrDefault();
+			clsDinhDangIn dd = lstDinhDangIn.Where(x => x.MaNoiDungIn == 7).FirstOrDefault();
 			// Rewrites the description only when it differs, so a matching entry causes no
 			// database write on each start.
 			if (dd.MoTa != "Nick Facebook")

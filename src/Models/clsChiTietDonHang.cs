@@ -19,12 +19,16 @@ namespace FacebookLivePrinter.Models
         [ObservableProperty]
         private int _idMatHang;
         [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(ThanhTien))]
         private float _SoLuong;
         [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(ThanhTien))]
         private float _DonGia;
         [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(ThanhTien))]
         private float _ChietKhauPhanTram;
         [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(ThanhTien))]
         private float _ChietKhauTien;
         [ObservableProperty]
         private string _GhiChu;

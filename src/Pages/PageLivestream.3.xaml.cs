@@ -305,9 +305,7 @@ public partial class PageLivestream : ContentPage
                                 }
                             }
                         }
-                        // The search is run again with empty text to redraw the list, but the
-                        // search box text is left as it is.
-                        TimKiem("");
+                        TimKiem(txtTimKiem.Text);
                     }
                 }
                 break;

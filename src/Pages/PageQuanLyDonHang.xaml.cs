@@ -92,10 +92,10 @@ public partial class PageQuanLyDonHang : ContentPage
                         var SoPhieuGiaoHangInThanhCong = 0;
                         foreach (var viewDonHang in selectedOrders)
                         {
-                            string? KetQua = null;
+                            string? KetQua = "Chưa đẩy đơn";
                             // Carrier names are matched exactly and are case-sensitive. An order
-                            // with any other carrier name leaves KetQua null, so it is counted as
-                            // printed even though nothing was sent to a printer.
+                            // with any other carrier name keeps KetQua as it is, so it is not
+                            // counted as printed.
                             if (viewDonHang.TenDonViGiaoHang == "GHN")
                             {
                                 KetQua = clsDungChung.InPhieuGHN(viewDonHang);
@@ -132,10 +132,9 @@ public partial class PageQuanLyDonHang : ContentPage
             case 11: // Hủy đã đẩy
                 if (selectedOrders.Count > 0)
                 {
-                    // This filtered list is used only to decide whether to ask for confirmation,
-                    // and only when more than one order qualifies. The loop below goes through
-                    // every selected order, including ones never pushed, and the summary divides
-                    // by the full selection count.
+                    // This filtered list decides whether to ask for confirmation, only when more
+                    // than one order qualifies, and the summary divides by its count. The loop
+                    // below goes through every selected order; ones never pushed have no carrier.
                     var selectedOrdersDaDay = selectedOrders.Where(donHang => !string.IsNullOrEmpty(donHang.MaVanDon) && donHang.DaDay).ToList();
                     if (selectedOrdersDaDay.Count > 1)
                     {
@@ -208,9 +207,10 @@ public partial class PageQuanLyDonHang : ContentPage
                                 if (taiKhoanDayDon != null)
                                 {
                                     var jtClient = new Pages.NghiepVu.DayDon.clsJT(taiKhoanDayDon);
-                                    // J&T's cancellation also needs the shop's order code and the
-                                    // cancel reason taken from the account's J&T settings.
-                                    var result = await jtClient.HuyDonDaDay(viewDonHang.MaDonHang, viewDonHang.MaVanDon, taiKhoanDayDon.ThongSoJT.LyDoHuyDon);
+                                    // J&T's cancellation also needs the order's code as the push sent
+                                    // it and the cancel reason, both from the account's J&T settings.
+                                    var maKhachHang = taiKhoanDayDon.ThongSoJT.MaDonHangRieng == 0 ? viewDonHang.MaDonHang : viewDonHang.Id.ToString();
+                                    var result = await jtClient.HuyDonDaDay(maKhachHang, viewDonHang.MaVanDon, taiKhoanDayDon.ThongSoJT.LyDoHuyDon);
                                     if (result.Item1)
                                     {
                                         SoPhieuGiaoHangInThanhCong++;
@@ -235,7 +235,7 @@ public partial class PageQuanLyDonHang : ContentPage
                         {
                             TimKiem();
                         }
-                        await DisplayAlert("Đã hủy thành công " + SoPhieuGiaoHangInThanhCong.ToString() + "/" + selectedOrders.Count.ToString("n0") + " đơn đã đẩy", "", "Đóng");
+                        await DisplayAlert("Đã hủy thành công " + SoPhieuGiaoHangInThanhCong.ToString() + "/" + selectedOrdersDaDay.Count.ToString("n0") + " đơn đã đẩy", "", "Đóng");
                     }
                     finally
                     {

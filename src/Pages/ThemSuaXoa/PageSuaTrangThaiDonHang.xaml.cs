@@ -94,6 +94,7 @@ public partial class PageSuaTrangThaiDonHang : ContentPage
 		if(newMacDinh && !oldMacDinh)
 		{
 			await App.dt.CapNhatTrangThaiMacDinh(trangThaiDonHang.id);
+			foreach (var tt in App.lstTrangThaiDonHang) tt.IsMacDinhLucMoiTao = tt == trangThaiDonHang;
 		}
 
 		App.dt.ThemHoacSuaTrangThaiDonHang(trangThaiDonHang);

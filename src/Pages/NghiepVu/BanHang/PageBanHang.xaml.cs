@@ -89,9 +89,11 @@ public partial class PageBanHang : ContentPage
             }
         }
         // Settings are re-applied on each appearance; in style 2 this also clears any price left
-        // on the numpad.
+        // on the numpad, and a style changed while away fills its list as the toggle does.
+        int kieuCu = _kieuBanHang;
         LayThongTinCaiDat();
         ApDungCaiDat();
+        if (_kieuBanHang != kieuCu) { if (_kieuBanHang == 1) CapNhatKhiKhongTimKiem(); else CapNhatDanhSachTenMatHang(); }
     }
 
     private void LayThongTinCaiDat()

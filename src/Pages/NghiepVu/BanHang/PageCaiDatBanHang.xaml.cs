@@ -256,14 +256,6 @@ namespace FacebookLivePrinter.Pages.NghiepVu.BanHang
 
         private async void btnThietLapMacDinh_Clicked(object sender, EventArgs e)
         {
-            // This checks the on-screen, unsaved state, so a reset is refused while mode 2 has no
-            // item chosen.
-            if (radKieuBanHang2.IsChecked && _idMatHangMacDinh == 0)
-            {
-                await DisplayAlertAsync("Thông báo", "Vui lòng chọn mặt hàng mặc định cho kiểu bán hàng 2.", "OK");
-                return;
-            }
-
             bool confirm = await DisplayAlertAsync("Xác nhận", "Bạn có chắc chắn muốn thiết lập lại cài đặt mặc định?", "Có", "Không");
             if (confirm)
             {

@@ -120,11 +120,11 @@ public partial class PageDayDonBEST : ContentPage
     {
         _donViBest = App.dt.LayDonViGiaoHang(_taiKhoanDayDon.IdDonViGiaoHang);
         _thongSoBest = _taiKhoanDayDon.ThongSoBest;
-        // TenTaiKhoan and ThongTinTaiKhoan raise no change notification, so values loaded after
-        // the edit page closes do not reach the bound labels on their own.
         var thongTin = _bestUtility.LayThongTinTaiKhoan();
         TenTaiKhoan = thongTin.shopname;
         ThongTinTaiKhoan = thongTin.info;
+        OnPropertyChanged(nameof(TenTaiKhoan));
+        OnPropertyChanged(nameof(ThongTinTaiKhoan));
     }
     
     private void LayDanhSachTrangThai()
@@ -402,13 +402,13 @@ public partial class PageDayDonBEST : ContentPage
         if (_taiKhoanDayDon != null)
         {
             var pageSua = new Pages.ThemSuaXoa.TaiKhoanDayDon.PageSuaTaiKhoanDayDon(_donViBest, _taiKhoanDayDon);
-            // On return from the edit page the account info is reloaded first, using the previous
-            // clsBest instance, and only then is clsBest rebuilt from the edited account.
+            // On return from the edit page clsBest is rebuilt from the edited account, and the
+            // account info is reloaded from it.
             pageSua.Disappearing += (s, args) =>
             {
+                _bestUtility = new clsBest(_taiKhoanDayDon);
                 // Khi quay lại, cập nhật lại thông tin tài khoản
                 KhoiTaoThongTinTaiKhoan();
-                _bestUtility = new clsBest(_taiKhoanDayDon);
             };
             // Not awaited; the handler returns at once and the refresh runs only when the edit
             // page disappears.

@@ -66,8 +66,7 @@ public partial class PageDayDonGHN : ContentPage
         ThemLogMessage($"Số lượng đơn hàng: {_danhSachDonHang.Count}", LogLevel.Info);
 
         // The binding context is set only after the account name, details and order count are
-        // filled in, because these properties raise no change notification and are read once when
-        // binding starts.
+        // filled in; of these only the account's two raise a change notification, when reloaded.
         this.BindingContext = this;
         DoiTrangThaiSauKhiDay = true;
         // Setting IsChecked raises chkDoiTrangThai_CheckedChanged whenever the value actually
@@ -162,6 +161,8 @@ public partial class PageDayDonGHN : ContentPage
         var thongTinTaiKhoan = _ghnUtility.LayThongTinTaiKhoan();
         TenTaiKhoan = thongTinTaiKhoan.Item1;
         ThongTinTaiKhoan = thongTinTaiKhoan.Item2;
+        OnPropertyChanged(nameof(TenTaiKhoan));
+        OnPropertyChanged(nameof(ThongTinTaiKhoan));
     }
 
     private void LayDanhSachTrangThai()
@@ -352,11 +353,11 @@ public partial class PageDayDonGHN : ContentPage
             var pageSuaTaiKhoan = new PageSuaTaiKhoanDayDon(_donViGHN, _taiKhoanDayDon);
             pageSuaTaiKhoan.Disappearing += (s, args) =>
             {
+                // Khởi tạo lại ghnUtility với tài khoản mới
+                _ghnUtility = new clsGHN(_taiKhoanDayDon);
                 // Account details are reloaded once the edit page closes, so changes made there
                 // show up on this page.
                 KhoiTaoThongTinTaiKhoan();
-                // Khởi tạo lại ghnUtility với tài khoản mới
-                _ghnUtility = new clsGHN(_taiKhoanDayDon);
             };
             Navigation.PushAsync(pageSuaTaiKhoan);
         }

@@ -55,8 +55,6 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
             ThemLogMessage($"Số lượng đơn hàng: {_danhSachDonHang.Count}");
 
             // Binding is attached only after account name, info and order count are filled in.
-            // Those properties raise no change notification, so the labels show whatever they hold
-            // at this point.
             BindingContext = this;
 
             // The status picker starts hidden with the toggle off, and the checkbox handler keeps
@@ -108,6 +106,8 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
             var (ten, info) = _jtUtility.LayThongTinTaiKhoan();
             TenTaiKhoan = ten;
             ThongTinTaiKhoan = info;
+            OnPropertyChanged(nameof(TenTaiKhoan));
+            OnPropertyChanged(nameof(ThongTinTaiKhoan));
         }
 
         private void LayDanhSachTrangThai()
@@ -347,8 +347,8 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
                 pageSuaTaiKhoan.Disappearing += (s, args) =>
                 {
                     {
-                        KhoiTaoThongTinTaiKhoan();
                         _jtUtility = new clsJT(_taiKhoanDayDon);
+                        KhoiTaoThongTinTaiKhoan();
                     }
                 };
 

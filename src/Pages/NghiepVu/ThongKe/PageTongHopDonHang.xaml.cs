@@ -109,6 +109,8 @@ public partial class PageTongHopDonHang : ContentPage
         // whole final day. The pickers, not tuNgay/denNgay, drive the query here, so a date
         // changed without pressing the filter button still applies on the next reload.
         DateTime ngayGioKetThuc = (dpDenNgay.Date ?? DateTime.Today).Add(tpDenNgay.Time ?? TimeSpan.Zero);
+        tuNgay = ngayGioBatDau;
+        denNgay = ngayGioKetThuc;
 
         // Chuyển đổi các trạng thái đã chọn thành danh sách ID
         List<int> trangThaiIds = trangThaiDaChon.Select(t => t.id).ToList();
@@ -212,8 +214,7 @@ public partial class PageTongHopDonHang : ContentPage
         // Trung bình đơn hàng mỗi ngày
         var khoangThoiGian = denNgay - tuNgay;
         double soNgay = khoangThoiGian.TotalDays;
-        // Totals in denNgay and tuNgay come from the last click on the filter button, not from the
-        // live pickers, so they can lag behind what LoadData queried. With the defaults the span
+        // denNgay and tuNgay hold the span LoadData queried. With the defaults the span
         // is three days and one second short of four days (about 3.99 days). The Max keeps spans
         // under one day, including zero, from inflating the average.
         double tbDonNgay = tongDonHang / Math.Max(1, soNgay);

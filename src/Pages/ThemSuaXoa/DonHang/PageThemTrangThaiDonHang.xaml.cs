@@ -65,6 +65,7 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.DonHang
                 // The default flag is cleared or moved before the new status is saved, because it
                 // is applied using the new object's id.
                 await App.dt.CapNhatTrangThaiMacDinh(newTrangThai.id);
+                foreach (var tt in App.lstTrangThaiDonHang) tt.IsMacDinhLucMoiTao = false;
             }
 
             App.dt.ThemHoacSuaTrangThaiDonHang(newTrangThai);

@@ -91,10 +91,8 @@ public partial class PageQuanLyTenMatHang : ContentPage
         if (string.IsNullOrEmpty(keyWord))
             return true;
 
-        // Only the keyword is lower-cased; the item side is the stored TenMatHangKhongDau, so a
-        // typed keyword with diacritics is compared as typed and will not match an unaccented
-        // stored name.
-        return itm.TenMatHangKhongDau.Contains(keyWord.ToLower());
+        // The item side is the stored TenMatHangKhongDau, so the keyword loses its accents too.
+        return itm.TenMatHangKhongDau.Contains(mdlGlobals.BoDauTiengViet(keyWord));
     }
 
     private async void btnThem_Click(object sender, EventArgs e)

@@ -37,7 +37,7 @@ public partial class PageThemTinhThanh : ContentPage
         // differing only in letter case count as distinct.
         if (App.lstTinhThanh.Any(x => x.Ma == txtMaTinhThanh.Text.Trim()))
         {
-            await CommunityToolkit.Maui.Alerts.Toast.Make(mdlGlobals.DaNgonNgu["TinhThanhDaCo"].ToString(), CommunityToolkit.Maui.Core.ToastDuration.Short).Show();
+            await CommunityToolkit.Maui.Alerts.Toast.Make(mdlGlobals.DaNgonNgu["MaTinhThanhDaCo"].ToString(), CommunityToolkit.Maui.Core.ToastDuration.Short).Show();
             return;
         }
         if (App.lstTinhThanh.Any(x => x.Ten == txtTenTinhThanh.Text.Trim()))

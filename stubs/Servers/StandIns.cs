@@ -259,8 +259,9 @@ public sealed class StandIns : IAsyncDisposable
         });
         app.MapPost("/jt/order/cancelOrder", async (HttpRequest r) =>
         {
-            var code = (string?)(await Body(r))?["billCode"];
-            bool ok = Orders.TryRemove($"JT/{code}", out _);
+            var b = await Body(r);
+            var key = $"JT/{(string?)b?["billCode"]}";   // the order J&T was given under that code
+            bool ok = Orders.TryGetValue(key, out var order) && (string?)order?["txlogisticId"] == (string?)b?["txlogisticId"] && Orders.TryRemove(key, out _);
             return Json(new { code = ok ? "1" : "0", msg = ok ? "success" : "Order not found" });
         });
     }

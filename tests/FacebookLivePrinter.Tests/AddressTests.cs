@@ -106,6 +106,14 @@ public class AddressTests(AppFixture app)
         await app.Until(() => App.dt.LayDanhSachTinhThanh().Any(x => x.Ma == "68"));
         Assert.Equal("Lâm Đồng", App.dt.LayDanhSachTinhThanh().Single(x => x.Ma == "68").TenNganGon);
         await app.Until(() => app.CurrentPage == list);
+        await app.OnUi(() => list.Find<Button>("btnThem").SendClicked());   // a taken code is named as the code
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.TinhThanh.PageThemTinhThanh);
+        var lai = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        log = app.LogFromNow();
+        await app.OnUi(() => { lai.Find<Entry>("txtTenTinhThanh").Text = "Tỉnh Mới"; lai.Find<Entry>("txtMaTinhThanh").Text = "68"; lai.Find<Button>("btnThem").SendClicked(); });
+        await app.Until(() => log().Any(l => l.StartsWith("toast")));
+        Assert.Equal("toast: " + AppFixture.Text("MaTinhThanhDaCo"), log()[0]);
+        await app.OnUi(() => lai.Navigation.PopAsync());
         await app.OnUi(() => list.Navigation.PopAsync());
     }
 }

@@ -85,6 +85,9 @@ public class GoodsTests(AppFixture app)
         await app.Until(() => app.CurrentPage == page);
         var sau = App.dt.LayTenMatHang(ten.id);
         Assert.Equal(("Váy xòe hoa", "vay xoe hoa"), (sau.TenMatHang, sau.TenMatHangKhongDau));
+        await app.OnUi(() => page.Find<Entry>("txtTimKiem").Text = "Xòe Hoa");   // typed with accents and capitals
+        await app.Until(() => App.lstTenMatHang.Count == 1 && !page.Field<IDispatcherTimer>("trmTimKiemCham").IsRunning);
+        await app.OnUi(() => page.Find<Entry>("txtTimKiem").Text = "");
         await app.OnUi(() => page.Navigation.PopAsync());
     }
 

@@ -166,6 +166,33 @@ public class LivestreamTests(AppFixture app)
     }
 
     [Fact]
+    public async Task Removing_a_customer_label_keeps_the_list_filtered()
+    {
+        var (page, list) = await Broadcast("9100014", ("n1", "Na", "A12 đỏ"), ("n2", "Nga", "A12 xanh"), ("n3", "Nhi", "B7"), ("n4", "Nụ", "C3"));
+        var khach = await app.OnUi(() =>
+        {
+            var vip = new clsNhanKhachHang { TenNhan = "GỠ THỬ" };
+            App.dt.ThemHoacSuaNhanKhachHang(vip);
+            App.lstNhanKhachHang.Add(vip);
+            var kh = new clsKhachHang { TenKhachHang = "Na", IdNhanKhachHang = vip.id, IdLoaiKhachHang = App.lstLoaiKhachHang[0].id, NgayTao = DateTime.Now };
+            App.dt.ThemHoacSuaKhachHang(kh);
+            var bl = App.dt.LayBinhLuan(list.Single(x => x.NoiDungBinhLuan == "A12 đỏ").id);
+            bl.IdKhachHang = kh.id;
+            App.dt.SuaBinhLuan(bl);
+            return Task.FromResult(kh);
+        });
+        await app.OnUi(() => page.Field<Entry>("txtTimKiem").Text = "A12");
+        await app.Until(() => list.Count == 2 && list.Any(x => x.IdKhachHang == khach.id) && !page.Field<IDispatcherTimer>("trmTimKiemCham").IsRunning);
+        app.User.Answers.Enqueue($"🔖  {AppFixture.Text("GoNhanKhachHang")}");
+        app.User.Answers.Enqueue("GỠ THỬ");
+        await app.OnUi(() => ((IMenuItemController)page.Field<ToolbarItem>("mnConext")).Activate());
+        await app.Until(() => App.dt.LayKhachHang(khach.id).IdNhanKhachHang == null);
+        Assert.Equal(2, await app.OnUi(() => Task.FromResult(list.Count)));
+        await app.OnUi(() => page.Field<Entry>("txtTimKiem").Text = "");
+        await UnfollowAll();
+    }
+
+    [Fact]
     public async Task The_comment_menu_shares_a_comment_with_no_customer_on_three_lines()
     {
         var (page, list) = await Broadcast("9100011", ("h1", "Hà Vy", "cho em F2"));
@@ -293,8 +320,9 @@ public class LivestreamTests(AppFixture app)
         await app.OnUi(() => popup.Find<Button>("btnCopy").SendClicked());
         await app.Until(() => log().Any(l => l.StartsWith("clipboard <- ")));
         Assert.Contains(lines.Last().NoiDung, log().Last(l => l.StartsWith("clipboard <- ")));
+        var before = lines.ToList();
         await app.OnUi(() => { popup.Find<Button>("btnXoa").SendClicked(); popup.Find<Button>("btDong").SendClicked(); });
-        Assert.Empty(lines);
+        Assert.Empty(lines.Intersect(before));   // the broadcast still being read may log anew
         await UnfollowAll();
     }
 

@@ -42,9 +42,16 @@ public class OrderTests(AppFixture app)
         Assert.Equal($"{all.Sum(x => x.TongTien):N0} đ", await app.OnUi(() => Task.FromResult(page.Field<Label>("lblTongDoanhThu").Text)));
         Assert.Equal(all.Select(x => x.IdKhachHang).Distinct().Count().ToString("N0"), await app.OnUi(() => Task.FromResult(page.Field<Label>("lblSoKhachHang").Text)));
 
+        // a wider start picked and the page shown again without the filter: the average is over the span queried
+        await app.OnUi(() => page.Field<DatePicker>("dpTuNgay").Date = DateTime.Today.AddDays(-10));
+        page = await OrdersTab();
+        var (tu, den) = (DateTime.Today.AddDays(-10), DateTime.Today.AddDays(1).AddSeconds(-1));
+        Assert.Equal((App.dt.TimKiemDonHang("", null, tu, den).Count / (den - tu).TotalDays).ToString("N1"), await app.OnUi(() => Task.FromResult(page.Field<Label>("lblTBDonNgay").Text)));
+
         var log = app.LogFromNow();
         await app.OnUi(() =>
         {
+            page.Field<DatePicker>("dpTuNgay").Date = DateTime.Today.AddDays(-3);
             page.Field<DatePicker>("dpDenNgay").Date = DateTime.Today.AddDays(-5);
             page.Field<Button>("btnLocDuLieu").SendClicked();
         });
@@ -74,13 +81,17 @@ public class OrderTests(AppFixture app)
             await app.OnUi(() => sell.Field<Entry>("txtTimKiemMatHang").Text = search);
             await app.Until(() => items.Count == 1 && !sell.Field<IDispatcherTimer>("_timKiemTimer").IsRunning);
         }
+        View line = null;   // the order line's row, shown before the merge
         await app.OnUi(() =>
         {
+            line = (View)sell.Field<CollectionView>("lvChiTietDonHang").ItemTemplate.CreateContent();
+            line.BindingContext = sell.Field<System.Collections.ObjectModel.ObservableCollection<clsChiTietDonHang>>("_danhSachChiTietDonHang").Single();
             var row = (View)sell.Field<CollectionView>("lvDanhSachMatHang").ItemTemplate.CreateContent();
             row.BindingContext = items[0];
             row.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "+").SendClicked();
         });
         await app.Until(() => App.dt.LayDanhSachChiTietDonHang(don.id).Single().SoLuong == 2);
+        Assert.Equal($"{40000:N0} đ", await app.OnUi(() => Task.FromResult(line.GetVisualTreeDescendants().OfType<Label>().Single(l => Grid.GetColumn(l) == 1).Text)));
         await app.OnUi(() => Press(sell.Field<ToolbarItem>("btnSuaDonHang")));   // a discount and a note, saved on the order's page
         await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.DonHang.PageSuaDonHang);
         var sua = await app.OnUi(() => Task.FromResult(app.CurrentPage));
@@ -104,6 +115,32 @@ public class OrderTests(AppFixture app)
         await app.OnUi(() => { lw.SelectedItems.Clear(); lw.SelectedItems.Add(((IEnumerable<clsViewDonHang>)lw.ItemsSource).Single()); list.Field<Button>("btnXoa").SendClicked(); });
         await app.Until(() => App.dt.LayDonHang(don.id) == null);
         await app.OnUi(() => list.Navigation.PopAsync());
+    }
+
+    [Fact]
+    public async Task Sales_settings_reset_to_style_1_and_a_style_saved_there_shows_its_list_on_return()
+    {
+        clsCaiDatBanHang.KieuBanHang = 1;
+        var don = await Order(app, "Khách Kiểu Bán", 1000);
+        var sell = await app.OnUi(async () => { var p = new PageBanHang(don); await Shell.Current.Navigation.PushAsync(p); return p; });
+        await app.OnUi(() => Press(sell.Field<ToolbarItem>("btnCaiDatBanHang")));
+        await app.Until(() => app.CurrentPage is PageCaiDatBanHang);
+        var caiDat = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        var log = app.LogFromNow();   // "Kiểu 2" ticked with no default item: the reset asks and restores style 1
+        await app.OnUi(() => { caiDat.Find<RadioButton>("radKieuBanHang2").IsChecked = true; caiDat.Find<Button>("btnThietLapMacDinh").SendClicked(); });
+        await app.Until(() => log().Any(l => l.StartsWith("alert")));
+        Assert.Contains("thiết lập lại cài đặt mặc định", log()[0]);
+        Assert.True(await app.OnUi(() => Task.FromResult(caiDat.Find<RadioButton>("radKieuBanHang1").IsChecked && !caiDat.Find<RadioButton>("radKieuBanHang2").IsChecked)));
+        await app.OnUi(() => { caiDat.Find<RadioButton>("radKieuBanHang2").IsChecked = true; caiDat.Find<Button>("btnChonMatHangMacDinh").SendClicked(); });
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.MatHang.PageChonMatHang);
+        await app.OnUi(() => { var lw = app.CurrentPage.Find<CollectionView>("lwMatHang"); lw.SelectedItem = ((IEnumerable<clsViewMatHang>)lw.ItemsSource).First(); });
+        await app.Until(() => app.CurrentPage == caiDat);
+        await app.OnUi(() => caiDat.Find<Button>("btnLuuVaApDung").SendClicked());
+        await app.Until(() => app.CurrentPage == sell);   // style 2 saved: its item names show, as the toolbar's toggle shows them
+        Assert.True(await app.OnUi(() => Task.FromResult(sell.Field<Grid>("gridKieuBanHang2").IsVisible)));
+        Assert.NotEmpty(sell.Field<System.Collections.ObjectModel.ObservableCollection<clsTenMatHang>>("_danhSachTenMatHang"));
+        clsCaiDatBanHang.KieuBanHang = 1;
+        await app.OnUi(() => sell.Navigation.PopAsync());
     }
 
     [Fact]
@@ -225,9 +262,17 @@ public class OrderTests(AppFixture app)
         Assert.Single(App.dt.LayDanhSachTrangThaiDonHang(), x => x.IsMacDinhLucMoiTao);
         var shown = await app.OnUi(() => Task.FromResult(((System.Collections.IEnumerable)list.Field<CollectionView>("lwDanhSach").ItemsSource).Cast<clsTrangThaiDonHang>().ToList()));
         Assert.Contains(shown, x => x.TenTrangThaiDonHang == "CHỜ XÁC NHẬN");
+        // the former default's edit page no longer ticks it, and renaming it keeps one default
+        await app.OnUi(() => { list.Field<CollectionView>("lwDanhSach").SelectedItem = shown.Single(x => x.TenTrangThaiDonHang == "TẠM MẶC ĐỊNH"); list.Field<Button>("btnSua").SendClicked(); });
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.PageSuaTrangThaiDonHang);
+        var sua = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        Assert.False(await app.OnUi(() => Task.FromResult(sua.Find<CheckBox>("chkMacDinh").IsChecked)));
+        await app.OnUi(() => { sua.Find<Entry>("txtTenTrangThaiDonHang").Text = "TẠM CŨ"; sua.Find<Button>("btnSua").SendClicked(); });
+        await app.Until(() => app.CurrentPage == list);
+        Assert.Equal("CHỜ XÁC NHẬN", Assert.Single(App.dt.LayDanhSachTrangThaiDonHang(), x => x.IsMacDinhLucMoiTao).TenTrangThaiDonHang);
         // the former default deletes
-        await app.OnUi(() => { list.Field<CollectionView>("lwDanhSach").SelectedItem = shown.Single(x => x.TenTrangThaiDonHang == "TẠM MẶC ĐỊNH"); list.Field<Button>("btnXoa").SendClicked(); });
-        await app.Until(() => App.dt.LayDanhSachTrangThaiDonHang().All(x => x.TenTrangThaiDonHang != "TẠM MẶC ĐỊNH"));
+        await app.OnUi(() => { list.Field<CollectionView>("lwDanhSach").SelectedItem = shown.Single(x => x.TenTrangThaiDonHang == "TẠM CŨ"); list.Field<Button>("btnXoa").SendClicked(); });
+        await app.Until(() => App.dt.LayDanhSachTrangThaiDonHang().All(x => x.TenTrangThaiDonHang != "TẠM CŨ"));
         await app.OnUi(() => list.Navigation.PopAsync());
     }
 

@@ -150,6 +150,12 @@ public class PrintingTests(AppFixture app)
         Assert.True(text.IndexOf("\0A12\n") < text.IndexOf("Chot ao do A12"));
         await app.OnUi(() => { lw.SelectedItem = App.lstDinhDangIn.Single(x => x.MaNoiDungIn == 9); page.Find<Button>("btnXuong").SendClicked(); });
         Assert.True(App.dt.LayDanhSachDinhDangIn().Single(x => x.MaNoiDungIn == 9).SoThuTu > App.dt.LayDanhSachDinhDangIn().Single(x => x.MaNoiDungIn == 8).SoThuTu);
+        // the comment row moved above the nick keeps its caption when the app starts again
+        var caption = App.lstDinhDangIn.Single(x => x.MaNoiDungIn == 8).MoTa;
+        await app.OnUi(() => { lw.SelectedItem = App.lstDinhDangIn.Single(x => x.MaNoiDungIn == 8); page.Find<Button>("btnLen").SendClicked(); });
         await app.OnUi(() => page.Navigation.PopAsync());
+        await app.StartApp();
+        var rows = App.dt.LayDanhSachDinhDangIn();
+        Assert.Equal((caption, "Nick Facebook"), (rows.Single(x => x.MaNoiDungIn == 8).MoTa, rows.Single(x => x.MaNoiDungIn == 7).MoTa));
     }
 }

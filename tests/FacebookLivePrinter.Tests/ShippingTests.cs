@@ -28,6 +28,17 @@ public class ShippingTests(AppFixture app)
         return Task.FromResult((phuong, tk));
     });
 
+    /// <summary>Renames the push page's account through its card's edit button; the card shows the new name.</summary>
+    async Task RenameAccount(Page day, string name)
+    {
+        await app.OnUi(() => day.Find<Button>("btnSuaTaiKhoanDayDon").SendClicked());
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.TaiKhoanDayDon.PageSuaTaiKhoanDayDon);
+        var sua = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => { sua.Find<Entry>("txtTenTaiKhoan").Text = name; sua.Find<Button>("btnLuu").SendClicked(); });
+        await app.Until(() => app.CurrentPage == day);
+        Assert.Contains(name, await app.OnUi(() => Task.FromResult(day.GetVisualTreeDescendants().OfType<Label>().Select(l => l.Text).ToList())));
+    }
+
     [Fact]
     public async Task An_order_is_pushed_to_the_default_carrier_and_cancelled()
     {
@@ -45,6 +56,7 @@ public class ShippingTests(AppFixture app)
         await app.OnUi(() => list.Field<ImageButton>("btnMenuItem").SendClicked());
         await app.Until(() => app.CurrentPage is PageDayDonGHN);
         var day = await app.OnUi(() => Task.FromResult((PageDayDonGHN)app.CurrentPage));
+        await RenameAccount(day, "GHN Mai Hoa Đà Nẵng");
         Assert.Single(day.Field<List<clsViewDonHang>>("_danhSachDonHangDuDieuKien"));
         Assert.Equal("Khách hàng chưa có phường/xã", Assert.Single(day.Field<List<(clsViewDonHang, string)>>("_danhSachDonHangKhongDuDieuKien")).Item2);
 
@@ -61,10 +73,17 @@ public class ShippingTests(AppFixture app)
         await app.OnUi(() => day.Navigation.PopAsync());
         await app.OnUi(() => { list.Field<Entry>("txtTimKiem").Text = ""; list.Field<Entry>("txtTimKiem").Text = "Khách Giao Hàng"; });
         await app.Until(() => ((IEnumerable<clsViewDonHang>)lw.ItemsSource).Any(x => x.DaDay));
-        await app.OnUi(() => { lw.SelectedItems.Clear(); lw.SelectedItems.Add(((IEnumerable<clsViewDonHang>)lw.ItemsSource).Single(x => x.DaDay)); });
-        app.User.Answers.Enqueue("Hủy đơn đã đẩy");
-        await app.OnUi(() => list.Field<ImageButton>("btnMenuItem").SendClicked());
-        await app.Until(() => App.dt.LayDonHang(don.id).MaVanDon == null);
+        await app.OnUi(() => { lw.SelectedItems.Clear(); foreach (var d in (IEnumerable<clsViewDonHang>)lw.ItemsSource) lw.SelectedItems.Add(d); });   // one pushed, one not
+        var log = app.LogFromNow();
+        foreach (var (menu, summary) in new[] { ("In phiếu giao hàng", "Đã in thành công 1/2 phiếu giao hàng"), ("Hủy đơn đã đẩy", "Đã hủy thành công 1/1 đơn đã đẩy") })
+        {
+            app.User.Answers.Enqueue(menu);
+            await app.OnUi(() => list.Field<ImageButton>("btnMenuItem").SendClicked());
+            await app.Until(() => log().Any(l => l.Contains("thành công")));
+            Assert.Contains(summary, log().Single(l => l.Contains("thành công")));
+            log = app.LogFromNow();
+        }
+        Assert.Null(App.dt.LayDonHang(don.id).MaVanDon);
         Assert.False(app.Servers.Orders.ContainsKey("GHN/" + pushed.MaVanDon));
         await app.OnUi(() => list.Navigation.PopAsync());
     }
@@ -129,6 +148,7 @@ public class ShippingTests(AppFixture app)
         var (list, _) = await PushFromMenu("Khách BEST", "Đẩy đơn tùy chọn", best.TenDayDu, "BEST Shop");
         await app.Until(() => app.CurrentPage is PageDayDonBEST);
         var day = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await RenameAccount(day, "BEST Mai Hoa");
         await app.OnUi(() => { day.Find<CheckBox>("chkDoiTrangThai").IsChecked = false; day.Find<CheckBox>("chkInSauKhiDay").IsChecked = false; day.Find<Button>("btnDayDon").SendClicked(); });
         await app.Until(() => !string.IsNullOrEmpty(App.dt.LayDonHang(don.id).MaVanDon));
         var code = App.dt.LayDonHang(don.id).MaVanDon;
@@ -159,18 +179,27 @@ public class ShippingTests(AppFixture app)
         var (phuong, _) = await GhnSetup();
         var jt = App.lstDonViGiaoHang.Single(x => x.TenRutGon == "JT");
         await app.OnUi(() => App.dt.ThemHoacSuaTaiKhoanDayDon(new clsTaiKhoanDayDon { IdDonViGiaoHang = jt.id, Ten = "JT Shop",
-            ThongSoJson = JsonConvert.SerializeObject(new clsThongSoJT { MaShop = "SHOP01", MatKhau = "pw", TenNguoiGui = "Shop", SDTGui = "0900000000", DiaChiGui = "1 Lê Duẩn", KieuTienThuHo = 1, HinhThucThanhToan = 2 }) }));
+            ThongSoJson = JsonConvert.SerializeObject(new clsThongSoJT { MaShop = "SHOP01", MatKhau = "pw", TenNguoiGui = "Shop", SDTGui = "0900000000", DiaChiGui = "1 Lê Duẩn", KieuTienThuHo = 1, HinhThucThanhToan = 2, MaDonHangRieng = 1 }) }));
         var don = await OrderTests.Order(app, "Khách JT", 55000);
         await app.OnUi(() => { var kh = App.dt.LayKhachHang(don.IdKhachHang); kh.IdPhuongXa = phuong.id; App.dt.ThemHoacSuaKhachHang(kh); });
         var (list, _) = await PushFromMenu("Khách JT", "Đẩy đơn tùy chọn", jt.TenDayDu, "JT Shop");
         await app.Until(() => app.CurrentPage is PageDayDonJT);
         var day = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await RenameAccount(day, "JT Mai Hoa");
         await app.OnUi(() => { day.Find<CheckBox>("chkDoiTrangThai").IsChecked = false; day.Find<CheckBox>("chkInSauKhiDay").IsChecked = false; day.Find<Button>("btnDayDon").SendClicked(); });
         await app.Until(() => !string.IsNullOrEmpty(App.dt.LayDonHang(don.id).MaVanDon));
         var sent = app.Servers.Orders["JT/" + App.dt.LayDonHang(don.id).MaVanDon];
         Assert.Equal(("SHOP01", "Bến Nghé", "Một", "Thử"), ((string)sent["customerCode"], (string)sent["receiver"]["area"], (string)sent["receiver"]["city"], (string)sent["receiver"]["prov"]));
-        Assert.Equal(("55000", "CC_CASH"), ((string)sent["codMoney"], (string)sent["payType"]));   // = TỔNG ĐƠN HÀNG, NGƯỜI NHẬN THANH TOÁN
+        Assert.Equal(("55000", "CC_CASH", don.id.ToString()), ((string)sent["codMoney"], (string)sent["payType"], (string)sent["txlogisticId"]));   // = TỔNG ĐƠN HÀNG, NGƯỜI NHẬN THANH TOÁN, the order's id
         await app.OnUi(() => day.Navigation.PopAsync());
+        // the order list's cancel names the order as the push did
+        await app.OnUi(() => { list.Field<Entry>("txtTimKiem").Text = ""; list.Field<Entry>("txtTimKiem").Text = "Khách JT"; });
+        var lw = list.Field<CollectionView>("lwDonHang");
+        await app.Until(() => ((IEnumerable<clsViewDonHang>)lw.ItemsSource).Any(x => x.DaDay));
+        await app.OnUi(() => { lw.SelectedItems.Clear(); lw.SelectedItems.Add(((IEnumerable<clsViewDonHang>)lw.ItemsSource).Single()); });
+        app.User.Answers.Enqueue("Hủy đơn đã đẩy");
+        await app.OnUi(() => list.Field<ImageButton>("btnMenuItem").SendClicked());
+        await app.Until(() => App.dt.LayDonHang(don.id).MaVanDon == null);
         await app.OnUi(() => list.Navigation.PopAsync());
     }
 }

@@ -209,8 +209,7 @@ public partial class PageQuanLyDonHang : ContentPage
                                     var jtClient = new Pages.NghiepVu.DayDon.clsJT(taiKhoanDayDon);
                                     // J&T's cancellation also needs the order's code as the push sent
                                     // it and the cancel reason, both from the account's J&T settings.
-                                    var maKhachHang = taiKhoanDayDon.ThongSoJT.MaDonHangRieng == 0 ? viewDonHang.MaDonHang : viewDonHang.Id.ToString();
-                                    var result = await jtClient.HuyDonDaDay(maKhachHang, viewDonHang.MaVanDon, taiKhoanDayDon.ThongSoJT.LyDoHuyDon);
+                                    var result = await jtClient.HuyDonDaDay(Pages.NghiepVu.DayDon.clsDonViVanChuyen.MaDonGui(viewDonHang, taiKhoanDayDon.ThongSoJT.MaDonHangRieng), viewDonHang.MaVanDon, taiKhoanDayDon.ThongSoJT.LyDoHuyDon);
                                     if (result.Item1)
                                     {
                                         SoPhieuGiaoHangInThanhCong++;

@@ -292,7 +292,7 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
                 // The customer code sent with the cancel request follows the account setting. When
                 // MaDonHangRieng is 0 it uses the order code, otherwise the numeric Id. For
                 // example, Id 42 is sent as "42".
-                string? maKhachHang = _thongSoJT.MaDonHangRieng == 0 ? donHang.MaDonHang : donHang.Id.ToString();
+                string? maKhachHang = clsDonViVanChuyen.MaDonGui(donHang, _thongSoJT.MaDonHangRieng);
                 var (success, message) = await _jtUtility.HuyDonDaDay(maKhachHang, donHang.MaVanDon, lyDo);
 
                 if (success)

@@ -39,7 +39,7 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
         }
 
         /// <summary>The order code sent to the carrier: the shop's order code, or the order id.</summary>
-        protected static string MaDonGui(clsViewDonHang donHang, int maDonHangRieng) => maDonHangRieng == 0 ? donHang.MaDonHang : donHang.Id.ToString();
+        internal static string MaDonGui(clsViewDonHang donHang, int maDonHangRieng) => maDonHangRieng == 0 ? donHang.MaDonHang : donHang.Id.ToString();
 
         protected static string NoiDungHang(clsViewDonHang donHang, string macDinh, bool hienNoiDung)
         {

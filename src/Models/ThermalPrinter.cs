@@ -282,6 +282,8 @@ namespace FacebookLivePrinter.Models
                 // Copy phần hình ảnh
                 using (SKCanvas canvas = new SKCanvas(chunk))
                 {
+                    canvas.Clear(SKColors.White);
+
                     // Copy từ vị trí i * chunkHeight trong bitmap gốc
                     SKRect sourceRect = new SKRect(0, i * chunkHeight, width, i * chunkHeight + currentChunkHeight);
                     SKRect destRect = new SKRect(0, 0, width, currentChunkHeight);
@@ -328,9 +330,8 @@ namespace FacebookLivePrinter.Models
 
                 // 3. Hình ảnh dùng để in
                 SKBitmap processedBitmap = resizedBitmap;
-                // When no resize happened, processedBitmap is the caller's own bitmap, so the
-                // caller's bitmap is disposed in finally as well.
-                bitmapsToDispose.Add(processedBitmap);
+                // When no resize happened, processedBitmap is the caller's own bitmap, so it is
+                // left for the caller to dispose; a resized copy is already in bitmapsToDispose.
 
                 // 4. Chia nhỏ hình ảnh thành các phần
                 var chunks = SplitBitmapIntoChunks(processedBitmap, maxChunkHeight);

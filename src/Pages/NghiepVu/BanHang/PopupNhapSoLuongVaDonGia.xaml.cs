@@ -24,8 +24,9 @@ public partial class PopupNhapSoLuongVaDonGia : CommunityToolkit.Maui.Views.Popu
         if (_isDonGiaChiGoPhanNgan == true)
         {
             // Setting this text raises txtDonGia_TextChanged, which parses the shown text again
-            // and overwrites _donGia. Because N0 rounds, 12345 shows as "12" and becomes 12000.
+            // and overwrites _donGia. Because N0 rounds, 12345 shows as "12", so the exact price is set again.
             txtDonGia.Text = (_donGia / 1000).ToString("N0");
+            _donGia = matHang.GiaBanLe ?? 0;
         }
         else
         {
@@ -51,6 +52,7 @@ public partial class PopupNhapSoLuongVaDonGia : CommunityToolkit.Maui.Views.Popu
         if (_isDonGiaChiGoPhanNgan == true)
         {
             txtDonGia.Text = (_donGia/1000).ToString("N0");
+            _donGia = donGia;
         }
         else
         {

@@ -266,13 +266,14 @@ public partial class PageDayDonBEST : ContentPage
             }
 
             // Đẩy từng đơn hàng
-            foreach (var donHang in _danhSachDonHangDuDieuKien)
+            foreach (var donHang in new List<clsViewDonHang>(_danhSachDonHangDuDieuKien))
             {
                 ThemLogMessage($"Đang đẩy đơn {donHang.MaDonHang}...");
                 
                 // Any exception from conversion or sending counts as one failure for that order
                 // only; thanhCong plus thatBai always equals the number of eligible orders once
                 // the loop finishes without returning early.
+                bool daDayThanhCong = false;
                 try
                 {
                     // Chuyển đổi đơn hàng sang định dạng BEST
@@ -284,6 +285,8 @@ public partial class PageDayDonBEST : ContentPage
                     if (ketQua.maKetQua)
                     {
                         thanhCong++;
+                        daDayThanhCong = true;
+                        _danhSachDonHangDuDieuKien.Remove(donHang);
                         ThemLogMessage($"Đẩy đơn {donHang.MaDonHang} thành công. Mã vận đơn: {ketQua.maVanDon}", LogLevel.Success);
                         
                         // Nếu có mã vận đơn, thêm vào danh sách đơn hàng thành công
@@ -314,8 +317,11 @@ public partial class PageDayDonBEST : ContentPage
                 }
                 catch (Exception ex)
                 {
-                    thatBai++;
-                    ThemLogMessage($"Lỗi khi đẩy đơn {donHang.MaDonHang}: {ex.Message}", LogLevel.Error);
+                    if (!daDayThanhCong)
+                        thatBai++;
+                    ThemLogMessage(daDayThanhCong
+                        ? $"Lỗi sau khi đẩy đơn {donHang.MaDonHang}: {ex.Message}"
+                        : $"Lỗi khi đẩy đơn {donHang.MaDonHang}: {ex.Message}", LogLevel.Error);
                 }
             }
         }

@@ -269,15 +269,15 @@ public partial class PageDayDonGHN : ContentPage
 
         try
         {
-            // Pushing uses the eligible list from the most recent analysis. The analyse button
-            // stays disabled during the loop, so the list is not cleared while it is being
-            // enumerated.
-            foreach (var donHang in _danhSachDonHangDuDieuKien)
+            // Pushing goes over a copy of the eligible list from the most recent analysis; each
+            // pushed order leaves that list, so pressing push again sends only the ones that failed.
+            foreach (var donHang in new List<clsViewDonHang>(_danhSachDonHangDuDieuKien))
             {
                 ThemLogMessage($"Đang đẩy đơn {donHang.MaDonHang}...", LogLevel.Info);
 
-                // Each order has its own try block, so an exception counts that order as failed
-                // and the loop moves on to the next one.
+                // Each order has its own try block, so an exception before the push succeeds
+                // counts that order as failed and the loop moves on to the next one.
+                bool daDayThanhCong = false;
                 try
                 {
                     // Chuyển đổi đơn hàng thành dạng upload
@@ -292,6 +292,8 @@ public partial class PageDayDonGHN : ContentPage
                     if (ketQua.Item1)
                     {
                         thanhCong++;
+                        daDayThanhCong = true;
+                        _danhSachDonHangDuDieuKien.Remove(donHang);
                         ThemLogMessage($"Đẩy đơn {donHang.MaDonHang} thành công. Mã vận đơn: {ketQua.Item2}", LogLevel.Success);
 
                         // Cập nhật đơn sau khi đẩy
@@ -324,8 +326,11 @@ public partial class PageDayDonGHN : ContentPage
                 }
                 catch (Exception ex)
                 {
-                    thatBai++;
-                    ThemLogMessage($"Lỗi khi đẩy đơn {donHang.MaDonHang}: {ex.Message}", LogLevel.Error);
+                    if (!daDayThanhCong)
+                        thatBai++;
+                    ThemLogMessage(daDayThanhCong
+                        ? $"Lỗi sau khi đẩy đơn {donHang.MaDonHang}: {ex.Message}"
+                        : $"Lỗi khi đẩy đơn {donHang.MaDonHang}: {ex.Message}", LogLevel.Error);
                 }
             }
         }

@@ -200,12 +200,13 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
 
             try
             {
-                foreach (var donHang in _danhSachDonHangDuDieuKien)
+                foreach (var donHang in new List<clsViewDonHang>(_danhSachDonHangDuDieuKien))
                 {
                     ThemLogMessage($"Đang đẩy đơn {donHang.MaDonHang}...");
 
-                    // Each order has its own try, so an exception on one order counts as a failure
-                    // and the loop moves on to the remaining orders.
+                    // Each order has its own try, so an exception before its push succeeds counts as
+                    // a failure and the loop moves on to the remaining orders.
+                    bool daDayThanhCong = false;
                     try
                     {
                         var upload = _jtUtility.ChuyenDonHangSangDonJT(donHang);
@@ -214,6 +215,8 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
                         if (success)
                         {
                             thanhCong++;
+                            daDayThanhCong = true;
+                            _danhSachDonHangDuDieuKien.Remove(donHang);
                             ThemLogMessage($"Đẩy đơn {donHang.MaDonHang} thành công. Mã vận đơn: {maVanDon}", LogLevel.Success);
 
                             // A successful push with an empty waybill code still counts toward the
@@ -242,8 +245,11 @@ namespace FacebookLivePrinter.Pages.NghiepVu.DayDon
                     }
                     catch (Exception ex)
                     {
-                        thatBai++;
-                        ThemLogMessage($"Lỗi khi đẩy đơn {donHang.MaDonHang}: {ex.Message}", LogLevel.Error);
+                        if (!daDayThanhCong)
+                            thatBai++;
+                        ThemLogMessage(daDayThanhCong
+                            ? $"Lỗi sau khi đẩy đơn {donHang.MaDonHang}: {ex.Message}"
+                            : $"Lỗi khi đẩy đơn {donHang.MaDonHang}: {ex.Message}", LogLevel.Error);
                     }
                 }
             }

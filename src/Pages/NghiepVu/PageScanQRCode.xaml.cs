@@ -187,6 +187,11 @@ public partial class PageScanQRCode : ContentPage
         base.OnAppearing();
         // Reset because the same page instance may reappear after OnDisappearing set the flag.
         _isDisposed = false;
+        if (cameraView != null)
+        {
+            cameraView.BarcodeDetected -= CameraView_BarcodeDetected;
+            cameraView.BarcodeDetected += CameraView_BarcodeDetected;
+        }
 
         _ = Task.Run(async () =>
         {
@@ -222,8 +227,7 @@ public partial class PageScanQRCode : ContentPage
             if (cameraView != null)
             {
                 cameraView.BarCodeDetectionEnabled = false;
-                // Unsubscribed here, but never re-subscribed in OnAppearing, so a reappearing
-                // instance receives no detections.
+                // Unsubscribed here and re-subscribed in OnAppearing when the instance reappears.
                 cameraView.BarcodeDetected -= CameraView_BarcodeDetected;
 
                 _ = Task.Run(async () =>

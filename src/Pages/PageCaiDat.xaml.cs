@@ -270,44 +270,51 @@ public partial class PageCaiDat : ContentPage
 
             // The database is copied to the cache first and the upload reads that copy, not the
             // live file.
-            byte[] ArrFile = System.IO.File.ReadAllBytes(FileName);
-            System.IO.File.WriteAllBytes(FullPatch, ArrFile);
-
-            HttpClient client = new HttpClient();
-            var Url = mdlGlobals.DiaChiApi + "UploadFileBackup?FileName=" + FileNameNew + "&MaPhanMem=" + App.MaPhanMem + "&PhienBan=" + AppInfo.VersionString + "&NgonNgu=" + App.NgonNgu;
-            client.BaseAddress = new Uri(Url);
-            if (!string.IsNullOrEmpty(App.Token))
-                client.DefaultRequestHeaders.Add("token", App.Token);
-
-            HttpResponseMessage res;
-            using (var noiDung = new ByteArrayContent(System.IO.File.ReadAllBytes(FullPatch)) { Headers = { ContentType = new MediaTypeHeaderValue("application/x-sqlite3") } })
+            try
             {
-                // .Result blocks the UI thread until the upload finishes, and exceptions from this
-                // call are not caught in this method.
-                res = client.PostAsync(Url, noiDung).Result;
-            }
+                byte[] ArrFile = System.IO.File.ReadAllBytes(FileName);
+                System.IO.File.WriteAllBytes(FullPatch, ArrFile);
 
-            if (res.IsSuccessStatusCode)
-            {
-                // The success body is read but not used; only the status code decides the outcome.
-                string sRes = res.Content.ReadAsStringAsync().Result;
+                HttpClient client = new HttpClient();
+                var Url = mdlGlobals.DiaChiApi + "UploadFileBackup?FileName=" + FileNameNew + "&MaPhanMem=" + App.MaPhanMem + "&PhienBan=" + AppInfo.VersionString + "&NgonNgu=" + App.NgonNgu;
+                client.BaseAddress = new Uri(Url);
+                if (!string.IsNullOrEmpty(App.Token))
+                    client.DefaultRequestHeaders.Add("token", App.Token);
 
-                await Toast.Make(mdlGlobals.DaNgonNgu["SaoLuuThanhCong"].ToString()).Show();
-            }
-            else
-            {
-                try
+                HttpResponseMessage res;
+                using (var noiDung = new ByteArrayContent(System.IO.File.ReadAllBytes(FullPatch)) { Headers = { ContentType = new MediaTypeHeaderValue("application/x-sqlite3") } })
                 {
-                    var content = res.Content.ReadAsStringAsync().Result;
-                    // The error body is expected as JSON for clsKetQuaLoi; if it is not, or it
-                    // deserializes to null, the catch shows the exception text instead.
-                    clsKetQuaLoi result = JsonConvert.DeserializeObject<clsKetQuaLoi>(content);
-                    await mdlGlobals.ThongBaoOK(this, "GapLoiHaiCham", result.message);
+                    // The upload is awaited so the UI thread stays free; failures are reported by the
+                    // catch below.
+                    res = await client.PostAsync(Url, noiDung);
                 }
-                catch (Exception ex)
+
+                if (res.IsSuccessStatusCode)
                 {
-                    await mdlGlobals.ThongBaoOK(this, "GapLoiHaiCham", ex.Message);
+                    // The success body is read but not used; only the status code decides the outcome.
+                    string sRes = res.Content.ReadAsStringAsync().Result;
+
+                    await Toast.Make(mdlGlobals.DaNgonNgu["SaoLuuThanhCong"].ToString()).Show();
                 }
+                else
+                {
+                    try
+                    {
+                        var content = res.Content.ReadAsStringAsync().Result;
+                        // The error body is expected as JSON for clsKetQuaLoi; if it is not, or it
+                        // deserializes to null, the catch shows the exception text instead.
+                        clsKetQuaLoi result = JsonConvert.DeserializeObject<clsKetQuaLoi>(content);
+                        await mdlGlobals.ThongBaoOK(this, "GapLoiHaiCham", result.message);
+                    }
+                    catch (Exception ex)
+                    {
+                        await mdlGlobals.ThongBaoOK(this, "GapLoiHaiCham", ex.Message);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                await mdlGlobals.ThongBaoOK(this, "GapLoiHaiCham", ex.Message);
             }
         }
     }

@@ -147,6 +147,7 @@ namespace FacebookLivePrinter.Pages
                         if (App.GanNhanKhachHangSauKhiChot && App.IdNhanKhachHang > 0 && khachHang.IdNhanKhachHang != null)
                         {
                             khachHang.IdNhanKhachHang = App.IdNhanKhachHang;
+                            App.dt.ThemHoacSuaKhachHang(khachHang);
                         }
 
                         // Kiểm tra và cập nhật số khách hàng nếu chưa có

@@ -114,16 +114,24 @@ public partial class PageXuLySuCo : ContentPage
 
             HttpResponseMessage response;
 
-            using (var content = new ByteArrayContent(File.ReadAllBytes(path)))
+            try
             {
-                content.Headers.ContentType = new MediaTypeHeaderValue("application/x-sqlite3");
+                using (var content = new ByteArrayContent(File.ReadAllBytes(path)))
+                {
+                    content.Headers.ContentType = new MediaTypeHeaderValue("application/x-sqlite3");
 
-                response = client.PostAsync(pathServer, content).Result;
+                    response = await client.PostAsync(pathServer, content);
+                }
+            }
+            catch (Exception ex)
+            {
+                await mdlGlobals.ThongBaoOK(this, "GapLoiHaiCham", ex.Message);
+                return;
             }
 
             if (response.IsSuccessStatusCode == true)
             {
-                string responseString = response.Content.ReadAsStringAsync().Result;
+                string responseString = await response.Content.ReadAsStringAsync();
 
                 await Toast.Make(mdlGlobals.DaNgonNgu["SaoLuuThanhCong"].ToString(), ToastDuration.Short, 14).Show();
             }
@@ -134,7 +142,7 @@ public partial class PageXuLySuCo : ContentPage
                     // The error body is expected as clsKetQuaLoi JSON. Non-JSON text, or a null
                     // result, throws and is caught, and then the exception message is shown
                     // instead.
-                    clsKetQuaLoi KetQua = JsonConvert.DeserializeObject<clsKetQuaLoi>(response.Content.ReadAsStringAsync().Result);
+                    clsKetQuaLoi KetQua = JsonConvert.DeserializeObject<clsKetQuaLoi>(await response.Content.ReadAsStringAsync());
 
                     await mdlGlobals.ThongBaoOK(this, "GapLoiHaiCham", KetQua.message);
                 }
@@ -288,6 +296,7 @@ public partial class PageXuLySuCo : ContentPage
                             }
                             catch(Exception ex)
                             {
+                                File.Delete(desFile);
                                 await mdlGlobals.ThongBaoOK(this, "GapLoiHaiCham", ex.Message);
                             }
                             

@@ -110,9 +110,8 @@ public partial class PageSuaDinhDangIn : ContentPage
         chkInDamNhom.IsChecked = DinhDangIn.InDamNhom;
         chkInNghienNhom.IsChecked = DinhDangIn.InNghiengNhom;
         chkGachChanNhom.IsChecked = DinhDangIn.GachChanNhom;
-        // The group section is hidden by the main line's SizeChu, not SizeChuNhom, while
-        // btnSua_Clicked checks SizeChuNhom; the two tests differ when only one is -1.
-        if (DinhDangIn.SizeChu == -1)
+        // The group section is hidden by SizeChuNhom, the same value btnSua_Clicked checks.
+        if (DinhDangIn.SizeChuNhom == -1)
         {
             pnlCanhChuNhom.IsVisible = false;
             pnlSizeChuInAnhNhom.IsVisible = false;

@@ -99,9 +99,10 @@ public partial class PageDanhSachBinhLuan : ContentPage
       }
       else
       {
-        // The share sheet and the delete run side by side, not one after the other, so the file
-        // may be deleted before the share target has read it.
-        await Task.WhenAll(Share.Default.RequestAsync(new ShareFileRequest(fileName, resultFilePath)), CreateExcelServices.DeleteFile(resultFilePath));
+        // The share sheet runs first and the file is deleted only after the share request has
+        // completed.
+        await Share.Default.RequestAsync(new ShareFileRequest(fileName, resultFilePath));
+        await CreateExcelServices.DeleteFile(resultFilePath);
       }
     }
     catch (Exception ex)
@@ -154,9 +155,9 @@ public partial class PageDanhSachBinhLuan : ContentPage
       var fileName = results.Item1.fileName;
       var filePath = results.Item1.filePath;
 
-      // The PDF is deleted on a pool thread after a fixed two-second sleep, whether or not the
-      // share sheet has finished with it.
-      await Task.WhenAll(Helpers.ShareFileHelper.RequestAsyncGoBack($"Bảng Bình Luận {_nick}", fileName, filePath), Task.Factory.StartNew(() => { Thread.Sleep(2000); File.Delete(filePath); }));
+      // The PDF is deleted only after the share request has completed.
+      await Helpers.ShareFileHelper.RequestAsyncGoBack($"Bảng Bình Luận {_nick}", fileName, filePath);
+      File.Delete(filePath);
     }
     catch (Exception ex)
     {

@@ -29,7 +29,7 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.PhuongXa;
                 // Setting SelectedItem raises pickerTinhThanh_SelectedIndexChanged, which loads
                 // the district list and preselects this ward's district, so the district picker is
                 // filled before the page shows.
-                pickerTinhThanh.SelectedItem = App.lstTinhThanh.Where(x => x.id == this.PhuongXa.QuanHuyen.TinhThanh.id).FirstOrDefault();
+                pickerTinhThanh.SelectedItem = App.lstTinhThanh.Where(x => x.id == this.PhuongXa.QuanHuyen.TinhThanh?.id).FirstOrDefault();
             }
 
             // Set after the province selection so that a null district lookup in the handler

@@ -9,7 +9,7 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.TinhThanh
     {
         /// <summary>
         /// Completed exactly once by confirm or cancel; the caller awaits its Task. A second
-        /// SetResult would throw, so a double tap before the popup closes is not absorbed.
+        /// tap before the popup closes finds it already completed and is ignored.
         /// </summary>
         private readonly TaskCompletionSource<DateTime?> _tcs = new TaskCompletionSource<DateTime?>();
 
@@ -37,13 +37,13 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.TinhThanh
             // Null parts fall back to today and midnight, so confirm always yields a value; only
             // cancel yields null.
             var dateTime = (datePicker.Date ?? DateTime.Today).Add(timePicker.Time ?? TimeSpan.Zero);
-            _tcs.SetResult(dateTime);
+            if (!_tcs.TrySetResult(dateTime)) return;
             await CloseAsync();
         }
 
         private async void OnCancelClicked(object sender, EventArgs e)
         {
-            _tcs.SetResult(null);
+            if (!_tcs.TrySetResult(null)) return;
             await CloseAsync();
         }
 

@@ -92,6 +92,7 @@ public class OrderTests(AppFixture app)
         });
         await app.Until(() => App.dt.LayDanhSachChiTietDonHang(don.id).Single().SoLuong == 2);
         Assert.Equal($"{40000:N0} đ", await app.OnUi(() => Task.FromResult(line.GetVisualTreeDescendants().OfType<Label>().Single(l => Grid.GetColumn(l) == 1).Text)));
+        clsCaiDatBanHang.CoXacNhanSoLuongDonGia = true; clsCaiDatBanHang.DonGiaChiGoPhanNgan = true;   // read when the page shows again
         await app.OnUi(() => Press(sell.Field<ToolbarItem>("btnSuaDonHang")));   // a discount and a note, saved on the order's page
         await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.DonHang.PageSuaDonHang);
         var sua = await app.OnUi(() => Task.FromResult(app.CurrentPage));
@@ -101,6 +102,17 @@ public class OrderTests(AppFixture app)
         await app.OnUi(() => Press(sell.Field<ToolbarItem>("btnLuuDonHang")));
         await app.Until(() => App.dt.LayDonHang(don.id).LanSuaCuoi != null);
         Assert.Equal((36000f, "gói quà"), (App.dt.LayChiTietDonHang(don.id).TongTien, App.dt.LayDonHang(don.id).GhiChu));
+        // prices typed in thousands: an item's price that is not whole thousands is kept as it is
+        var no = new clsMatHang { MaMatHang = "NC1", MaMatHangKhongDau = "nc1", TenMatHang = "Nơ Cài", TenMatHangKhongDau = "no cai", GiaBanLe = 12500 };
+        await app.OnUi(() => { App.dt.ThemHoacSuaMatHang(no); sell.Field<Entry>("txtTimKiemMatHang").Text = "NC1"; });
+        await app.Until(() => items.Count == 1 && items[0].id == no.id);
+        var log = app.LogFromNow();
+        await app.OnUi(() => { var row = (View)sell.Field<CollectionView>("lvDanhSachMatHang").ItemTemplate.CreateContent(); row.BindingContext = items[0]; row.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "+").SendClicked(); });
+        await app.Until(() => log().Contains("popup: PopupNhapSoLuongVaDonGia"));
+        await app.OnUi(() => app.CurrentPage.GetVisualTreeDescendants().OfType<PopupNhapSoLuongVaDonGia>().Single().GetVisualTreeDescendants().OfType<Button>().Last().SendClicked());   // Xác nhận
+        await app.Until(() => App.dt.LayDanhSachChiTietDonHang(don.id).Any(x => x.IdMatHang == no.id));
+        clsCaiDatBanHang.CoXacNhanSoLuongDonGia = false; clsCaiDatBanHang.DonGiaChiGoPhanNgan = false;
+        Assert.Equal(12500f, App.dt.LayDanhSachChiTietDonHang(don.id).Single(x => x.IdMatHang == no.id).DonGia);
 
         await app.OnUi(() => sell.Navigation.PopAsync());
         await app.Until(() => app.CurrentPage is PageQuanLyDonHang);

@@ -39,6 +39,16 @@ public class ShippingTests(AppFixture app)
         Assert.Contains(name, await app.OnUi(() => Task.FromResult(day.GetVisualTreeDescendants().OfType<Label>().Select(l => l.Text).ToList())));
     }
 
+    /// <summary>Once the push has finished, pressing push again sends nothing: the pushed orders left the page's list.</summary>
+    async Task PushAgain(Page day)
+    {
+        await app.Until(() => day.Find<Button>("btnPhanTich").IsEnabled);
+        var log = app.LogFromNow();
+        await app.OnUi(() => day.Find<Button>("btnDayDon").SendClicked());
+        await app.Until(() => log().Any(l => l.Contains("đủ điều kiện để đẩy") || l.Contains("Bạn có chắc muốn đẩy")));
+        Assert.Contains(log(), l => l.Contains("Không có đơn hàng đủ điều kiện để đẩy"));
+    }
+
     [Fact]
     public async Task An_order_is_pushed_to_the_default_carrier_and_cancelled()
     {
@@ -68,6 +78,7 @@ public class ShippingTests(AppFixture app)
         Assert.Equal(("Khách Giao Hàng", "20109", 1442), ((string)sent["to_name"], (string)sent["to_ward_code"], (int)sent["to_district_id"]));
         Assert.Equal((tk.id, pushed.IdDonViGiaoHang), (pushed.IdTaiKhoanDayDon.Value, App.lstDonViGiaoHang.Single(x => x.TenRutGon == "GHN").id));
         await app.Until(() => app.Servers.PrintJobs().Length > jobs);   // the label
+        await PushAgain(day);
         Assert.Null(App.dt.LayDonHang(noWard.id).MaVanDon);
 
         await app.OnUi(() => day.Navigation.PopAsync());
@@ -156,6 +167,7 @@ public class ShippingTests(AppFixture app)
         Assert.Equal("Khách BEST", (string)app.Servers.Orders["BEST/" + code]["receiverName"]);
         Assert.False(string.IsNullOrEmpty(Preferences.Get("BESTToken", "")));
         await app.Until(() => app.Log.Any(l => l.StartsWith("launcher: ") && l.EndsWith(".pdf")));   // the labels' PDF, opened
+        await PushAgain(day);
         await app.OnUi(() => day.Navigation.PopAsync());
         await app.OnUi(() => list.Navigation.PopAsync());
     }
@@ -191,6 +203,7 @@ public class ShippingTests(AppFixture app)
         var sent = app.Servers.Orders["JT/" + App.dt.LayDonHang(don.id).MaVanDon];
         Assert.Equal(("SHOP01", "Bến Nghé", "Một", "Thử"), ((string)sent["customerCode"], (string)sent["receiver"]["area"], (string)sent["receiver"]["city"], (string)sent["receiver"]["prov"]));
         Assert.Equal(("55000", "CC_CASH", don.id.ToString()), ((string)sent["codMoney"], (string)sent["payType"], (string)sent["txlogisticId"]));   // = TỔNG ĐƠN HÀNG, NGƯỜI NHẬN THANH TOÁN, the order's id
+        await PushAgain(day);
         await app.OnUi(() => day.Navigation.PopAsync());
         // the order list's cancel names the order as the push did
         await app.OnUi(() => { list.Field<Entry>("txtTimKiem").Text = ""; list.Field<Entry>("txtTimKiem").Text = "Khách JT"; });

@@ -39,6 +39,24 @@ public class SettingsTests(AppFixture app)
         await app.Until(() => App.CodePage == 0);
     }
 
+    /// <summary>Taps a backup button with the account server out of reach: an error is shown and the app goes on.</summary>
+    async Task BackupWithTheServerDown(Page page, string button)
+    {
+        var api = Preferences.Get("strApiUrl", "");
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        Preferences.Set("strApiUrl", $"http://127.0.0.1:{((System.Net.IPEndPoint)free.LocalEndpoint).Port}/api/");
+        free.Stop();
+        try
+        {
+            var log = app.LogFromNow();
+            await app.OnUi(() => page.Find<Button>(button).SendClicked());
+            await app.Until(() => log().Any(l => l.StartsWith("alert")));
+            Assert.Contains(AppFixture.Text("GapLoiHaiCham"), log().First(l => l.StartsWith("alert")));
+        }
+        finally { Preferences.Set("strApiUrl", api); }
+    }
+
     [Fact]
     public async Task The_database_is_backed_up_online_to_the_account_server()
     {
@@ -52,6 +70,7 @@ public class SettingsTests(AppFixture app)
         var file = Assert.Single(Directory.GetFiles(folder, "*.db").Except(before));
         Assert.Equal("SQLite format 3", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 15));
         Assert.Contains(app.Servers.Requests, r => r.StartsWith("POST /api/UploadFileBackup?FileName=DBMain"));
+        await BackupWithTheServerDown(page, "btnSaoLuu");
     }
 
     [Fact]
@@ -68,6 +87,7 @@ public class SettingsTests(AppFixture app)
         await app.Until(() => log().Any(l => l.StartsWith("file saved: ") && l.EndsWith(".db")));
         await app.OnUi(() => xuLy.Find<Button>("btnBackupOnline").SendClicked());
         await app.Until(() => app.Servers.Requests.Count(r => r.StartsWith("POST /api/UploadFileBackup")) > 0 && log().Any(l => l.StartsWith("toast: " + AppFixture.Text("SaoLuuThanhCong"))));
+        await BackupWithTheServerDown(xuLy, "btnBackupOnline");
         // each restore replaces the database with the copy made above and quits
         var saved = log().First(l => l.StartsWith("file saved: ") && l.EndsWith(".db"))["file saved: ".Length..];
         foreach (var (button, uid) in new[] { ("btnRestoreOffline", "after-offline-backup"), ("btnRestoreOnline", "after-online-backup") })

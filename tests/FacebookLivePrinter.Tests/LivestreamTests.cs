@@ -139,6 +139,22 @@ public class LivestreamTests(AppFixture app)
         var line = Assert.Single(App.dt.LayDanhSachChiTietDonHang(comment.IdDonHang.Value));
         Assert.Equal((item.id, 1f, 50000f), (line.IdMatHang, line.SoLuong, line.DonGia));
         Assert.Equal(1, App.dt.LayBinhLuan(comment.id).SoChot);
+        // closed again with labelling after closing on: the labelled customer, numbered and with a phone, keeps the new label
+        var nhan = await app.OnUi(() =>
+        {
+            var (cu, moi) = (new clsNhanKhachHang { TenNhan = "MỚI XEM" }, new clsNhanKhachHang { TenNhan = "ĐÃ CHỐT" });
+            App.dt.ThemHoacSuaNhanKhachHang(cu);
+            App.dt.ThemHoacSuaNhanKhachHang(moi);
+            khach.SoDienThoai = "0912333444"; khach.IdNhanKhachHang = cu.id; App.dt.ThemHoacSuaKhachHang(khach);
+            (App.GanNhanKhachHangSauKhiChot, App.IdNhanKhachHang) = (true, moi.id);
+            return Task.FromResult(moi);
+        });
+        await app.OnUi(() => card.Find<Button>("btnChot").SendClicked());   // un-closed, then closed again
+        await app.Until(() => comment.SoChot == null);
+        await app.OnUi(() => card.Find<Button>("btnChot").SendClicked());
+        await app.Until(() => comment.SoChot != null);
+        App.GanNhanKhachHangSauKhiChot = false;
+        Assert.Equal(nhan.id, App.dt.LayKhachHang(khach.id).IdNhanKhachHang);
         Preferences.Set("KieuChotDon", 0);
         Preferences.Set("isInKhiChot", false);
         App.LoadThongSoMayIn();

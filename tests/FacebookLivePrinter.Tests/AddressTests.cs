@@ -72,8 +72,10 @@ public class AddressTests(AppFixture app)
         }
         // entries not synced since a month ago go, but not the ward a customer points to, nor its district and province
         await Action("Xóa địa phương lần đồng bộ trước thời điểm...");
-        await app.OnUi(() => app.CurrentPage.GetVisualTreeDescendants().OfType<Pages.ThemSuaXoa.TinhThanh.PopupChonThoiGian>().Single().Find<Button>("btnConfirm").SendClicked());
+        int errors = app.UiErrors.Count;
+        await app.OnUi(() => { var ok = app.CurrentPage.GetVisualTreeDescendants().OfType<Pages.ThemSuaXoa.TinhThanh.PopupChonThoiGian>().Single().Find<Button>("btnConfirm"); ok.SendClicked(); ok.SendClicked(); });   // a double tap
         await app.Until(() => app.Log.Any(l => l.StartsWith("alert 'Hoàn tất'")));
+        Assert.Equal(errors, app.UiErrors.Count);
         Assert.Equal([linked.id], App.dt.LayDanhSachPhuongXa().Where(x => x.id == linked.id || x.id == unlinked.id).Select(x => x.id));
         Assert.NotNull(App.dt.LayQuanHuyen(linked.IdQuanHuyen));
         await Action("Bỏ liên kết với địa chỉ khách hàng");

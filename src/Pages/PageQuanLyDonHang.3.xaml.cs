@@ -7,7 +7,7 @@ namespace FacebookLivePrinter.Pages;
 
 public partial class PageQuanLyDonHang : ContentPage
 {
-    private sealed partial class ho
+    private sealed partial class MauDonHang
 	{
 		/// <summary>
 		/// Builds one order card; every binding is relative, so each card takes its order from its

@@ -21,12 +21,12 @@ public partial class PageQuanLyDonHang
     FilterOptions boLoc = new();
     public ICommand TimKiemCommand => new Command(TimKiem);
 
-    private sealed partial class ho
+    private sealed partial class MauDonHang
     {
         public PageQuanLyDonHang root;
     }
 
-    object TaoGiaoDienDonHang() => new ho { root = this }.LoadDataTemplate();
+    object TaoGiaoDienDonHang() => new MauDonHang { root = this }.LoadDataTemplate();
 
     protected override void OnAppearing()
     {

@@ -5,7 +5,7 @@ namespace FacebookLivePrinter.Pages.NghiepVu.ThongKe
 {
 	public partial class PageTongHopDonHang : ContentPage
 	{
-		private sealed partial class vv
+		private sealed partial class MauThongKeTrangThai
 		{
 			internal object LoadDataTemplate()
 			{

@@ -58,6 +58,6 @@ public partial class PageTongHopDonHang
 	private sealed class ThongKeTrangThaiItemTemplate
 	{
 		public PageTongHopDonHang root;
-		public object LoadDataTemplate() => new vv().LoadDataTemplate();
+		public object LoadDataTemplate() => new MauThongKeTrangThai().LoadDataTemplate();
 	}
 }

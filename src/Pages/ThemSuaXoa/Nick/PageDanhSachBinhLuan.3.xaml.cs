@@ -8,7 +8,7 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.Nick;
 [XamlFilePath("Pages/ThemSuaXoa/Nick/PageDanhSachBinhLuan.xaml")]
 public partial class PageDanhSachBinhLuan : ContentPage
 {
-    private sealed partial class pa
+    private sealed partial class MauBinhLuan
     {
         /// <summary>
         /// Builds one comment card per call; every binding path is relative to the card's

@@ -275,7 +275,7 @@ public partial class PageDanhSachBinhLuan : ContentPage
       EmptyView = "Không có bình luận nào",
       SelectionMode = SelectionMode.None
     };
-    lwBinhLuan.ItemTemplate = new DataTemplate(new pa().LoadDataTemplate);
+    lwBinhLuan.ItemTemplate = new DataTemplate(new MauBinhLuan().LoadDataTemplate);
 
     refMain = new RefreshView { Content = lwBinhLuan };
     refMain.Refreshing += refMain_Refreshing;

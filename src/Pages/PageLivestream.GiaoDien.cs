@@ -1,33 +1,147 @@
+using CommunityToolkit.Maui.Behaviors;
+using FacebookLivePrinter.Models;
+using FacebookLivePrinter.Resources.Languages;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+
 namespace FacebookLivePrinter.Pages;
 
-// The controls that InitializeComponent (PageLivestream.5.xaml.cs) builds, and the comment card it
-// hands to the list (CreateCommentItemView, PageLivestream.7.xaml.cs).
-public partial class PageLivestream
+public partial class PageLivestream : ContentPage
 {
-    ToolbarItem mnChonLive = null!;
-    ToolbarItem mnKieuChotDon = null!;
-    ToolbarItem mnXemLog = null!;
-    ToolbarItem mnConext = null!;
-    Grid gridMain = null!;
-    StackLayout pnlButton = null!;
-    Label lblSoLuongDaChot = null!;
-    Label lblSoLuong = null!;
-    Entry txtTimKiem = null!;
-    ImageButton btnXoaTimKiem = null!;
-    ImageButton btnTimKiem = null!;
-    ImageButton btnQuetQRCode = null!;
-    ImageButton btnLoc = null!;
-    ImageButton btnMenuItem = null!;
-    ImageButton btnCuonXuong = null!;
-    CollectionView lwBinhLuan = null!;
-
-    /// <summary>A log line; hienThiLenTrinhDuyet also shows it on screen (the toast flag of AddLog).</summary>
-    void AddLog(string strThongBao, Color color, int indent = 0, bool hienThiLenTrinhDuyet = false)
-        => AddLog(strThongBao, color, FontAttributes.None, indent, hienThiLenTrinhDuyet);
-
-    private sealed class BinhLuanItemTemplate
+    /// <summary>
+    /// Builds the page in code; Application.Current and the Primary/Gray500 resources must exist
+    /// first.
+    /// </summary>
+    private void InitializeComponent()
     {
-        public PageLivestream root = null!;
-        public object LoadDataTemplate() => root.CreateCommentItemView();
+        var primary = (Color)Application.Current!.Resources["Primary"];
+        var gray500 = (Color)Application.Current.Resources["Gray500"];
+
+        Title = "Livestream";
+
+        Behaviors.Add(new StatusBarBehavior { StatusBarColor = primary });
+
+        Resources.Add("SoChotToString", new clsSoChotToString());
+        Resources.Add("StringToColor", new clsStringToColor());
+        Resources.Add("StringNotNullOrEmptyConverter", new clsStringNotNullOrEmptyConverter());
+
+        mnChonLive = new ToolbarItem { Text = NgonNgu.ThemLive };
+        mnChonLive.Clicked += mnChonLive_Clicked;
+        ToolbarItems.Add(mnChonLive);
+
+        mnKieuChotDon = new ToolbarItem { Text = "Ko chốt" };
+        mnKieuChotDon.Clicked += mnKieuChotDon_Clicked;
+        ToolbarItems.Add(mnKieuChotDon);
+
+        mnXemLog = new ToolbarItem { Text = "Log" };
+        mnXemLog.Clicked += mnXemLog_Clicked;
+        ToolbarItems.Add(mnXemLog);
+
+        mnConext = new ToolbarItem
+        {
+            IconImageSource = new FontImageSource { FontFamily = "IconFontTypes", Glyph = "\uDB80\uDF5D" }
+        };
+        mnConext.Clicked += mnConext_Clicked;
+        ToolbarItems.Add(mnConext);
+
+        gridMain = new Grid
+        {
+            Margin = new Thickness(2),
+            Padding = new Thickness(2)
+        };
+        gridMain.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        gridMain.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        gridMain.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+
+        pnlButton = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 2 };
+        var scrollButtons = new ScrollView { Orientation = ScrollOrientation.Horizontal, Content = pnlButton };
+        Grid.SetRow(scrollButtons, 0);
+        gridMain.Children.Add(scrollButtons);
+
+        var pnlTimKiem = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 2 };
+        Grid.SetRow(pnlTimKiem, 1);
+
+        lblSoLuongDaChot = new Label { VerticalOptions = LayoutOptions.Center };
+        pnlTimKiem.Children.Add(lblSoLuongDaChot);
+
+        pnlTimKiem.Children.Add(new Label { Text = "/", VerticalOptions = LayoutOptions.Center });
+
+        lblSoLuong = new Label { VerticalOptions = LayoutOptions.Center };
+        pnlTimKiem.Children.Add(lblSoLuong);
+
+        txtTimKiem = new Entry
+        {
+            HorizontalOptions = LayoutOptions.FillAndExpand,
+            HorizontalTextAlignment = TextAlignment.Center,
+            Placeholder = NgonNgu.GoTuKhoaDeTimKiem
+        };
+        txtTimKiem.TextChanged += txtTimKiem_TextChanged;
+        pnlTimKiem.Children.Add(txtTimKiem);
+
+        btnXoaTimKiem = new ImageButton
+        {
+            Margin = new Thickness(0, 0, 20, 0),
+            IsVisible = false,
+            Source = new FontImageSource { FontFamily = "IconFontTypes", Glyph = "\uDB80\uDD56", Color = gray500 }
+        };
+        btnXoaTimKiem.Clicked += btnXoaTimKiem_Clicked;
+        pnlTimKiem.Children.Add(btnXoaTimKiem);
+
+        btnTimKiem = new ImageButton
+        {
+            Margin = new Thickness(0, 0, 20, 0),
+            Source = new FontImageSource { FontFamily = "IconFontTypes", Glyph = "\uDB80\uDF49", Color = gray500 }
+        };
+        btnTimKiem.Clicked += btnTimKiem_Clicked;
+        pnlTimKiem.Children.Add(btnTimKiem);
+
+        btnQuetQRCode = new ImageButton
+        {
+            Margin = new Thickness(0, 0, 20, 0),
+            IsVisible = false,
+            Source = new FontImageSource { FontFamily = "IconFontTypes", Glyph = "\uDB81\uDC32", Color = gray500 }
+        };
+        btnQuetQRCode.Clicked += btnQuetQRCode_Clicked;
+        pnlTimKiem.Children.Add(btnQuetQRCode);
+
+        btnLoc = new ImageButton
+        {
+            Margin = new Thickness(0, 0, 20, 0),
+            Source = new FontImageSource { FontFamily = "IconFontTypes", Glyph = "\uDB80\uDE32", Color = gray500 }
+        };
+        btnLoc.Clicked += btnLoc_Clicked;
+        pnlTimKiem.Children.Add(btnLoc);
+
+        btnMenuItem = new ImageButton
+        {
+            Source = new FontImageSource { FontFamily = "IconFontTypes", Glyph = "\uDB80\uDF5C", Color = gray500 }
+        };
+        btnMenuItem.Clicked += btnMenuItem_Clicked;
+        pnlTimKiem.Children.Add(btnMenuItem);
+
+        gridMain.Children.Add(pnlTimKiem);
+
+        lwBinhLuan = new CollectionView();
+        Grid.SetRow(lwBinhLuan, 2);
+        lwBinhLuan.SetBinding(ItemsView.ItemsSourceProperty, "clsBinhLuanHienThi");
+        lwBinhLuan.ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepLastItemInView;
+        lwBinhLuan.Scrolled += lwBinhLuan_Scrolled;
+        lwBinhLuan.SelectionMode = SelectionMode.Single;
+        var binhLuanTemplate = new BinhLuanItemTemplate();
+        binhLuanTemplate.root = this;
+        lwBinhLuan.ItemTemplate = new DataTemplate(binhLuanTemplate.LoadDataTemplate);
+        gridMain.Children.Add(lwBinhLuan);
+
+        btnCuonXuong = new ImageButton
+        {
+            VerticalOptions = LayoutOptions.End,
+            WidthRequest = 30,
+            Source = new FontImageSource { FontFamily = "IconFontTypes", Glyph = "\uDB81\uDF30", Size = 30, Color = primary }
+        };
+        Grid.SetRow(btnCuonXuong, 2);
+        btnCuonXuong.Clicked += btnCuonXuong_Clicked;
+        gridMain.Children.Add(btnCuonXuong);
+
+        Content = gridMain;
     }
 }

@@ -8,7 +8,7 @@ using FacebookLivePrinter.Services;
 
 namespace FacebookLivePrinter.Pages;
 
-// The per-comment menu that PageLivestream.4 builds (its entries' kinds 0 to 10), each joined to the
+// The per-comment menu that PageLivestream.NutBam.cs builds (its entries' kinds 0 to 10), each joined to the
 // code that does what the entry names.
 public partial class PageLivestream
 {

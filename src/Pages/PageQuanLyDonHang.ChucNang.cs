@@ -6,7 +6,7 @@ using FacebookLivePrinter.Pages.ThemSuaXoa.DonHang;
 
 namespace FacebookLivePrinter.Pages;
 
-// The order list: the controls that InitializeComponent (PageQuanLyDonHang.2.xaml.cs) builds, the
+// The order list: the controls that InitializeComponent (PageQuanLyDonHang.GiaoDien.cs) builds, the
 // search with its advanced filter, and the toolbar and menu handlers.
 public partial class PageQuanLyDonHang
 {

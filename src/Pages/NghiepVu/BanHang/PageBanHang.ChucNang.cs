@@ -6,7 +6,7 @@ using FacebookLivePrinter.Pages.ThemSuaXoa.DonHang;
 namespace FacebookLivePrinter.Pages.NghiepVu.BanHang;
 
 // The toolbar and order-line handlers of the page that InitializeComponent
-// (PageBanHang.GiaoDien.cs) and the line template (PageBanHang.5.xaml.cs) wire up.
+// (PageBanHang.GiaoDien.cs) and the line template (PageBanHang.MauChiTietDonHang.cs) wire up.
 public partial class PageBanHang
 {
     /// <summary>Saves the order with the time of this change.</summary>

@@ -3,7 +3,7 @@ using FacebookLivePrinter.Resources.Languages;
 
 namespace FacebookLivePrinter.Pages.NghiepVu.BanHang;
 
-// The page built in code: the controls and InitializeComponent, moved from PageBanHang.2.xaml.cs,
+// The page built in code: the controls and InitializeComponent, moved from PageBanHang.SuKien.cs,
 // whose other members are written against an order model that exists nowhere.
 public partial class PageBanHang : ContentPage
 {

@@ -7,7 +7,7 @@ using FFImageLoading.Maui;
 
 namespace FacebookLivePrinter.Pages.ThemSuaXoa.Nick;
 
-// The page built in code: the controls and InitializeComponent, moved from PageDanhSachBinhLuan.2.xaml.cs,
+// The page built in code: the controls and InitializeComponent, moved from PageDanhSachBinhLuan.SuKien.cs,
 // whose other members are written against helpers that exist nowhere.
 public partial class PageDanhSachBinhLuan : ContentPage
 {

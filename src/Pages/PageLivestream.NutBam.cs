@@ -64,7 +64,7 @@ public partial class PageLivestream : ContentPage
         txtTimKiem.TextChanged += txtTimKiem_TextChanged;
     }
 
-    private void LoadImage_Erorr(object sender, CachedImageEvents.ErrorEventArgs e)
+    private void LoadImage_Error(object sender, CachedImageEvents.ErrorEventArgs e)
     {
         try
         {

@@ -178,7 +178,7 @@ public partial class PageBanHang : ContentPage
         {
             Margin = new Thickness(0, 5, 0, 0),
             SelectionMode = SelectionMode.Single,
-            ItemTemplate = new DataTemplate(TaoMauMatHang)
+            ItemTemplate = TaoMauMatHang()
         };
         lvDanhSachMatHang.SelectionChanged += lvDanhSachMatHang_SelectionChanged;
         gridKieuBanHang1.Add(lvDanhSachMatHang, 0, 1);
@@ -212,7 +212,7 @@ public partial class PageBanHang : ContentPage
         {
             Margin = new Thickness(0, 5, 0, 0),
             SelectionMode = SelectionMode.Single,
-            ItemTemplate = new DataTemplate(TaoMauTenMatHang)
+            ItemTemplate = TaoMauTenMatHang()
         };
         lvDanhSachTenMatHang.SelectionChanged += lvDanhSachTenMatHang_SelectionChanged;
         gridTenMatHang.Add(lvDanhSachTenMatHang, 0, 1);
@@ -340,8 +340,4 @@ public partial class PageBanHang : ContentPage
 
         Content = gridChinh;
     }
-
-    object TaoMauMatHang() => taoMauMatHang().CreateContent();
-
-    object TaoMauTenMatHang() => LoadDataTemplate().CreateContent();
 }

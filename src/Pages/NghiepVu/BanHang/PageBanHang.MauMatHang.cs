@@ -11,7 +11,7 @@ namespace FacebookLivePrinter.Pages.NghiepVu.BanHang;
 public partial class PageBanHang : ContentPage
 {
     // Row template of the product list: code - name, retail price | stock, and an add button.
-    private DataTemplate taoMauMatHang()
+    private DataTemplate TaoMauMatHang()
     {
         // This factory runs once for every row the list builds, so each row gets its own views and
         // its own Clicked subscription.

@@ -20,7 +20,7 @@ public partial class PageBanHang : ContentPage
     /*Template khi tìm kiếm theo tên mặt hàng*/
     #region Template search
 
-    private DataTemplate LoadDataTemplate() => new DataTemplate(() =>
+    private DataTemplate TaoMauTenMatHang() => new DataTemplate(() =>
     {
         // This factory runs once per suggestion row, so each row gets its own controls.
         Grid grid = new Grid

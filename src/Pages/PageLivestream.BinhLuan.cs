@@ -502,7 +502,7 @@ namespace FacebookLivePrinter.Pages
                         // broadcasts and written to every comment from this nick, both in the
                         // database and in the rows on screen.
                         int TongSoChot = App.dt.DemTongSoChotDon(BinhLuan.IdNick, [.. lstIdLanLivestreamCu]); ;
-                        foreach (clsBinhLuan itm in App.dt.LayDanhSachBinhLuanChungNick(BinhLuan.IdNick, [.. lstIdLanLivestreamCu]).Select(itm => itm).ToList())
+                        foreach (clsBinhLuan itm in App.dt.LayDanhSachBinhLuanChungNick(BinhLuan.IdNick, [.. lstIdLanLivestreamCu]).ToList())
                         {
                             itm.TongSoChot = TongSoChot;
                             App.dt.SuaBinhLuan(itm);

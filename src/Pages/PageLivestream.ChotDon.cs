@@ -57,7 +57,7 @@ namespace FacebookLivePrinter.Pages
                 // Every comment from the same viewer gets the same total, so all rows show how
                 // many orders that viewer has.
                 var soChotClick = App.dt.DemTongSoChotDon(BinhLuan.IdNick, lstIdLanLivestreamCu.ToArray());
-                foreach (var itm in App.dt.LayDanhSachBinhLuanChungNick(BinhLuan.IdNick, lstIdLanLivestreamCu.ToArray()).Select(itm => itm).ToList())
+                foreach (var itm in App.dt.LayDanhSachBinhLuanChungNick(BinhLuan.IdNick, lstIdLanLivestreamCu.ToArray()).ToList())
                 {
                     itm.TongSoChot = soChotClick;
                     App.dt.SuaBinhLuan(itm);
@@ -121,7 +121,7 @@ namespace FacebookLivePrinter.Pages
                         App.dt.ThemHoacSuaKhachHang(khachHang);
 
                         // Cập nhật số khách hàng vào ViewModel
-                        foreach (var itm in App.dt.LayDanhSachBinhLuanChungNick(BinhLuan.IdNick, lstIdLanLivestreamCu.ToArray()).Select(itm => itm).ToList())
+                        foreach (var itm in App.dt.LayDanhSachBinhLuanChungNick(BinhLuan.IdNick, lstIdLanLivestreamCu.ToArray()).ToList())
                         {
                             itm.IdKhachHang = khachHang.id;
                             App.dt.SuaBinhLuan(itm);
@@ -157,7 +157,7 @@ namespace FacebookLivePrinter.Pages
                             App.dt.ThemHoacSuaKhachHang(khachHang);
 
                             // Cập nhật số khách hàng vào ViewModel
-                            foreach (var itm in App.dt.LayDanhSachBinhLuanChungNick(BinhLuan.IdNick, lstIdLanLivestreamCu.ToArray()).Select(itm => itm).ToList())
+                            foreach (var itm in App.dt.LayDanhSachBinhLuanChungNick(BinhLuan.IdNick, lstIdLanLivestreamCu.ToArray()).ToList())
                             {
                                 if (lstBinhLuan != null)
                                 {
@@ -180,7 +180,7 @@ namespace FacebookLivePrinter.Pages
                                 App.dt.ThemHoacSuaKhachHang(khachHang);
 
                                 // Cập nhật số điện thoại vào ViewModel
-                                foreach (var itm in App.dt.LayDanhSachBinhLuanChungNick(BinhLuan.IdNick, lstIdLanLivestreamCu.ToArray()).Select(itm => itm).ToList())
+                                foreach (var itm in App.dt.LayDanhSachBinhLuanChungNick(BinhLuan.IdNick, lstIdLanLivestreamCu.ToArray()).ToList())
                                 {
                                     if (lstBinhLuan != null)
                                     {

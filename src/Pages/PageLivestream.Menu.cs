@@ -328,7 +328,7 @@ public partial class PageLivestream : ContentPage
                     foreach (int idNick in distinctNickIds)
                     {
                         int tongSoChot = App.dt.DemTongSoChotDon(idNick, lstIdLanLivestreamCu.ToArray());
-                        var binhLuanNick = App.dt.LayDanhSachBinhLuanChungNick(idNick, lstIdLanLivestreamCu.ToArray()).Select(itm => itm).ToList();
+                        var binhLuanNick = App.dt.LayDanhSachBinhLuanChungNick(idNick, lstIdLanLivestreamCu.ToArray()).ToList();
                         foreach (var itm in binhLuanNick)
                         {
                             if (itm.TongSoChot != tongSoChot)

@@ -33,6 +33,12 @@ public partial class PageBanHang
         _kieuBanHang = _kieuBanHang == 1 ? 2 : 1;
         clsCaiDatBanHang.KieuBanHang = _kieuBanHang;
         ApDungCaiDat();
+        NapDanhSachTheoKieu();
+    }
+
+    /// <summary>Fills the list the current style shows: the recent items in style 1, the item names in style 2.</summary>
+    void NapDanhSachTheoKieu()
+    {
         if (_kieuBanHang == 1) CapNhatKhiKhongTimKiem(); else CapNhatDanhSachTenMatHang();
     }
 

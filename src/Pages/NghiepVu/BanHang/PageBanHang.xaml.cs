@@ -93,7 +93,7 @@ public partial class PageBanHang : ContentPage
         int kieuCu = _kieuBanHang;
         LayThongTinCaiDat();
         ApDungCaiDat();
-        if (_kieuBanHang != kieuCu) { if (_kieuBanHang == 1) CapNhatKhiKhongTimKiem(); else CapNhatDanhSachTenMatHang(); }
+        if (_kieuBanHang != kieuCu) NapDanhSachTheoKieu();
     }
 
     private void LayThongTinCaiDat()

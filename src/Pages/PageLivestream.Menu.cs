@@ -435,12 +435,8 @@ public partial class PageLivestream : ContentPage
                         {
                             foreach (var lls in lstLanLivestreamDangChon)
                             {
-                                // ResetLivestream already subscribes live streams again, so
-                                // calling DangKyNhanComment here also subscribes ended streams.
-                                // Because ResetLivestream is not awaited, this call can run before
-                                // its toast and log have finished.
+                                // ResetLivestream subscribes live streams again and reports ended ones.
                                 ResetLivestream(lls);
-                                DangKyNhanComment(lls);
                             }
                         }
                     }

@@ -46,7 +46,7 @@ public class GoodsTests(AppFixture app)
     }
 
     [Fact]
-    public async Task An_item_type_in_use_is_not_deleted()
+    public async Task An_item_type_in_use_is_not_deleted_and_a_code_or_name_hidden_by_a_search_is_still_taken()
     {
         var menu = await SalesMenu();
         await app.OnUi(() =>
@@ -62,6 +62,33 @@ public class GoodsTests(AppFixture app)
         await app.Until(() => log().Any(l => l.StartsWith("alert")));
         Assert.Contains("Không thể xóa loại mặt hàng: MẶC ĐỊNH", log()[0]);
         Assert.NotNull(App.dt.LayLoaiMatHang(loai.id));
+
+        // with a search hiding MẶC ĐỊNH (code MD), its code and name are still taken
+        await app.OnUi(() => { page.Find<Button>("btnThem").SendClicked(); return Task.CompletedTask; });
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.LoaiMatHang.PageThemLoaiMatHang);
+        var them = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        await app.OnUi(() => { them.Find<Entry>("txtMaLoai").Text = "GD"; them.Find<Entry>("txtTenLoai").Text = "GIA DỤNG"; them.Find<Button>("btnThem").SendClicked(); });
+        await app.Until(() => app.CurrentPage == page);
+        await app.OnUi(() => page.Find<Entry>("txtTimKiem").Text = "gia dụng");
+        await app.Until(() => App.lstLoaiMatHang.Count == 1 && !page.Field<IDispatcherTimer>("trmTimKiemCham").IsRunning);
+        await app.OnUi(() => { page.Find<Button>("btnThem").SendClicked(); return Task.CompletedTask; });
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.LoaiMatHang.PageThemLoaiMatHang);
+        them = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        log = app.LogFromNow();
+        await app.OnUi(() => { them.Find<Entry>("txtMaLoai").Text = "md"; them.Find<Entry>("txtTenLoai").Text = "KHÁC"; them.Find<Button>("btnThem").SendClicked(); });
+        await app.Until(() => log().Any(l => l.StartsWith("toast")));
+        Assert.Equal("toast: Mã loại mặt hàng đã tồn tại!", log()[0]);
+        await app.OnUi(() => them.Navigation.PopAsync());
+        await app.OnUi(() => { page.Find<CollectionView>("lwLoaiMatHang").SelectedItem = App.lstLoaiMatHang.Single(); page.Find<Button>("btnSua").SendClicked(); });
+        await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.LoaiMatHang.PageSuaLoaiMatHang);
+        var sua = await app.OnUi(() => Task.FromResult(app.CurrentPage));
+        log = app.LogFromNow();
+        await app.OnUi(() => { sua.Find<Entry>("txtTenLoai").Text = "mặc định"; sua.Find<Button>("btnSua").SendClicked(); });
+        await app.Until(() => log().Any(l => l.StartsWith("toast")));
+        Assert.Equal("toast: Tên loại mặt hàng đã tồn tại!", log()[0]);
+        Assert.Equal(1, App.dt.LayDanhSachLoaiMatHang().Count(x => x.MaLoai == "MD" || x.TenLoai == "MẶC ĐỊNH"));
+        await app.OnUi(() => sua.Navigation.PopAsync());
+        await app.OnUi(() => page.Find<Entry>("txtTimKiem").Text = "");
         await app.OnUi(() => page.Navigation.PopAsync());
         await app.OnUi(() => menu.Navigation.PopAsync());
     }

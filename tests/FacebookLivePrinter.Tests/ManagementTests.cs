@@ -173,7 +173,7 @@ public class ManagementTests(AppFixture app)
         });
         await app.Until(() => app.CurrentPage is PageSuaMatHang);
         var sua = await app.OnUi(() => Task.FromResult(app.CurrentPage));
-        var phuKien = new clsLoaiMatHang { TenLoai = "PHỤ KIỆN" };
+        var phuKien = new clsLoaiMatHang { MaLoai = "PK", TenLoai = "PHỤ KIỆN" };
         await app.OnUi(() => { App.dt.ThemHoacSuaLoaiMatHang(phuKien); App.lstLoaiMatHang.Add(phuKien); sua.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == AppFixture.Text("ChonLoaiMatHang")).SendClicked(); return Task.CompletedTask; });
         await app.Until(() => app.CurrentPage is Pages.ThemSuaXoa.LoaiMatHang.PageChonLoaiMatHang);
         await app.OnUi(() => app.CurrentPage.Find<CollectionView>("lwLoaiMatHang").SelectedItem = phuKien);

@@ -32,12 +32,12 @@ namespace FacebookLivePrinter.Pages.ThemSuaXoa.LoaiMatHang
             }
             // Duplicate check ignores case and surrounding spaces, and skips the item being edited
             // by id, so saving unchanged values passes.
-            if (App.lstLoaiMatHang.Any(x => x.MaLoai.Trim().Equals(txtMaLoai.Text.Trim(), StringComparison.OrdinalIgnoreCase) && x.id != LoaiMatHang.id))
+            if (App.dt.LayDanhSachLoaiMatHang().Any(x => x.MaLoai.Trim().Equals(txtMaLoai.Text.Trim(), StringComparison.OrdinalIgnoreCase) && x.id != LoaiMatHang.id))
             {
                 await Toast.Make("Mã loại mặt hàng đã tồn tại!", CommunityToolkit.Maui.Core.ToastDuration.Short, 14).Show();
                 return;
             }
-            if (App.lstLoaiMatHang.Any(x => x.TenLoai.Trim().Equals(txtTenLoai.Text.Trim(), StringComparison.OrdinalIgnoreCase) && x.id != LoaiMatHang.id))
+            if (App.dt.LayDanhSachLoaiMatHang().Any(x => x.TenLoai.Trim().Equals(txtTenLoai.Text.Trim(), StringComparison.OrdinalIgnoreCase) && x.id != LoaiMatHang.id))
             {
                 await Toast.Make("Tên loại mặt hàng đã tồn tại!", CommunityToolkit.Maui.Core.ToastDuration.Short, 14).Show();
                 return;

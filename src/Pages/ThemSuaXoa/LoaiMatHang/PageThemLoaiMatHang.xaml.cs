@@ -30,13 +30,13 @@ public partial class PageThemLoaiMatHang : ContentPage
 
 		// Duplicates are matched after trimming both sides and ignoring case, so " ab " and "AB"
 		// count as the same code. A whitespace-only entry passes the empty check above.
-		if (App.lstLoaiMatHang.Any(x => x.MaLoai.Trim().Equals(txtMaLoai.Text.Trim(), StringComparison.OrdinalIgnoreCase)))
+		if (App.dt.LayDanhSachLoaiMatHang().Any(x => x.MaLoai.Trim().Equals(txtMaLoai.Text.Trim(), StringComparison.OrdinalIgnoreCase)))
 		{
 			await Toast.Make("Mã loại mặt hàng đã tồn tại!", ToastDuration.Short, 14).Show();
 			return;
 		}
 
-		if (App.lstLoaiMatHang.Any(x => x.TenLoai.Trim().Equals(txtTenLoai.Text.Trim(), StringComparison.OrdinalIgnoreCase)))
+		if (App.dt.LayDanhSachLoaiMatHang().Any(x => x.TenLoai.Trim().Equals(txtTenLoai.Text.Trim(), StringComparison.OrdinalIgnoreCase)))
 		{
 			await Toast.Make("Tên loại mặt hàng đã tồn tại!", ToastDuration.Short, 14).Show();
 			return;
